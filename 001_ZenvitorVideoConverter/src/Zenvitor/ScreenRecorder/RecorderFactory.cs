@@ -1,0 +1,5 @@
+using Zenvitor.Utils.Record;
+
+namespace Zenvitor.ScreenRecorder
+{
+}
