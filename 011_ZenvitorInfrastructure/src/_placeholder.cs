@@ -1,0 +1,1 @@
+namespace Zenvitor.Infrastructure { }
