@@ -340,7 +340,7 @@ namespace Zenvitor.VideoConverter
                         return;
                     }
 
-                    DpiEx.RefreshDpi(contextMenuStrip2, out var num, out _);
+                    DpiEx.RefreshDpi(contextMenuStrip2, out float num, out float _);
                     contextMenuStrip2.Font = new Font(contextMenuStrip2.Font.FontFamily, contextMenuStrip2.Font.Size * num, contextMenuStrip2.Font.Style, contextMenuStrip2.Font.Unit, contextMenuStrip2.Font.GdiCharSet);
                 });
                 // Scaling is turned off for every item because the images are already pre-scaled

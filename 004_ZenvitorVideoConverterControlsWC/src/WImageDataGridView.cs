@@ -8,14 +8,22 @@ using Zenvitor.Infrastructure.Utility;
 
 namespace Zenvitor.VideoConverter.Controls.WControl
 {
+    /// <summary>
+    /// Data grid that is read-only by default, with full-row selection and a transparent
+    /// background. It adds hover colouring for rows and headers, edit colouring, a custom sort
+    /// arrow, and hotkeys passed out through HotKeyEvent.
+    /// </summary>
     public class WImageDataGridView : DataGridView
     {
         public event KeyEventHandler HotKeyEvent;
 
+        // hover cell bg color
         public Color HeaderCellHoverColor { get; set; }
 
+        // edit box bg color
         public Color CellEditingBackColor { get; set; }
 
+        // edit box text color
         public Color CellEditingForeColor { get; set; }
 
         /// <summary>
@@ -236,18 +244,6 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                 }
             }
             return base.ProcessCmdKey(ref msg, keyData);
-        }
-    }
-
-    /// <summary>
-    /// Carries the control about to be added, plus a Canceled flag a listener can set.
-    /// </summary>
-    public class ControlToAddEventArgs : ControlEventArgs
-    {
-        public bool Canceled { get; set; }
-
-        public ControlToAddEventArgs(Control control) : base(control)
-        {
         }
     }
 }

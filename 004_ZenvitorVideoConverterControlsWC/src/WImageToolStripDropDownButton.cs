@@ -5,6 +5,9 @@ using System.Drawing;
 
 namespace Zenvitor.VideoConverter.Controls.WControl
 {
+    /// <summary>
+    /// ImageToolStripDropDownButton
+    /// </summary>
     public class WImageToolStripDropDownButton : ToolStripDropDownButton
     {
         public Image NormalImage { get; set; }

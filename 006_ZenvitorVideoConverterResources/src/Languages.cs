@@ -139,9 +139,9 @@ namespace Zenvitor.VideoConverter.Resources
       Refresh();
     }
 
-    private static LanguageInfo[] Langs { get; set; }
+    internal static LanguageInfo[] Langs { get; set; }
 
-    private static LanguageInfo CurrentLanguage
+    internal static LanguageInfo CurrentLanguage
     {
       get { return _currentLanguage; }
       // Packs are re-read on every switch so files added to Lang while running are seen. The
@@ -178,7 +178,7 @@ namespace Zenvitor.VideoConverter.Resources
       }
     }
 
-    private static void SetLanguage(string languageName = DefaultLanguageName)
+    internal static void SetLanguage(string languageName = DefaultLanguageName)
     {
       CurrentLanguage = GetExistsLanguageInfo(languageName);
     }
@@ -206,7 +206,7 @@ namespace Zenvitor.VideoConverter.Resources
       return langInfo ?? Langs.FirstOrDefault();
     }
 
-    private static string Get(string languageKey)
+    internal static string Get(string languageKey)
     {
       return Get(languageKey, false);
     }
@@ -215,7 +215,7 @@ namespace Zenvitor.VideoConverter.Resources
     /// A key missing from a non-English current pack is looked up in English. If neither pack has
     /// it, the key itself is returned.
     /// </summary>
-    private static string Get(string languageKey, bool isAttribute)
+    internal static string Get(string languageKey, bool isAttribute)
     {
       bool got;
       string value = Get(CurrentLanguage, out got, languageKey, isAttribute);

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using Zenvitor.Infrastructure.Extension;
 
-namespace Zenvitor.VideoConverter.Resources
+namespace Zenvitor.Media.FFMpeg.Resources
 {
     /// <summary>
     /// Identity is Extension plus Name only. Equals and GetHashCode both rely on these two fields

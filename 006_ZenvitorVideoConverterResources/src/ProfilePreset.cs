@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 using Zenvitor.Infrastructure.Extension;
 using Zenvitor.Media.FFMpeg;
 
-namespace Zenvitor.VideoConverter.Resources
+namespace Zenvitor.Media.FFMpeg.Resources
 {
     /// <summary>
     /// Identity is Guid plus Name. The audio, video and other attributes do not take part in

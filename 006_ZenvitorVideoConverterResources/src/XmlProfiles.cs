@@ -2,8 +2,9 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
+using Documents = Zenvitor.VideoConverter.Resources.Properties.Resources;
 
-namespace Zenvitor.VideoConverter.Resources
+namespace Zenvitor.Media.FFMpeg.Resources
 {
     /// <summary>
     /// Codec entries read from the built-in profile document. Equality uses Name and Type only,

@@ -33,5 +33,19 @@ namespace Zenvitor.Media.FFMpeg.Resources
         [XmlAttribute]
         public string BitRate = "128";
 
+        public ProfileAudio() { }
+        /// <summary>
+        /// A null source keeps the defaults above.
+        /// </summary>
+        public ProfileAudio(ProfileAudio other)
+        {
+            if (other == null) return;
+
+            Codec = other.Codec;
+            Channels = other.Channels;
+            SampleRate = other.SampleRate;
+            BitRate = other.BitRate;
+        }
+
     }
 }

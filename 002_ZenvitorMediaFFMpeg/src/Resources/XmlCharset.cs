@@ -1,11 +1,15 @@
+using System;
+using System.IO;
 using System.Xml.Serialization;
 using System.Runtime.CompilerServices;
+using Zenvitor.Infrastructure.Utility;
+using Documents = Zenvitor.VideoConverter.Resources.Properties.Resources;
 
 namespace Zenvitor.Media.FFMpeg.Resources
 {
     /// <summary>
-    /// Root of the character set list. Instance below is created once and starts with CharSets
-    /// null.
+    /// Root of the character set list. Instance below is read once from the built-in charset
+    /// document.
     /// </summary>
     [XmlRoot("CharSetProfile")]
     public class XmlCharset
@@ -31,6 +35,14 @@ namespace Zenvitor.Media.FFMpeg.Resources
         [MethodImpl(MethodImplOptions.Synchronized)]
         static XmlCharset()
         {
+            try
+            {
+                Instance = new XmlSerializer(typeof(XmlCharset)).Deserialize(new StringReader(Documents.charset)) as XmlCharset;
+            }
+            catch (Exception ex)
+            {
+                Log.E(ex);
+            }
             if (Instance == null)
                 Instance = new XmlCharset();
         }

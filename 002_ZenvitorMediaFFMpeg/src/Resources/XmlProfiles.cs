@@ -1,5 +1,9 @@
+using System;
+using System.IO;
 using System.Xml.Serialization;
 using System.Runtime.CompilerServices;
+using Zenvitor.Infrastructure.Utility;
+using Documents = Zenvitor.VideoConverter.Resources.Properties.Resources;
 
 namespace Zenvitor.Media.FFMpeg.Resources
 {
@@ -43,8 +47,16 @@ namespace Zenvitor.Media.FFMpeg.Resources
         [MethodImpl(MethodImplOptions.Synchronized)]
         static XmlProfiles()
         {
-            // A static constructor runs only once, so this check always passes. Instance starts
-            // with all arrays null and nothing is loaded here.
+            // Instance is read from the built-in profile document; if that fails it starts with
+            // all arrays null.
+            try
+            {
+                Instance = new XmlSerializer(typeof(XmlProfiles)).Deserialize(new StringReader(Documents.profile)) as XmlProfiles;
+            }
+            catch (Exception ex)
+            {
+                Log.E(ex);
+            }
             if (Instance == null)
                 Instance = new XmlProfiles();
         }

@@ -170,14 +170,4 @@ namespace Zenvitor.VideoConverter.Controls.WControl
         }
         #endregion
     }
-
-    public class ControlToAddEventArgs : ControlEventArgs
-    {
-        public bool Canceled { get; set; }
-
-        public ControlToAddEventArgs(Control control) : base(control)
-        {
-            Canceled = false;
-        }
-    }
 }

@@ -1,0 +1,1 @@
+// Placeholder motion "zoom out move up": the MediaLib stand-in renders it by its name with ffmpeg's zoompan.
