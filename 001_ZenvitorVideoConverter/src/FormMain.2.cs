@@ -1,29 +1,9 @@
-using Zenvitor.Common;
-using Zenvitor.Common.Utility;
-using Zenvitor.Common.Utility.CrashAnalytics;
-using Zenvitor.CommUtilities.Infrastructure.Functional;
-using Zenvitor.CommUtilities.Infrastructure.WCFUtils;
-using Zenvitor.Infrastructure.Event;
-using Zenvitor.VideoConverter.AppComponent;
-using Zenvitor.VideoConverter.BLL;
-using Zenvitor.VideoConverter.BLL.EntityClass;
 using Zenvitor.VideoConverter.Component;
-using Zenvitor.VideoConverter.Component.Configure;
-using Zenvitor.VideoConverter.Component.DragDopHelper;
 using Zenvitor.VideoConverter.Component.ToolStripRenderer;
-using Zenvitor.VideoConverter.Component.WControls;
-using Zenvitor.VideoConverter.Component.WpfApp;
-using Zenvitor.VideoConverter.Component.WpfControl;
-using Zenvitor.VideoConverter.Component.WpfControl.Entities;
 using Zenvitor.VideoConverter.Controls.WControl;
-using Zenvitor.VideoConverter.DevicePanel.UIComponent;
-using Zenvitor.VideoConverter.FFMpegMux;
-using Zenvitor.VideoConverter.Properties;
-using Zenvitor.VideoConverter.User.Services;
 using Zenvitor.VideoConverter.WControl;
 using log4net;
 using System.Drawing;
-using System.ServiceModel;
 using System.Windows.Forms;
 
 namespace Zenvitor.VideoConverter {

@@ -9,21 +9,16 @@ using System.Security.Principal;
 using System.Windows.Forms;
 using Zenvitor.CommUtilities;
 using Zenvitor.CommUtilities.Passport;
-using Zenvitor.CommUtilities.Streaming;
 using Zenvitor.Infrastructure;
 using Zenvitor.Infrastructure.Extension;
 using Zenvitor.Infrastructure.SystemEx;
 using Zenvitor.Infrastructure.Utility;
 using Zenvitor.VideoConverter.Component.ConfigFile;
-using Zenvitor.VideoConverter.Component.Net;
-using Zenvitor.VideoConverter.Component.Utility;
-using Zenvitor.VideoConverter.Controls.MediaToolbar;
-using Zenvitor.VideoConverter.Controls.Ucap;
+using static Zenvitor.VideoConverter.Component.ConfigFile.Register;
 using Zenvitor.VideoConverter.Controls.WControl;
 using Zenvitor.VideoConverter.Model;
 using Zenvitor.VideoConverter.Resources;
 using Zenvitor.VideoConverter.SubForm;
-using Zenvitor.VideoConverter.ToolForm.AddUrl;
 using Microsoft.Win32;
 
 namespace Zenvitor.VideoConverter
@@ -578,10 +573,10 @@ namespace Zenvitor.VideoConverter
                 }
 
                 ToolTip.SetToolTip(btMessage, Lang.Get("account_message", false));
-                PageMainFormConvert.UpdateControlText();
-                PageMainFormDownload.UpdateControlText();
-                PageMainFormRecord.UpdateControlText();
-                PageMainFormMV.UpdateControlText();
+                LoadTextConvert();
+                LoadTextDownload();
+                LoadTextRecord();
+                LoadTextMv();
             };
             var btClose = new WImageButton
             {
@@ -873,6 +868,7 @@ namespace Zenvitor.VideoConverter
                 }
             });
 
+            AttachStartupHandlers(pnlControlBox, btAccount, btMessage, btMenu, btMin, btMax, btClose);
             this.ResumeLayout();
             // The base call runs after all child controls exist and layout is resumed.
             base.OnCreateControl();

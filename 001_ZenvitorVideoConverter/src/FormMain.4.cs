@@ -1,13 +1,10 @@
 using Zenvitor.CommUtilities;
 using Zenvitor.CommUtilities.License;
-using Zenvitor.CommUtilities.Setting;
 using Zenvitor.Infrastructure;
 using Zenvitor.Infrastructure.Extension;
-using Zenvitor.Infrastructure.IconPack;
 using Zenvitor.Infrastructure.SystemEx;
 using Zenvitor.Infrastructure.Utility;
 using Zenvitor.VideoConverter.Controls.WControl;
-using Zenvitor.VideoConverter.Implementations;
 using Zenvitor.VideoConverter.Model;
 using Zenvitor.VideoConverter.Model.Controller;
 using Zenvitor.VideoConverter.WControl;

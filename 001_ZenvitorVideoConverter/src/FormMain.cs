@@ -32,6 +32,7 @@ using CheckState = System.Windows.Forms.CheckState;
 using ElapsedEventArgs = System.Timers.ElapsedEventArgs;
 using ElapsedEventHandler = System.Timers.ElapsedEventHandler;
 using Lang = Zenvitor.CommUtilities.Lang;
+using ConfigFile = Zenvitor.VideoConverter.Component.ConfigFile;
 using Math = System.Math;
 using Timer = System.Timers.Timer;
 

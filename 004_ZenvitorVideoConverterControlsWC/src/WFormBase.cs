@@ -115,7 +115,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             }
         }
 
-        public new bool Active
+        public bool Active
         {
             get { return ActiveForm == this; }
         }
@@ -375,7 +375,8 @@ namespace Zenvitor.VideoConverter.Controls.WControl
 
         /// <summary>
         /// Without a shadow window the mask is a picture of the window with the colour blended
-        /// over it, laid on top of all children until the colour is cleared.
+        /// over it, laid on top of all children until the colour is cleared (a window cannot be
+        /// blended over another without layered windows).
         /// </summary>
         private void SetMaskCover(Color color)
         {
@@ -400,7 +401,19 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             var bitmap = new Bitmap(ClientSize.Width, ClientSize.Height, PixelFormat.Format32bppArgb);
             try
             {
-                DrawToBitmap(bitmap, new Rectangle(Point.Empty, ClientSize));
+                // What is on the screen is taken where the window shows; DrawToBitmap does not
+                // draw the children everywhere (Mono).
+                if (Visible && WindowState != FormWindowState.Minimized)
+                {
+                    using (var g = Graphics.FromImage(bitmap))
+                    {
+                        g.CopyFromScreen(PointToScreen(Point.Empty), Point.Empty, ClientSize);
+                    }
+                }
+                else
+                {
+                    DrawToBitmap(bitmap, new Rectangle(Point.Empty, ClientSize));
+                }
             }
             catch (Exception ex)
             {

@@ -176,7 +176,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
         /// Raises SelectedClipRangeChanged only for a non-null selection, but always notifies
         /// ClipRangeLow and ClipRangeHigh, because both read from the selected range.
         /// </summary>
-        private ClipRange SelectedClipRange
+        public ClipRange SelectedClipRange
         {
             get { return _selectedClipRange; }
             set
@@ -190,6 +190,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                     var handler = SelectedClipRangeChanged;
                     if (handler != null) handler(this, EventArgs.Empty);
                 }
+                OnPropertyChanged(() => SelectedClipRange);
                 OnPropertyChanged(() => ClipRangeLow);
                 OnPropertyChanged(() => ClipRangeHigh);
             }

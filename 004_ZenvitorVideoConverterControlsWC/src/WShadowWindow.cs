@@ -84,7 +84,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             }
         }
 
-        public new bool Active
+        public bool Active
         {
             get { return ActiveForm == this; }
         }

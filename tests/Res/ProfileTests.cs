@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
+using Zenvitor.Infrastructure.Extension;
 using Zenvitor.Media.FFMpeg.Resources;
 using Zenvitor.VideoConverter.Resources;
 
@@ -22,6 +23,8 @@ namespace Zenvitor.Tests.Res
             var hd = profiles[0].Presets[1].Video;
             Assert.Equal(1280, hd.Width);
             Assert.Equal(720, hd.Height);
+            // The settings dialogs edit deep copies of the shared profiles.
+            Assert.Equal(1280, profiles[0].DeepClone().Presets[1].Video.Width);
             Assert.Contains(profiles, profile => profile.Type == Profile.FormatType.Audio && profile.Extension == "mp3");
             Assert.Contains(XmlCharset.Instance.CharSets.SelectMany(charset => charset.Encodings), encoding => encoding.CodecPage == "65001");
         }

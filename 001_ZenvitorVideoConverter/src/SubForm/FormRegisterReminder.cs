@@ -11,7 +11,6 @@ using System.Timers;
 using System.Windows.Forms;
 using Zenvitor.CommUtilities;
 using Zenvitor.CommUtilities.Passport;
-using Zenvitor.Converter.Api.Base;
 using Zenvitor.Infrastructure;
 using Zenvitor.Infrastructure.Extension;
 using Zenvitor.Infrastructure.Utility;
@@ -19,9 +18,9 @@ using Zenvitor.VideoConverter.Component;
 using Zenvitor.VideoConverter.Controls;
 using Zenvitor.VideoConverter.Controls.Component.HtmlRenderer.WinForms;
 using Zenvitor.VideoConverter.Controls.WControl;
-using Zenvitor.VideoConverter.Convert;
 using Zenvitor.VideoConverter.Resources;
 using Timer = System.Timers.Timer;
+using ConfigFile = Zenvitor.VideoConverter.Component.ConfigFile;
 
 namespace Zenvitor.VideoConverter.SubForm
 {

@@ -7,6 +7,7 @@ using Zenvitor.Utils.Record.Utils;
 using System.IO;
 using Zenvitor.VideoConverter;
 using Zenvitor.VideoConverter.Component;
+using ConfigFile = Zenvitor.VideoConverter.Component.ConfigFile;
 
 namespace Zenvitor.ScreenRecorder
 {

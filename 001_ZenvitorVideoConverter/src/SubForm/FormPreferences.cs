@@ -10,7 +10,7 @@ using System.Windows.Forms;
 
 namespace Zenvitor.VideoConverter.SubForm
 {
-    internal class FormPreferencesMkv : WFormBase
+    internal class FormPreferences : WFormBase
     {
         protected override Size DefaultSize
         {
@@ -19,7 +19,26 @@ namespace Zenvitor.VideoConverter.SubForm
 
         public Component.ConfigFile.Settings Settings { get; private set; }
 
-        public FormPreferencesMkv()
+        /// <summary>
+        /// The recorder's settings (RecorderConfig); the caller saves them after OK.
+        /// </summary>
+        public RecorderConfigFile RecorderSettings { get; } = new RecorderConfigFile();
+
+        internal class RecorderConfigFile
+        {
+            public void Save()
+            {
+                ScreenRecorder.RecorderConfig.SaveConfig();
+            }
+        }
+
+        // The folder boxes and their hosts are read by the handlers that OnCreateControl attaches.
+        private WImageTextBox textBoxConvertFolder;
+        private WImageTextBox textBoxSnapshotFolder;
+        private Controls.WControl.WImagePanel panelHostConvertFolder;
+        private Controls.WControl.WImagePanel panelHostSnapshotFolder;
+
+        public FormPreferences()
         {
             this.ShowInTaskbar = false;
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
@@ -243,7 +262,7 @@ namespace Zenvitor.VideoConverter.SubForm
 
                             // The box is read-only, so a path is normally entered through the
                             // browse button or loaded from Settings.
-                            var textBoxConvertFolder = new WImageTextBox()
+                            textBoxConvertFolder = new WImageTextBox()
                             {
                                 ReadOnly = true,
                                 Dock = DockStyle.Fill,
@@ -269,7 +288,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                 catch { }
                             };
 
-                            var panelHostConvertFolder = new Controls.WControl.WImagePanel()
+                            panelHostConvertFolder = new Controls.WControl.WImagePanel()
                             {
                                 Dock = DockStyle.Fill,
                                 Margin = new Padding(3),
@@ -333,7 +352,7 @@ namespace Zenvitor.VideoConverter.SubForm
                             };
                             layoutConvert.Controls.Add(labelSnapshotFolder, 0, 1);
 
-                            var textBoxSnapshotFolder = new WImageTextBox()
+                            textBoxSnapshotFolder = new WImageTextBox()
                             {
                                 ReadOnly = true,
                                 Dock = DockStyle.Fill,
@@ -358,7 +377,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                 catch { }
                             };
 
-                            var panelHostSnapshotFolder = new Controls.WControl.WImagePanel()
+                            panelHostSnapshotFolder = new Controls.WControl.WImagePanel()
                             {
                                 Dock = DockStyle.Fill,
                                 Margin = new Padding(3),
