@@ -3,7 +3,7 @@ using System.Linq;
 using Zenvitor.CommUtilities;
 using Zenvitor.ScreenRecorder;
 using Zenvitor.VideoConverter.Controls.WControl;
-using Zenvitor.VideoConverter.Model.LibDownload;
+using static Zenvitor.VideoConverter.Model.LibDownload;
 using Zenvitor.VideoConverter.WControl;
 using log4net;
 
@@ -168,8 +168,6 @@ namespace Zenvitor.VideoConverter
 		private WImageButtonDefault btPlay;
 
 		private WImageLabel lblStatusDownload;
-
-		private CallBackFunctions _callBackFunctions;
 
 		private bool _findingVideoAdvanced;
 

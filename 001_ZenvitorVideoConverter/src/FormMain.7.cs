@@ -23,18 +23,12 @@ namespace Zenvitor.VideoConverter
 	using log4net.Layout;
 	using log4net.Config;
 
-	using Zenvitor.VideoConverter.Forms;
 	using Zenvitor.VideoConverter.WControl;
 	using Zenvitor.VideoConverter.Model;
-	using Zenvitor.VideoConverter.Test;
 	using Zenvitor.Net;
 
-	using Zenvitor.VideoConverter.Test.Forms;
 	using Zenvitor.Net.Video;
-	using Zenvitor.VideoConverter.Dialog;
-    using System.Windows.Interop;
     using Zenvitor.CommUtilities;
-    using Zenvitor.Infrastructure.SystemEx.Windows.Interop;
     using Zenvitor.Infrastructure.Extension;
 
     #endregion
@@ -54,7 +48,7 @@ namespace Zenvitor.VideoConverter
 
 
             if (Program.AppSettings.DownloadSizeFilterEnabled
-                && video.VideoType == CommEnum.VIDEO_TYPE.FILE
+                && video.VideoType == Model.LibDownload.ProtocolType.Http
                 && video.Size <= Program.AppSettings.DownloadSizeFilter * 1024) return;
 
 

@@ -14,8 +14,9 @@ namespace Zenvitor.VideoConverter.Controls.WControl
     /// Borderless window laid over a control (ParentControl), following it as it moves or resizes.
     /// Derived classes draw it in PerformPaint onto a transparent bitmap, inside a ring Thickness
     /// wide (rcInner within rcOuter). Where layered windows blend per pixel (Windows) the bitmap
-    /// is shown with its alpha; elsewhere it becomes the background and the window is cut to its
-    /// visible pixels with Region, so what lies under the transparent parts shows through.
+    /// is shown with its alpha; elsewhere (Mono: no per-pixel alpha, and a Region changed after
+    /// the window is shown is not applied) it is drawn over a picture of the parent control and
+    /// becomes the background, redrawn whenever the parent repaints.
     /// OriginalSize and SourceOriginalSize are the sizes of what the window lies over (for a
     /// video, the frame as shown and as decoded) and are used by derived classes to map between
     /// that picture and the window.
@@ -31,6 +32,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
         private Size _originalSize;
         private Size _sourceOriginalSize;
         private Form _parentForm;
+        private bool _drawingParent;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -119,6 +121,8 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.Manual;
             DoubleBuffered = true;
+            // The derived masks use translucent back colours, which they paint themselves.
+            SetStyle(ControlStyles.SupportsTransparentBackColor, true);
             BackgroundImageLayout = ImageLayout.None;
             Margin = Padding = Padding.Empty;
 
@@ -132,6 +136,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             parentControl.LocationChanged += ParentOnBoundsChanged;
             parentControl.SizeChanged += ParentOnBoundsChanged;
             parentControl.Disposed += ParentOnDisposed;
+            parentControl.Paint += ParentOnPaint;
 
             Shown += (sender, args) => RePaint();
         }
@@ -204,12 +209,17 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                 }
                 else
                 {
-                    var oldRegion = Region;
-                    Region = VisibleRegion(bitmap);
-                    if (oldRegion != null)
-                        oldRegion.Dispose();
+                    // Without per-pixel alpha the window is opaque: what the parent control shows
+                    // is drawn under the bitmap, so its translucent parts blend with it.
+                    var composed = new Bitmap(bitmap.Width, bitmap.Height, PixelFormat.Format32bppArgb);
+                    using (var g = Graphics.FromImage(composed))
+                    {
+                        DrawParentControl(g, composed.Size);
+                        g.DrawImage(bitmap, 0, 0, bitmap.Width, bitmap.Height);
+                    }
+                    bitmap.Dispose();
                     var oldImage = BackgroundImage;
-                    BackgroundImage = bitmap;
+                    BackgroundImage = composed;
                     if (oldImage != null)
                         oldImage.Dispose();
                     Invalidate();
@@ -221,54 +231,33 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             }
         }
 
-        /// <summary>
-        /// Pixels with an alpha of 1 or less are left out: they are drawn only to stay hit-testable
-        /// on a layered window. Rows with the same runs are merged into one rectangle.
-        /// </summary>
-        private static Region VisibleRegion(Bitmap bitmap)
+        private void DrawParentControl(Graphics g, Size size)
         {
-            var region = new Region(Rectangle.Empty);
-            var width = bitmap.Width;
-            var height = bitmap.Height;
-            var data = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            var parent = ParentControl;
+            if (_drawingParent || parent.IsDisposed || parent.Width <= 0 || parent.Height <= 0)
+                return;
+            _drawingParent = true;
             try
             {
-                var row = new byte[width * 4];
-                string lastRuns = null;
-                var lastRects = new System.Collections.Generic.List<Rectangle>();
-                var runStart = 0;
-                for (var y = 0; y <= height; y++)
+                using (var under = new Bitmap(parent.Width, parent.Height))
                 {
-                    var runs = new System.Collections.Generic.List<Rectangle>();
-                    if (y < height)
-                    {
-                        System.Runtime.InteropServices.Marshal.Copy(data.Scan0 + y * data.Stride, row, 0, row.Length);
-                        var x = 0;
-                        while (x < width)
-                        {
-                            while (x < width && row[x * 4 + 3] <= 1) x++;
-                            var start = x;
-                            while (x < width && row[x * 4 + 3] > 1) x++;
-                            if (x > start)
-                                runs.Add(new Rectangle(start, 0, x - start, 0));
-                        }
-                    }
-                    var key = string.Join(";", runs.ConvertAll(r => r.X + "," + r.Width).ToArray());
-                    if (key != lastRuns)
-                    {
-                        foreach (var r in lastRects)
-                            region.Union(new Rectangle(r.X, runStart, r.Width, y - runStart));
-                        lastRuns = key;
-                        lastRects = runs;
-                        runStart = y;
-                    }
+                    parent.DrawToBitmap(under, new Rectangle(Point.Empty, parent.Size));
+                    g.DrawImage(under, new Rectangle(Point.Empty, size));
                 }
             }
             finally
             {
-                bitmap.UnlockBits(data);
+                _drawingParent = false;
             }
-            return region;
+        }
+
+        /// <summary>
+        /// A repaint of the parent control (a new picture) is drawn again under the bitmap.
+        /// </summary>
+        private void ParentOnPaint(object sender, PaintEventArgs e)
+        {
+            if (!_drawingParent && !LayeredWindows && Visible)
+                RePaint();
         }
 
         /// <summary>
@@ -291,6 +280,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                 ParentControl.LocationChanged -= ParentOnBoundsChanged;
                 ParentControl.SizeChanged -= ParentOnBoundsChanged;
                 ParentControl.Disposed -= ParentOnDisposed;
+                ParentControl.Paint -= ParentOnPaint;
                 if (BackgroundImage != null)
                     BackgroundImage.Dispose();
             }

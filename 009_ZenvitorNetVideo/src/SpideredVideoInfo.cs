@@ -362,6 +362,9 @@ namespace Zenvitor.Net.Video
                         break;
                     }
                 default:
+                    // Any other site: the page's own media is the one item.
+                    if (this.ProtocolType == enumProtocolType.Protocol_HTTP && !string.IsNullOrEmpty(this.VideoUrl))
+                        return new SpideredVideoQualityInfo { Items = new SpideredBasicVideoInfo[] { this } };
                     break;
             }
 

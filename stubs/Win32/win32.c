@@ -33,6 +33,13 @@ LRESULT CallWindowProcW(void *lpPrevWndFunc, HWND hWnd, UINT msg, WPARAM wParam,
     return 0;
 }
 
+/* user32: there is no system caret to hide (FALSE). */
+BOOL HideCaret(HWND hWnd)
+{
+    (void)hWnd;
+    return 0;
+}
+
 /* user32: registering a global hotkey fails (FALSE). */
 BOOL RegisterHotKey(HWND hWnd, int id, UINT fsModifiers, UINT vk)
 {

@@ -21,7 +21,7 @@ namespace Zenvitor.Tests.Media
         public void Dispose() => _files.Dispose();
 
         [Fact]
-        public void SetConvertState2_StopsRunningCommand_WithNonZeroResult()
+        public async Task SetConvertState2_StopsRunningCommand_WithNonZeroResult()
         {
             string input = _files.Clip("long.mp4", 30);
             string output = _files.PathOf("out.mp4");
@@ -46,8 +46,8 @@ namespace Zenvitor.Tests.Media
 
                 MediaLib.SetConvertState(2);
 
-                Assert.True(job.Wait(TimeSpan.FromSeconds(10)), "the command did not stop");
-                Assert.NotEqual(0, job.Result);
+                Assert.Same(job, await Task.WhenAny(job, Task.Delay(TimeSpan.FromSeconds(10))));
+                Assert.NotEqual(0, await job);
                 Assert.True(watch.Elapsed < TimeSpan.FromSeconds(25));
             }
             finally
@@ -90,7 +90,7 @@ namespace Zenvitor.Tests.Media
             long duration;
             var streams = MediaLib.GetStreamInfo(path, out duration);
 
-            Assert.Equal(new[] { AVMediaType.AVMEDIA_TYPE_VIDEO, AVMediaType.AVMEDIA_TYPE_AUDIO, AVMediaType.AVMEDIA_TYPE_SUBTITLE }, streams.Select(s => s.codec_type));
+            Assert.Equal(new[] { AVMediaType.AVMEDIA_TYPE_VIDEO, AVMediaType.AVMEDIA_TYPE_AUDIO, AVMediaType.AVMEDIA_TYPE_SUBTITLE }, streams.Select(s => s.codec_type).ToArray());
             var subtitle = streams.First(s => s.codec_type == AVMediaType.AVMEDIA_TYPE_SUBTITLE);
             Assert.Equal(2, subtitle.index);
             Assert.Equal("eng", subtitle.language);

@@ -6,7 +6,6 @@ using System.Collections.Concurrent;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using Zenvitor.VideoConverter.Component;
-using Zenvitor.VideoConverter.View;
 using Newtonsoft.Json;
 
 namespace Zenvitor.VideoConverter.Model
@@ -24,6 +23,11 @@ namespace Zenvitor.VideoConverter.Model
         {
             _lockFile = lockFile;
         }
+
+        /// <summary>
+        /// Position of the current track in the list, -1 when none is current.
+        /// </summary>
+        public int Index { get; set; } = -1;
 
         protected override void ClearItems()
         {

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using Zenvitor.Infrastructure.Extension;
 using Zenvitor.Infrastructure.Mvvm.Observable;
 using Zenvitor.Infrastructure.Utility;
-using LibDownload;
+using static Zenvitor.VideoConverter.Model.LibDownload;
 
 namespace Zenvitor.VideoConverter.Model
 {

@@ -15,7 +15,7 @@ using Zenvitor.Infrastructure.Utility;
 using Zenvitor.Net.Video;
 using Zenvitor.VideoConverter.Component;
 using Zenvitor.VideoEditor.Helper;
-using LibDownload = Zenvitor.Net.Video.Downloader;
+using LibDownload = Zenvitor.VideoConverter.Model.LibDownload;
 
 namespace Zenvitor.VideoConverter.Model
 {

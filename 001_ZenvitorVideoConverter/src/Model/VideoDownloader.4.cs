@@ -14,7 +14,7 @@ using Zenvitor.Infrastructure.Utility;
 using Zenvitor.Media.FFMpeg;
 using Zenvitor.Media.FFMpeg.Resources;
 using Zenvitor.Net.Video;
-using static LibDownload;
+using static Zenvitor.VideoConverter.Model.LibDownload;
 
 namespace Zenvitor.VideoConverter.Model
 {

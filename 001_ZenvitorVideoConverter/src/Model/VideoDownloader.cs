@@ -8,7 +8,7 @@ using System.Threading.Tasks.Schedulers;
 using Zenvitor.Infrastructure.Extension;
 using Zenvitor.Infrastructure.Mvvm.Observable;
 using Zenvitor.Net.Video;
-using LibDownload;
+using static Zenvitor.VideoConverter.Model.LibDownload;
 
 namespace Zenvitor.VideoConverter.Model {
     internal partial class VideoDownloader: BindableBase, IDisposable, IEquatable<VideoDownloader> {

@@ -856,17 +856,17 @@ namespace Zenvitor.VideoConverter.SubForm
                 else
                 {
 #region 授权
-                    var titlePanel = new WImageTableLayoutPanel
+                    var titleLayoutPanel = new WImageTableLayoutPanel
                     {
                         Dock = DockStyle.Fill,
                         RowCount = 3,
                     };
-                    titlePanel.MouseDown += OnMouseDownHandler;
-                    titlePanel.MouseMove += OnMouseMoveHandler;
-                    infomationLayout.Controls.Add(titlePanel, 0, 0);
+                    titleLayoutPanel.MouseDown += OnMouseDownHandler;
+                    titleLayoutPanel.MouseMove += OnMouseMoveHandler;
+                    infomationLayout.Controls.Add(titleLayoutPanel, 0, 0);
                     // In the registered case the header spans both columns, so no image cell is
                     // reserved and the margin added to the measured width is the smaller 108.
-                    infomationLayout.SetColumnSpan(titlePanel, 2);
+                    infomationLayout.SetColumnSpan(titleLayoutPanel, 2);
                     var thanks = new WImageLabel
                     {
                         Dock = DockStyle.Fill,
@@ -897,7 +897,7 @@ namespace Zenvitor.VideoConverter.SubForm
                         // The wider of the two header lines sets the minimum width.
                         all = (int)Math.Ceiling(Math.Max(size1.Width, size2.Width) / dpiX + 108);
                     }
-                    titlePanel.Controls.AddRange(new Control[] { thanks, title });
+                    titleLayoutPanel.Controls.AddRange(new Control[] { thanks, title });
 #endregion
                 }
 

@@ -9,6 +9,7 @@ using System.Threading;
 using Zenvitor.CommUtilities;
 using Zenvitor.Infrastructure.Extension;
 using Zenvitor.Infrastructure.SystemEx;
+using Zenvitor.Media.FFMpeg;
 using Zenvitor.VideoConverter.Controls.WControl;
 using Zenvitor.VideoConverter.Model;
 using System.Threading.Tasks;
@@ -327,7 +328,7 @@ namespace Zenvitor.VideoConverter.SubForm
         /// Maps the image's stored orientation value 1–8 to a RotateFlipType. If the property is
         /// missing, is not a UInt16, or has an unknown value, no rotation or flip is applied.
         /// </summary>
-        private RotateFlipType GetImgRotateFlipType(Image image)
+        internal static RotateFlipType GetImgRotateFlipType(Image image)
         {
             try
             {

@@ -23,7 +23,7 @@ namespace Zenvitor.Net.Video.VideoInfoParser
 			{
 				// The page title is read first so it can serve as the fallback when the query
 				// string carries no usable title.
-				string str1 = Utils.GetTitleFromHtml(XWebClient.GetHtmlFromCache(webpageUrl, "shift-jis"));
+				string str1 = CommUtilities.Utils.GetTitleFromHtml(XWebClient.GetHtmlFromCache(webpageUrl, "shift-jis"));
 				Uri localUri = new Uri(webpageUrl);
 				string localQuery = localUri.Query;
 				string str2 = HttpUtility.ParseQueryString(localQuery).Get("f");
@@ -45,7 +45,7 @@ namespace Zenvitor.Net.Video.VideoInfoParser
 				{
 					// The archive file is resolved relative to the parent of the page address, for
 					// example a page under /a/b/ with f=x.xml reads /a/b/archive/x.xml.
-					string localGetHtmlFromCache = XWebClient.GetHtmlFromCache(Utils.GetParentUriString(localUri) + "archive/" + str2);
+					string localGetHtmlFromCache = XWebClient.GetHtmlFromCache(CommUtilities.Utils.GetParentUriString(localUri) + "archive/" + str2);
 					// An empty archive response leaves ErrorMessage unset and VideoUrl unset.
 					if (!string.IsNullOrEmpty(localGetHtmlFromCache))
 					{

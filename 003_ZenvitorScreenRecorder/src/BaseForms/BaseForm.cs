@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+namespace Zenvitor.ScreenRecorder.BaseForms
+{
+    /// <summary>
+    /// Base of the recorder's borderless forms. With DisableUserClose set the user cannot close
+    /// the form (Alt+F4); DoClose closes it anyway. A TransparencyKey is honoured through the
+    /// form's Region: after each paint the form keeps only the pixels that are not the key colour
+    /// (and its visible child controls), so the desktop shows through the rest even where the
+    /// windowing system paints the key colour.
+    /// </summary>
+    public class BaseForm : Form
+    {
+        private bool closingByCode;
+        private bool shaping;
+        private bool shapePending;
+        private List<Rectangle> shape;
+
+        public BaseForm()
+        {
+            FormBorderStyle = FormBorderStyle.None;
+        }
+
+        public bool DisableUserClose { get; set; }
+
+        public void DoClose()
+        {
+            closingByCode = true;
+            Close();
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            if (DisableUserClose && !closingByCode && e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+            }
+            base.OnFormClosing(e);
+        }
+
+        /// <summary>
+        /// Load has run here (it may set the key), and the window is not on screen yet: the first
+        /// shape is set before it shows.
+        /// </summary>
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+            if (TransparencyKey != Color.Empty)
+            {
+                UpdateKeyShape();
+            }
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            if (!shaping && !shapePending && TransparencyKey != Color.Empty && IsHandleCreated)
+            {
+                // After the whole paint, subclass drawing included.
+                shapePending = true;
+                BeginInvoke(new Action(UpdateKeyShape));
+            }
+        }
+
+        /// <summary>
+        /// The region of the pixels for which opaque is true, as rectangles joined row by row.
+        /// </summary>
+        protected static List<Rectangle> ShapeOf(Bitmap bitmap, Func<int, bool> opaque)
+        {
+            var rectangles = new List<Rectangle>();
+            int width = bitmap.Width;
+            int height = bitmap.Height;
+            BitmapData data = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            try
+            {
+                var row = new int[width];
+                // Runs of the previous row, by start and end, with the index of their rectangle;
+                // a run with the same ends in the next row makes that rectangle taller.
+                var open = new Dictionary<long, int>();
+                for (int y = 0; y < height; y++)
+                {
+                    Marshal.Copy(data.Scan0 + y * data.Stride, row, 0, width);
+                    var next = new Dictionary<long, int>();
+                    int x = 0;
+                    while (x < width)
+                    {
+                        while (x < width && !opaque(row[x]))
+                        {
+                            x++;
+                        }
+                        int start = x;
+                        while (x < width && opaque(row[x]))
+                        {
+                            x++;
+                        }
+                        if (x > start)
+                        {
+                            long key = ((long)start << 32) | (uint)x;
+                            int index;
+                            if (open.TryGetValue(key, out index))
+                            {
+                                Rectangle r = rectangles[index];
+                                rectangles[index] = new Rectangle(r.X, r.Y, r.Width, r.Height + 1);
+                            }
+                            else
+                            {
+                                index = rectangles.Count;
+                                rectangles.Add(new Rectangle(start, y, x - start, 1));
+                            }
+                            next[key] = index;
+                        }
+                    }
+                    open = next;
+                }
+            }
+            finally
+            {
+                bitmap.UnlockBits(data);
+            }
+            return rectangles;
+        }
+
+        /// <summary>
+        /// Sets the form's Region to the rectangles, unless it has them already.
+        /// </summary>
+        protected void ApplyShape(List<Rectangle> rectangles)
+        {
+            if (shape != null && shape.SequenceEqual(rectangles))
+            {
+                return;
+            }
+            shape = rectangles;
+            var region = new Region(Rectangle.Empty);
+            if (rectangles.Count > 0)
+            {
+                using (var path = new GraphicsPath(FillMode.Winding))
+                {
+                    path.AddRectangles(rectangles.ToArray());
+                    region.Union(path);
+                }
+            }
+            Region old = Region;
+            Region = region;
+            if (old != null)
+            {
+                old.Dispose();
+            }
+        }
+
+        private void UpdateKeyShape()
+        {
+            shapePending = false;
+            if (IsDisposed || TransparencyKey == Color.Empty || ClientSize.Width <= 0 || ClientSize.Height <= 0)
+            {
+                return;
+            }
+
+            List<Rectangle> rectangles;
+            using (var bitmap = new Bitmap(ClientSize.Width, ClientSize.Height, PixelFormat.Format32bppArgb))
+            {
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                {
+                    shaping = true;
+                    try
+                    {
+                        var args = new PaintEventArgs(graphics, ClientRectangle);
+                        OnPaintBackground(args);
+                        OnPaint(args);
+                    }
+                    finally
+                    {
+                        shaping = false;
+                    }
+                }
+                int key = Color.FromArgb(255, TransparencyKey).ToArgb();
+                rectangles = ShapeOf(bitmap, pixel => pixel != key);
+            }
+            rectangles.AddRange(Controls.Cast<Control>().Where(control => control.Visible).Select(control => control.Bounds));
+            ApplyShape(rectangles);
+        }
+    }
+}
