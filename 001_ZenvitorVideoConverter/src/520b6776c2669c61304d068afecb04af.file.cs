@@ -175,8 +175,6 @@ namespace Zenvitor.VideoConverter
 
 		private int _findingVideo;
 
-		private static ILog AnotarLogger;
-
 		/// <summary>
 		/// Entries alternate between a caption and its pattern list, in the order an open-file
 		/// dialog filter expects. Adding a caption without a pattern, or the reverse, shifts every

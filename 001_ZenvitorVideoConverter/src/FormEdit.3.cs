@@ -1,21 +1,14 @@
 using Zenvitor.CommUtilities;
-using Zenvitor.CommUtilities.Effects;
-using Zenvitor.CommUtilities.Helper;
-using Zenvitor.CommUtilities.Utility;
-using Zenvitor.CommUtilities.WControl;
 using Zenvitor.Infrastructure.Extension;
 using Zenvitor.Infrastructure.Utility;
-using Zenvitor.ScreenRecorder.Utility;
 using Zenvitor.VideoConverter;
 using Zenvitor.VideoConverter.Component;
 using Zenvitor.VideoConverter.Controls.WControl;
 using Zenvitor.VideoConverter.Controls.WControl.Model;
 using Zenvitor.VideoConverter.Model;
 using Zenvitor.VideoConverter.Model.Controller;
-using Zenvitor.VideoConverter.Properties;
 using Zenvitor.VideoConverter.WControl;
 using Zenvitor.VideoEditor.Helper;
-using Zenvitor.VideoEditor.Model;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -40,140 +33,146 @@ namespace Zenvitor.VideoConverter
         protected override void InitializeComponent()
         {
             base.InitializeComponent();
-            this.Load += delegate (object sender, EventArgs args)
-            {
-                Global.KeyboardMouseHookApp.MouseMove += mouseHookerWatermarkOnMouseMove;
-                Global.KeyboardMouseHookApp.MouseDown += mouseHookerWatermarkOnMouseDown;
-                Global.KeyboardMouseHookApp.MouseUp += mouseHookerWatermarkOnMouseUp;
+        }
 
-                this.ConversionTask.TransactionBegin();
-                this.ConversionTask.EditTrimController.PropertyChanged += this.editTrimControllerOnPropertyChanged;
-                this.ConversionTask.EditAdjustController.PropertyChanged += this.editAdjustControllerOnPropertyChanged;
-                this.ConversionTask.EditEffectController.PropertyChanged += this.editEffectControllerOnPropertyChanged;
-                this.ConversionTask.EditWatermarkController.PropertyChanged += this.editWatermarkControllerOnPropertyChanged;
-                this.ConversionTask.EditSubtitleController.PropertyChanged += this.editSubtitleControllerOnPropertyChanged;
-                this.ConversionTask.EditTrimController.RaiseAllPropertyChanged();
-                this.ConversionTask.EditAdjustController.RaiseAllPropertyChanged();
-                this.ConversionTask.EditEffectController.RaiseAllPropertyChanged();
-                this.ConversionTask.EditWatermarkController.RaiseAllPropertyChanged();
-                this.ConversionTask.EditSubtitleController.RaiseAllPropertyChanged();
-            };
-            this.FormClosed += delegate (object sender, FormClosedEventArgs args)
-            {
-                this.ConversionTask.EditTrimController.PropertyChanged -= this.editTrimControllerOnPropertyChanged;
-                this.ConversionTask.EditAdjustController.PropertyChanged -= this.editAdjustControllerOnPropertyChanged;
-                this.ConversionTask.EditEffectController.PropertyChanged -= this.editEffectControllerOnPropertyChanged;
-                this.ConversionTask.EditWatermarkController.PropertyChanged -= this.editWatermarkControllerOnPropertyChanged;
-                this.ConversionTask.EditSubtitleController.PropertyChanged -= this.editSubtitleControllerOnPropertyChanged;
+        private void OnFormEditLoad(object sender, EventArgs args)
+        {
+            Global.KeyboardMouseHookApp.MouseMove += mouseHookerWatermarkOnMouseMove;
+            Global.KeyboardMouseHookApp.MouseDown += mouseHookerWatermarkOnMouseDown;
+            Global.KeyboardMouseHookApp.MouseUp += mouseHookerWatermarkOnMouseUp;
 
-                Global.KeyboardMouseHookApp.MouseMove -= mouseHookerWatermarkOnMouseMove;
-                Global.KeyboardMouseHookApp.MouseDown -= mouseHookerWatermarkOnMouseDown;
-                Global.KeyboardMouseHookApp.MouseUp -= mouseHookerWatermarkOnMouseUp;
-            };
+            this.ConversionTask.TransactionBegin();
+            this.ConversionTask.EditTrimController.PropertyChanged += this.editTrimControllerOnPropertyChanged;
+            this.ConversionTask.EditAdjustController.PropertyChanged += this.editAdjustControllerOnPropertyChanged;
+            this.ConversionTask.EditEffectController.PropertyChanged += this.editEffectControllerOnPropertyChanged;
+            this.ConversionTask.EditWatermarkController.PropertyChanged += this.editWatermarkControllerOnPropertyChanged;
+            this.ConversionTask.EditSubtitleController.PropertyChanged += this.editSubtitleControllerOnPropertyChanged;
+            this._initializeSubtitleAdvanced();
+            this.ConversionTask.EditTrimController.RaiseAllPropertyChanged();
+            this.ConversionTask.EditAdjustController.RaiseAllPropertyChanged();
+            this.ConversionTask.EditEffectController.RaiseAllPropertyChanged();
+            this.ConversionTask.EditWatermarkController.RaiseAllPropertyChanged();
+            this.ConversionTask.EditSubtitleController.RaiseAllPropertyChanged();
+        }
 
-            this.Load += delegate (object sender, EventArgs args)
-            {
-                this.panelUp.Refresh();
-            };
-            this.KeyDown += delegate (object sender, KeyEventArgs args)
-            {
-                EditWatermarkController editWatermarkController = this.ConversionTask.EditWatermarkController;
-                if (editWatermarkController.IsEnabledMaskEditing && editWatermarkController.CurrentWatermark != null)
-                {
-                    Watermark watermark = editWatermarkController.CurrentWatermark;
-                    switch (args.KeyData)
-                    {
-                        case Keys.PageUp:
-                        case Keys.PageDown:
-                        case Keys.End:
-                        case Keys.Home:
-                            break;
-                        case Keys.Space:
-                            watermark.Enabled = !watermark.Enabled;
-                            editWatermarkController.OnPropertyChanged("CurrentWatermark");
-                            break;
-                        case Keys.Up:
-                            this.numberWatermarkTargetY.DecreaseSmall();
-                            break;
-                        case Keys.Up | Keys.Shift:
-                            this.numberWatermarkTargetY.DecreaseLarge();
-                            break;
-                        case Keys.Down:
-                            this.numberWatermarkTargetY.IncreaseSmall();
-                            break;
-                        case Keys.Down | Keys.Shift:
-                            this.numberWatermarkTargetY.IncreaseLarge();
-                            break;
-                        case Keys.Left:
-                            this.numberWatermarkTargetX.DecreaseSmall();
-                            break;
-                        case Keys.Left | Keys.Shift:
-                            this.numberWatermarkTargetX.DecreaseLarge();
-                            break;
-                        case Keys.Right:
-                            this.numberWatermarkTargetX.IncreaseSmall();
-                            break;
-                        case Keys.Right | Keys.Shift:
-                            this.numberWatermarkTargetX.IncreaseLarge();
-                            break;
-                        case Keys.Delete:
-                            editWatermarkController.RemoveCurrentWatermark();
-                            break;
-                    }
-                }
-            };
-            this.Load += delegate (object sender, EventArgs args)
-            {
-                if (this.ConversionTask == null || !File.Exists(this.ConversionTask.FilePath))
-                {
-                    this.panelEditButtons.Enabled = false;
-                    this.panelEdit.Enabled = false;
-                    this.Text += " - " + "!Not Exists!";
-                    return;
-                }
-                this.Play = true;
-                Task.Factory.StartNew(() => this.TrackBarMaxValueSetEvent.Wait()).ContinueWith(delegate (Task task)
-                {
-                    if (this.TrackBarMaxValueSetEvent.IsSet)
-                    {
-                        this.ConversionTask.EditTrimController.RaiseAllPropertyChanged();
-                    }
-                }, TaskScheduler.FromCurrentSynchronizationContext());
+        private void OnFormEditClosed(object sender, FormClosedEventArgs args)
+        {
+            this.ConversionTask.EditTrimController.PropertyChanged -= this.editTrimControllerOnPropertyChanged;
+            this.ConversionTask.EditAdjustController.PropertyChanged -= this.editAdjustControllerOnPropertyChanged;
+            this.ConversionTask.EditEffectController.PropertyChanged -= this.editEffectControllerOnPropertyChanged;
+            this.ConversionTask.EditWatermarkController.PropertyChanged -= this.editWatermarkControllerOnPropertyChanged;
+            this.ConversionTask.EditSubtitleController.PropertyChanged -= this.editSubtitleControllerOnPropertyChanged;
 
-                if (string.Equals("GIF", ConversionParameter.Instance.CurProfile.Name, StringComparison.OrdinalIgnoreCase))
-                {
-                    this.btEditAdjust.Enabled = false;
-                    this.btEditEffect.Enabled = false;
-                    this.btEditWatermark.Enabled = false;
-                    this.btEditSubtitle.Enabled = false;
-                }
-                else if (this.ConversionTask?.ConvertTask?.Source?.VideoID != null && this.ConversionTask.ConvertTask.Source.VideoID < 0)
-                {
-                    this.btEditAdjust.Enabled = false;
-                    this.btEditWatermark.Enabled = false;
-                    this.btEditSubtitle.Enabled = false;
-                    this.lblEffectBrightness.Visible = this.panelEditEffectBrightness.Visible = false;
-                    this.lblEffectContrast.Visible = this.panelEditEffectContrast.Visible = false;
-                    this.lblEffectSaturation.Visible = this.panelEditEffectSaturation.Visible = false;
-                }
-                else
-                {
-                    this.ConversionTask.EditAdjustController.IsEditingCrop = false;
-                    this.ConversionTask.EditWatermarkController.IsEnabledMaskEditing = false;
-                }
-            };
-            this.FormClosed += delegate (object sender, FormClosedEventArgs args)
+            Global.KeyboardMouseHookApp.MouseMove -= mouseHookerWatermarkOnMouseMove;
+            Global.KeyboardMouseHookApp.MouseDown -= mouseHookerWatermarkOnMouseDown;
+            Global.KeyboardMouseHookApp.MouseUp -= mouseHookerWatermarkOnMouseUp;
+        }
+
+        private void OnFormEditTextChanged(object sender, EventArgs args)
+        {
+            this.panelUp.Refresh();
+        }
+
+        private void OnFormEditDialogKeyPress(object sender, KeyEventArgs args)
+        {
+            EditWatermarkController editWatermarkController = this.ConversionTask.EditWatermarkController;
+            if (editWatermarkController.IsEnabledMaskEditing && editWatermarkController.CurrentWatermark != null)
             {
-                if (this.btSubtitleSearch.Tag is Process p)
+                Watermark watermark = editWatermarkController.CurrentWatermark;
+                switch (args.KeyData)
                 {
-                    p.CloseMainWindow();
+                    case Keys.PageUp:
+                    case Keys.PageDown:
+                    case Keys.End:
+                    case Keys.Home:
+                        break;
+                    case Keys.Space:
+                        watermark.Enabled = !watermark.Enabled;
+                        editWatermarkController.OnPropertyChanged("CurrentWatermark");
+                        break;
+                    case Keys.Up:
+                        this.numberWatermarkTargetY.DecreaseSmall();
+                        break;
+                    case Keys.Up | Keys.Shift:
+                        this.numberWatermarkTargetY.DecreaseLarge();
+                        break;
+                    case Keys.Down:
+                        this.numberWatermarkTargetY.IncreaseSmall();
+                        break;
+                    case Keys.Down | Keys.Shift:
+                        this.numberWatermarkTargetY.IncreaseLarge();
+                        break;
+                    case Keys.Left:
+                        this.numberWatermarkTargetX.DecreaseSmall();
+                        break;
+                    case Keys.Left | Keys.Shift:
+                        this.numberWatermarkTargetX.DecreaseLarge();
+                        break;
+                    case Keys.Right:
+                        this.numberWatermarkTargetX.IncreaseSmall();
+                        break;
+                    case Keys.Right | Keys.Shift:
+                        this.numberWatermarkTargetX.IncreaseLarge();
+                        break;
+                    case Keys.Delete:
+                        editWatermarkController.RemoveCurrentWatermark();
+                        break;
                 }
-                if (this.AutoDispose.HasValue && this.AutoDispose.Value)
+            }
+        }
+
+        private void OnFormEditShown(object sender, EventArgs args)
+        {
+            if (this.ConversionTask == null || !File.Exists(this.ConversionTask.FilePath))
+            {
+                this.panelEditButtons.Enabled = false;
+                this.panelEdit.Enabled = false;
+                this.Text += " - " + "!Not Exists!";
+                return;
+            }
+            this.Play = true;
+            Task.Factory.StartNew(() => this.TrackBarMaxValueSetEvent.Wait()).ContinueWith(delegate (Task task)
+            {
+                if (this.TrackBarMaxValueSetEvent.IsSet)
                 {
-                    FormEdit.instance = null;
+                    this.ConversionTask.EditTrimController.RaiseAllPropertyChanged();
                 }
-                Done?.Invoke(this, EventArgs.Empty);
-            };
+            }, TaskScheduler.FromCurrentSynchronizationContext());
+
+            if (string.Equals("GIF", ConversionParameter.Instance.CurProfile.Name, StringComparison.OrdinalIgnoreCase))
+            {
+                this.btEditAdjust.Enabled = false;
+                this.btEditEffect.Enabled = false;
+                this.btEditWatermark.Enabled = false;
+                this.btEditSubtitle.Enabled = false;
+            }
+            else if (this.ConversionTask?.ConvertTask?.Source?.VideoID != null && this.ConversionTask.ConvertTask.Source.VideoID < 0)
+            {
+                this.btEditAdjust.Enabled = false;
+                this.btEditWatermark.Enabled = false;
+                this.btEditSubtitle.Enabled = false;
+                this.lblEffectBrightness.Visible = this.panelEditEffectBrightness.Visible = false;
+                this.lblEffectContrast.Visible = this.panelEditEffectContrast.Visible = false;
+                this.lblEffectSaturation.Visible = this.panelEditEffectSaturation.Visible = false;
+            }
+            else
+            {
+                this.ConversionTask.EditAdjustController.IsEditingCrop = false;
+                this.ConversionTask.EditWatermarkController.IsEnabledMaskEditing = false;
+            }
+        }
+
+        private void OnFormEditClosedRelease(object sender, FormClosedEventArgs args)
+        {
+            if (this.btSubtitleSearch.Tag is Process p)
+            {
+                p.CloseMainWindow();
+            }
+            if (this.AutoDispose.HasValue && this.AutoDispose.Value)
+            {
+                FormEdit.instance = null;
+            }
+            Done?.Invoke(this, EventArgs.Empty);
         }
 
         #region Trim
@@ -204,7 +203,7 @@ namespace Zenvitor.VideoConverter
                     {
                         var clipRanges = controller.ClipRanges;
                         var currentClipRane = controller.CurrentClipRange;
-                        this._trackBarPlay.SelectedClipRange = currentClipRane;
+                        if (this._trackBarPlay.SelectedClipRange != currentClipRane) this._trackBarPlay.SelectedClipRange = currentClipRane;
                         this.timeTrimBegin.Enabled = this.timeTrimEnd.Enabled = currentClipRane != null;
                         if (currentClipRane != null)
                         {

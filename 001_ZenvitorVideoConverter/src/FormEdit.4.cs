@@ -8,6 +8,7 @@ using System.Text;
 
 using Zenvitor.Infrastructure;
 using Zenvitor.Infrastructure.Extension;
+using Zenvitor.VideoConverter.Component;
 using Zenvitor.VideoConverter.Model.Controller;
 using Zenvitor.VideoEditor.Helper;
 using Zenvitor.Media.FFMpeg.Resources;
@@ -27,7 +28,7 @@ namespace Zenvitor.VideoConverter
         /// </summary>
         private void _initializeSubtitleAdvanced()
         {
-            var controller = EditSubtitleController.Default;
+            var controller = ConversionTask.EditSubtitleController;
 
             controller.PropertyChanged += (sender, args) =>
             {

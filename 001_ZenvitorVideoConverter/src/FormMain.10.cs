@@ -10,12 +10,10 @@ using Microsoft.VisualBasic.CompilerServices;
 using Newtonsoft.Json;
 
 using Zenvitor.Net.Video;
-using Zenvitor.Net.Video.Spider;
 
 using Zenvitor.Utils.Record;
 
 using Zenvitor.Media.FFMpeg;
-using Zenvitor.VideoConverter.Utility;
 
 using Zenvitor.Utils;
 using Zenvitor.CommUtilities;
@@ -23,10 +21,8 @@ using Zenvitor.ScreenRecorder;
 
 using Zenvitor.Infrastructure.Extension;
 using Zenvitor.Infrastructure.SystemEx;
-using Zenvitor.VideoConverter.Membership;
 using Zenvitor.VideoConverter.Model;
 using Zenvitor.VideoConverter.Model.Controller;
-using Zenvitor.VideoConverter.RMDownload;
 using Zenvitor.VideoConverter.SubForm;
 using Zenvitor.VideoConverter.WControl;
 using Zenvitor.VideoConverter.Controls.WControl;
@@ -136,6 +132,10 @@ namespace Zenvitor.VideoConverter
             }
         }
 
+#if VIDEO_JOIN_MANAGER
+        // Another version's handlers of a video join manager: lbRecMessage, PacmanRecProgress,
+        // Common.Param, PlayFormat and VideoRecordFile(string) with RecordAvFile exist in no file
+        // of this one, and nothing raises them.
         void videoJoinManager_JoinProgressChanged(string id, int percent, string videoFile, string audioFile, string outputFile)
         {
             // Progress and completion are applied through InvokeIfRequired, so controls are only
@@ -188,6 +188,7 @@ namespace Zenvitor.VideoConverter
                 }
             }));
         }
+#endif
 
         private void FormMain_Activated(object sender, EventArgs e)
         {

@@ -608,7 +608,7 @@ namespace Zenvitor.VideoConverter
 			        record.RecOptions.AudioFormat = RecordEnv.UsingAudioFormat;
 			        // The audio format is passed on so the default file name is chosen for that
 			        // format rather than for video.
-			        record.RecOptions.OutputFile = RecordProcessor.GetDefaultOutputFileName(audioFormat: record.RecOptions.AudioFormat);
+			        record.RecOptions.OutputFile = RecordProcessor.GetDefaultOutputFileName(fileFormat: record.RecOptions.AudioFormat);
 			        DoRecord(record);
 			    }
 			}

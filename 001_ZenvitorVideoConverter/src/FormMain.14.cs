@@ -8,12 +8,8 @@ namespace Zenvitor.VideoConverter
     using Zenvitor.Utils;
     using Zenvitor.Utils.Record;
     using Zenvitor.VideoConverter.Controls.WControl;
-    using Zenvitor.VideoConverter.Converting;
     using Zenvitor.VideoConverter.Model;
-    using Zenvitor.VideoConverter.Recording;
     using Zenvitor.VideoConverter.SubForm;
-    using Zenvitor.VideoConverter.Utility;
-    using Zenvitor.VideoConverter.Utility.Net;
     using Zenvitor.VideoConverter.WControl;
     using log4net;
     using System;
@@ -30,12 +26,6 @@ namespace Zenvitor.VideoConverter
         private static ILog AnotarLogger = LogManager.GetLogger("Zenvitor.VideoConverter.FormMain");
 
         private const string RecordPageLogPrefix = "Method: 'Control CreatePageMainFormRecord()'. {0}, {1}, {2}";
-
-        #region 【数据集成】
-
-        public IRecord LastRecord;
-
-        #endregion
 
         private static void DeleteRecordFile(VideoRecordFile file, bool? deleteFile)
         {

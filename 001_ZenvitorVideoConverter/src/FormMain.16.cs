@@ -2,34 +2,16 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
-using Zenvitor.Infrastructure.Base;
 using Zenvitor.Net.Video;
 using Zenvitor.VideoConverter.Controls;
-using Zenvitor.VideoConverter.Edit.Controls;
-using Zenvitor.VideoConverter.I18n;
-using Zenvitor.VideoConverter.Media;
-using Zenvitor.VideoConverter.Utils.Button;
 using Newtonsoft.Json;
-using Zenvitor.VideoConverter.Media.StreamParser;
-using Zenvitor.VideoConverter.Utils;
-using Zenvitor.VideoConverter.Utils.Recorder;
 using Zenvitor.VideoConverter.WControl;
-using Zenvitor.VideoConverter.Utils.OtherTools;
-using Zenvitor.WebMDownloader.Core.Utilts;
-using Zenvitor.Net.Video.Spider;
 using Label = System.Windows.Forms.Label;
 using Timer = System.Windows.Forms.Timer;
 using Size = System.Drawing.Size;
 using Zenvitor.Infrastructure;
-using Zenvitor.VideoConverter.Utils.Download;
-using Dispatch = Zenvitor.VideoConverter.Anayltics.Events;
-using Local = Zenvitor.VideoConverter.Anayltics.EventValues.Local;
-using Player = Zenvitor.VideoConverter.Anayltics.EventValues.Player;
 using Region = System.Drawing.Region;
 using File = System.IO.File;
-using Boundary = Zenvitor.VideoConverter.Properties.Boundary;
-using Pair = Zenvitor.CommUtilities.Collections.Pair<string, string>;
-using SVResource = Zenvitor.VideoConverter.Controls.StreamVideoInforUC.SVResource;
 
 namespace Zenvitor.VideoConverter
 {
@@ -50,7 +32,18 @@ namespace Zenvitor.VideoConverter
             /// <summary>
             /// Shown while a job is running, so the button offers to end it.
             /// </summary>
-            Stop = 2
+            Stop = 2,
+            /// <summary>
+            /// Shown after a recording failed or was stopped while an earlier recording mode can
+            /// be repeated.
+            /// </summary>
+            Pause = 3,
+            /// <summary>
+            /// After a recording finished: nothing to repeat (Disabled) or the last recording mode
+            /// is repeated (Enabled).
+            /// </summary>
+            Disabled = 4,
+            Enabled = 5
         }
     }
 }

@@ -99,7 +99,7 @@ namespace Zenvitor.VideoConverter
             // Size.Empty.
             var mask2 = new Zenvitor.VideoConverter.WControl.WFormWatermarksMask(_player)
             {
-                SourceOriginalSize = this.ConversionTask == null || this.ConversionTask.ConvertTask == null ? Size.Empty : new System.Drawing.Size(this.ConversionTask.ConvertTask.OutputPreset.Video.Width, this.ConversionTask.ConvertTask.OutputPreset.Video.Height),
+                SourceOriginalSize = this.ConversionTask?.ConvertTask?.OutputPreset?.Video == null ? Size.Empty : new System.Drawing.Size(this.ConversionTask.ConvertTask.OutputPreset.Video.Width, this.ConversionTask.ConvertTask.OutputPreset.Video.Height),
                 Visible = false,
                 Enabled = false
             };

@@ -1,37 +1,16 @@
 using System;
 using System.Windows.Forms;
-using Zenvitor.VideoConverter.Types;
-using Zenvitor.VideoConverter.Controls.ListView;
 using Zenvitor.VideoConverter.Model;
 using Zenvitor.VideoConverter.WControl;
 using Zenvitor.VideoConverter.Controls.WControl;
-using Zenvitor.VideoConverter.Presenter;
-using Zenvitor.VideoConverter.Enums;
 using Zenvitor.Utils.Record;
 using Zenvitor.Infrastructure.SystemEx;
 using Zenvitor.Infrastructure;
 using log4net;
-using Zenvitor.WebRecorder;
-using Zenvitor.WebRecorder.Enum;
-using Zenvitor.PlayerBase;
-using Zenvitor.Net.Video.Constant;
 using System.Drawing;
 using Microsoft.Win32;
-using Zenvitor.Utils.Image;
 using Zenvitor.ScreenRecorder;
-using Zenvitor.Player;
 using Zenvitor.CommUtilities;
-using Zenvitor.VideoConverter.Setting.Type;
-using Zenvitor.VideoConverter.Resource.Controls;
-using Zenvitor.VideoConverter.Payment;
-using Zenvitor.VideoConverter.Model.Type;
-using Zenvitor.Setting;
-using Zenvitor.Utils.Platform;
-using Zenvitor.CamBase;
-using Zenvitor.ImageOnMonitor;
-using Zenvitor.WebRecorder.Config;
-using Zenvitor.VideoConverter.Setting.Enum;
-using Zenvitor.VideoConverter.Converter;
 using System.Runtime.CompilerServices;
 
 

@@ -30,7 +30,6 @@ using Zenvitor.VideoConverter.Resources;
 using Zenvitor.VideoConverter.SubForm;
 using Zenvitor.VideoConverter.WControl;
 using log4net;
-using AppLogger = Zenvitor.Utils.Record.AppLogger;
 using Zenvitor.ScreenRecorder;
 
 namespace Zenvitor.VideoConverter

@@ -34,7 +34,10 @@ namespace Zenvitor.VideoConverter
 
             public void UpdateControlText()
             {
-                LoadText();
+                if (LoadText != null)
+                {
+                    LoadText();
+                }
             }
         }
 
@@ -178,6 +181,7 @@ namespace Zenvitor.VideoConverter
                 ColumnHeadersHeight = 28,
             };
             dataGridView.DefaultCellStyle.BackColor = Color.FromArgb(72, 84, 100);
+            dataGridView.DefaultCellStyle.ForeColor = Color.FromArgb(205, 207, 210);
             dataGridView.DefaultCellStyle.SelectionBackColor = Color.FromArgb(28, 163, 233);
             dataGridView.Columns.Add(new DataGridViewImageColumn { Width = 32, FillWeight = 8, ImageLayout = DataGridViewImageCellLayout.Zoom });
             dataGridView.Columns.Add(new DataGridViewTextBoxColumn { FillWeight = 60 });
@@ -203,9 +207,13 @@ namespace Zenvitor.VideoConverter
                         args.Value = downloader.Size > 0 ? string.Format("{0:0.##} MB", downloader.Size / 1048576.0) : string.Empty;
                         break;
                     case 3:
-                        args.Value = double.IsNaN(downloader.Progress) || downloader.Status == DownloadStatus.None
-                            ? string.Empty
-                            : string.Format("{0:0.#}%", downloader.Progress.EnsureRange(0, 1) * 100);
+                        // A loaded list keeps the progress of the last status change, 0 for a
+                        // finished download.
+                        args.Value = downloader.Status == DownloadStatus.Done
+                            ? "100%"
+                            : double.IsNaN(downloader.Progress) || downloader.Status == DownloadStatus.None
+                                ? string.Empty
+                                : string.Format("{0:0.#}%", downloader.Progress.EnsureRange(0, 1) * 100);
                         break;
                 }
             };
@@ -374,7 +382,11 @@ namespace Zenvitor.VideoConverter
                         }
                         break;
                 }
-                this.BeginInvokeIfRequired(refresh);
+                // Downloads may still report after the window has closed.
+                if (!IsDisposed)
+                {
+                    this.BeginInvokeIfRequired(refresh);
+                }
             };
 
             refresh();

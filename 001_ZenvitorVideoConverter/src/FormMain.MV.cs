@@ -56,6 +56,9 @@ namespace Zenvitor.VideoConverter
             layoutMain.RowStyles.Add(new RowStyle(SizeType.Absolute, 28f));
             layoutMain.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
             layoutMain.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 472f));
+            // Mono activates the page's data bindings only when it gets a binding context, and a
+            // page added to a window that already has its handle gets none from its parents.
+            layoutMain.BindingContext = BindingContext;
 
             {
                 formMainMV = new SubForm.FormMainMV
@@ -348,7 +351,7 @@ namespace Zenvitor.VideoConverter
                             graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
                             graphics.PixelOffsetMode = PixelOffsetMode.Half;
 
-                            var img = item.ImageList.Images[item.ImageIndex];
+                            var img = listView.LargeImageList.Images[item.ImageIndex];
                             // The icon sits 10 px (scaled) from the left and is centred vertically
                             // in the tile.
                             var imgDes = new RectangleF(bound.Left + 10 * scaleX, bound.Top + ((bound.Height - img.Height * scaleY) / 2f), img.Width * scaleX, img.Height * scaleY);

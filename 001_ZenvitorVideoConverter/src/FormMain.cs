@@ -161,6 +161,8 @@ namespace Zenvitor.VideoConverter
             lblJobs.MouseMove += WFormBase.OnMouseMoveHandler;
             lblJobs.AddDataBinding(_ => _.Text, ConversionParameter.Instance, _ => _.ConversionTasks, true, DataSourceUpdateMode.Never).Format += (sender, args) =>
                 args.Value = $"{Lang.Get("jobs")}: {((args.Value as Collection<ConversionTask>)?.Count ?? 0)}";
+            // Mono does not read a bound list-valued property again when PropertyChanged names it.
+            ConversionParameter.Instance.ConversionTasks.CollectionChanged += (sender, args) => lblJobs.DataBindings[0].ReadValue();
             lblStatus = new WImageLabel
             {
                 Dock = DockStyle.Fill,
@@ -942,7 +944,7 @@ namespace Zenvitor.VideoConverter
                     {
                         // Removing in reverse keeps the positions of the remaining selected items
                         // stable while they are taken out.
-                        conversionItems.Reverse().ForEach(_panelStartAreaPage.Controls.Remove);
+                        conversionItems.AsEnumerable().Reverse().ForEach(_panelStartAreaPage.Controls.Remove);
                     }
                     finally
                     {
@@ -2003,11 +2005,6 @@ namespace Zenvitor.VideoConverter
                             (o, eventArgs) => lblStatus.BeginInvokeIfRequired(new Action<string>(arg => lblStatus.Text = $"{Lang.Get("adding_files")}: {arg}"), eventArgs.Data),
                             (o, eventArgs) =>
                             {
-                                if (ConversionParameter.Instance.InitializeEvent != null)
-                                {
-                                    ConversionParameter.Instance.InitializeEvent.Signal();
-                                }
-
                                 dynamic data = eventArgs.Data;
                                 if (data != null)
                                 {
@@ -2016,6 +2013,13 @@ namespace Zenvitor.VideoConverter
                                     {
                                         (data.State == TaskState.Valid ? tag.ListSuccessful : tag.ListFailed).Add(data.FilePath);
                                     }
+                                }
+
+                                // Signalled after the totals are counted: the last signal lets the
+                                // report read them (done comes on a worker thread).
+                                if (ConversionParameter.Instance.InitializeEvent != null)
+                                {
+                                    ConversionParameter.Instance.InitializeEvent.Signal();
                                 }
                             });
                     }
@@ -2294,7 +2298,7 @@ namespace Zenvitor.VideoConverter
                                     try
                                     {
                                         IList list = null;
-                                        IEnumerable<string> decryptedArgs = args.SelectMany(s => Utils.DecryptString(s).CommandLineToArgs());
+                                        IEnumerable<string> decryptedArgs = args.SelectMany(s => CommUtilities.Utils.DecryptString(s).CommandLineToArgs());
                                         OptionSet os = new OptionSet(false, false)
                                         {
                                             {

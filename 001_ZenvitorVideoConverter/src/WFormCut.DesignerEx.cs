@@ -62,7 +62,7 @@ namespace Zenvitor.VideoConverter
             form.Controls.Add(panelMain);
 
             //右上角背景
-            var panelUp = new WImagePanel()
+            panelUp = new WImagePanel()
             {
                 Dock = DockStyle.Fill,
                 BackColor = Color.FromArgb(0x48, 0x54, 0x64),
@@ -340,7 +340,7 @@ namespace Zenvitor.VideoConverter
             panelPlayControl.Controls.Add(_trackBarPlay, 0, 0);
 
             //静音按钮
-            var btMute = new WImageCheckBox()
+            btMute = new WImageCheckBox()
             {
                 Appearance = Appearance.Button,
                 Dock = DockStyle.Fill,
@@ -398,7 +398,7 @@ namespace Zenvitor.VideoConverter
             // The vertical volume slider is shown in a popup, not placed on the form. Opening,
             // closing and the mute click are handled by OnMuteClick, OnMuteMouseEnter and
             // OnDropDownVolumeClosing.
-            var dropDownVolume = new WPopup(_trackBarVolume)
+            dropDownVolume = new WPopup(_trackBarVolume)
             {
                 BackColor = Color.FromArgb(48, 56, 66),
                 ShowingAnimation = PopupAnimations.Blend,
@@ -443,7 +443,7 @@ namespace Zenvitor.VideoConverter
                 Visible = false
             };
 
-            var btPreVideo = new WImageButton()
+            btPreVideo = new WImageButton()
             {
                 Dock = DockStyle.Fill,
                 NormalImage = Resources.Images.edit_play_pre_video,
@@ -453,7 +453,7 @@ namespace Zenvitor.VideoConverter
             ToolTip.SetToolTip(btPreVideo, Lang.Get("fast_backward"));
             // Timer for holding the fast-backward button. Mouse down and up on the button drive
             // it, and it ticks every 200 ms on the UI thread.
-            var timerPreVideo = new System.Timers.Timer()
+            timerPreVideo = new System.Timers.Timer()
             {
                 Interval = 200,
                 SynchronizingObject = this
@@ -462,7 +462,7 @@ namespace Zenvitor.VideoConverter
             btPreVideo.MouseDown += OnPreVideoMouseDown;
             btPreVideo.MouseUp += OnPreVideoMouseUp;
 
-            var btPlay = new WImageCheckBox()
+            btPlay = new WImageCheckBox()
             {
                 Appearance = Appearance.Button,
                 AutoCheck = false,
@@ -487,7 +487,7 @@ namespace Zenvitor.VideoConverter
                     checkBox.CheckState = ConversionParameter.Instance.InitializeEvent == null
                                           && ConversionParameter.Instance.ConvertEvent == null
                                           && ConversionTask != null
-                                          && ConversionTask.State >= ConversionTaskState.Initialized
+                                          && ConversionTask.State >= TaskState.Ready
                                           && checkBox.CheckState == CheckState.Unchecked
                         ? CheckState.Checked
                         : CheckState.Unchecked;
@@ -498,7 +498,7 @@ namespace Zenvitor.VideoConverter
             btPlay.AddDataBinding(control => control.Checked, this, control => control.Play, true, DataSourceUpdateMode.OnPropertyChanged)
                 .Format += (sender, args) => args.Value = (args.Value as bool?) ?? false;
 
-            var btNextVideo = new WImageButton()
+            btNextVideo = new WImageButton()
             {
                 Dock = DockStyle.Fill,
                 NormalImage = Resources.Images.edit_play_next_video,
@@ -506,7 +506,7 @@ namespace Zenvitor.VideoConverter
                 HoverImage = Resources.Images.edit_play_next_video_hover
             };
             ToolTip.SetToolTip(btNextVideo, Lang.Get("fast_forward"));
-            var timerNextVideo = new System.Timers.Timer()
+            timerNextVideo = new System.Timers.Timer()
             {
                 Interval = 200,
                 SynchronizingObject = this
@@ -531,7 +531,7 @@ namespace Zenvitor.VideoConverter
             panelPlayButtons.Controls.Add(btNextFile, 5, 0);
 
             //编辑选项卡按钮
-            var panelEditButtons = new WImageTableLayoutPanel()
+            panelEditButtons = new WImageTableLayoutPanel()
             {
                 Dock = DockStyle.Fill,
                 ColumnCount = 5,
@@ -555,7 +555,7 @@ namespace Zenvitor.VideoConverter
             };
             ToolTip.SetToolTip(btEditTrim, Lang.Get("trim"));
 
-            var btEditAdjust = new WImageRadioButtonEditTab()
+            btEditAdjust = new WImageRadioButtonEditTab()
             {
                 NormalImage = Resources.Images.edit_adjust,
                 DisableImage = Resources.Images.edit_adjust_disable,
@@ -564,14 +564,14 @@ namespace Zenvitor.VideoConverter
             };
             ToolTip.SetToolTip(btEditAdjust, Lang.Get("adjust"));
 
-            var btEditEffect = new WImageRadioButtonEditTab()
+            btEditEffect = new WImageRadioButtonEditTab()
             {
                 NormalImage = Resources.Images.edit_effect,
                 DisableImage = Resources.Images.edit_effect_disable
             };
             ToolTip.SetToolTip(btEditEffect, Lang.Get("effect"));
 
-            var btEditWatermark = new WImageRadioButtonEditTab()
+            btEditWatermark = new WImageRadioButtonEditTab()
             {
                 NormalImage = Resources.Images.edit_watermark,
                 DisableImage = Resources.Images.edit_watermark_disable,
@@ -580,7 +580,7 @@ namespace Zenvitor.VideoConverter
             };
             ToolTip.SetToolTip(btEditWatermark, Lang.Get("watermark"));
 
-            var btEditSubtitle = new WImageRadioButtonEditTab()
+            btEditSubtitle = new WImageRadioButtonEditTab()
             {
                 NormalImage = Resources.Images.edit_subtitle,
                 DisableImage = Resources.Images.edit_subtitle_disable
@@ -589,7 +589,7 @@ namespace Zenvitor.VideoConverter
             panelEditButtons.Controls.AddRange(new Control[] { btEditTrim, btEditAdjust, btEditEffect, btEditWatermark, btEditSubtitle });
 
             //编辑面板
-            var panelEdit = new WImagePanel()
+            panelEdit = new WImagePanel()
             {
                 Dock = DockStyle.Fill
             };
@@ -602,7 +602,7 @@ namespace Zenvitor.VideoConverter
             // The tab control is placed 8 px wider on each side and 40 px higher than panelEdit.
             // Its header strip and borders then fall outside the panel and are clipped. Pages are
             // switched only through the five image buttons bound below.
-            var tabEdit = new WImageTabControl()
+            tabEdit = new WImageTabControl()
             {
                 Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right,
                 Bounds = Rectangle.FromLTRB(rect.Left - 8, rect.Top - 40, rect.Right + 8, rect.Bottom + 8)
@@ -743,7 +743,7 @@ namespace Zenvitor.VideoConverter
             lblTrimEnd.MouseMove += OnMouseMoveHandler;
             tableTrim.Controls.Add(lblTrimEnd, 0, 3);
 
-            var timeTrimBegin = new WUCUpDownTime()
+            timeTrimBegin = new WUCUpDownTime()
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(0, 5, 0, 5)
@@ -754,7 +754,7 @@ namespace Zenvitor.VideoConverter
             tableTrim.Controls.Add(timeTrimBegin, 1, 2);
             tableTrim.SetColumnSpan(timeTrimBegin, 2);
 
-            var timeTrimEnd = new WUCUpDownTime()
+            timeTrimEnd = new WUCUpDownTime()
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(0, 5, 0, 5)
@@ -776,7 +776,7 @@ namespace Zenvitor.VideoConverter
             lblTrimPreference.MouseMove += OnMouseMoveHandler;
             tableTrim.Controls.Add(lblTrimPreference, 0, 5);
 
-            var comboTrimPreference = new WUCComboBox<string>()
+            comboTrimPreference = new WUCComboBox<string>()
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(0, 4, 0, 4),
@@ -937,7 +937,7 @@ namespace Zenvitor.VideoConverter
             tableAdjust.Controls.Add(panelRotate, 0, 0);
             tableAdjust.SetColumnSpan(panelRotate, 3);
 
-            var btAdjustCrop = new WImageCheckBoxRoundCorner()
+            btAdjustCrop = new WImageCheckBoxRoundCorner()
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(2, 0, 0, 0),
@@ -972,7 +972,7 @@ namespace Zenvitor.VideoConverter
 
             // This block of crop fields starts hidden. It is not shown here, so it appears only
             // when other code makes it visible.
-            var panelAdjustTargetRectangle = new WImageTableLayoutPanel()
+            panelAdjustTargetRectangle = new WImageTableLayoutPanel()
             {
                 Dock = DockStyle.Fill,
                 Height = 110,
@@ -1050,14 +1050,14 @@ namespace Zenvitor.VideoConverter
             lblAdjustSizeSeparator.MouseMove += OnMouseMoveHandler;
             panelAdjustTargetRectangle.Controls.Add(lblAdjustSizeSeparator, 2, 1);
 
-            var numberAdjustTargetX = new WUCUpDownInt(scale)
+            numberAdjustTargetX = new WUCUpDownInt(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(8, 9, 2, 3)
             };
             panelAdjustTargetRectangle.Controls.Add(numberAdjustTargetX, 1, 0);
 
-            var numberAdjustTargetY = new WUCUpDownInt(scale)
+            numberAdjustTargetY = new WUCUpDownInt(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(0, 9, 10, 3)
@@ -1065,7 +1065,7 @@ namespace Zenvitor.VideoConverter
             panelAdjustTargetRectangle.Controls.Add(numberAdjustTargetY, 3, 0);
 
             // Crop width and height cannot go below 2.
-            var numberAdjustTargetW = new WUCUpDownInt(scale)
+            numberAdjustTargetW = new WUCUpDownInt(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(8, 5, 2, 7),
@@ -1073,7 +1073,7 @@ namespace Zenvitor.VideoConverter
             };
             panelAdjustTargetRectangle.Controls.Add(numberAdjustTargetW, 1, 1);
 
-            var numberAdjustTargetH = new WUCUpDownInt(scale)
+            numberAdjustTargetH = new WUCUpDownInt(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(0, 5, 10, 7),
@@ -1150,7 +1150,7 @@ namespace Zenvitor.VideoConverter
             lblAspectRatio.MouseMove += OnMouseMoveHandler;
             tableAdjust.Controls.Add(lblAspectRatio, 0, 5);
 
-            var comboAdjustAspectRatio = new WUCComboBox<string>()
+            comboAdjustAspectRatio = new WUCComboBox<string>()
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(0, 4, 0, 4),
@@ -1194,7 +1194,7 @@ namespace Zenvitor.VideoConverter
             lblAudioDelay.MouseMove += OnMouseMoveHandler;
             tableAdjust.Controls.Add(lblAudioDelay, 0, 7);
 
-            var timeAudioDelay = new WUCUpDownTimeDelay(scale)
+            timeAudioDelay = new WUCUpDownTimeDelay(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(0, 5, 0, 5)
@@ -1297,7 +1297,7 @@ namespace Zenvitor.VideoConverter
             // The speed slider runs from -2000 to 2000 and goes to SpeedOfTrackBar. The number box
             // runs from 0.5 to 2 and goes to Speed. Any mapping between the two happens in the
             // controller.
-            var trackBarSpeed = new WImageTrackBar()
+            trackBarSpeed = new WImageTrackBar()
             {
                 Dock = DockStyle.Fill,
                 JumpToMouse = true,
@@ -1314,7 +1314,7 @@ namespace Zenvitor.VideoConverter
                 SliderScaleRectangle = new Rectangle(3, 0, 3, 0)
             };
 
-            var numberSpeed = new WUCUpDownDouble(scale)
+            numberSpeed = new WUCUpDownDouble(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(2, 2, 0, 2),
@@ -1354,7 +1354,7 @@ namespace Zenvitor.VideoConverter
             tableEffect.Controls.Add(panelVolume, 0, 3);
             tableEffect.SetColumnSpan(panelVolume, 2);
 
-            var trackBarVolume = new WImageTrackBar()
+            trackBarVolume = new WImageTrackBar()
             {
                 Dock = DockStyle.Fill,
                 JumpToMouse = true,
@@ -1368,7 +1368,7 @@ namespace Zenvitor.VideoConverter
                 SliderScaleRectangle = new Rectangle(3, 0, 3, 0)
             };
 
-            var numberVolume = new WUCUpDownInt(scale)
+            numberVolume = new WUCUpDownInt(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(2, 2, 0, 2),
@@ -1383,7 +1383,7 @@ namespace Zenvitor.VideoConverter
                 ConversionTask.EditEffectController.Volume = ((WImageTrackBar)sender).Value;
             panelVolume.Controls.AddRange(new Control[] { trackBarVolume, numberVolume });
 
-            var lblEffectContrast = new WImageLabel()
+            lblEffectContrast = new WImageLabel()
             {
                 Dock = DockStyle.Fill,
                 AutoSize = true,
@@ -1396,7 +1396,7 @@ namespace Zenvitor.VideoConverter
             tableEffect.Controls.Add(lblEffectContrast, 0, 4);
             tableEffect.SetColumnSpan(lblEffectContrast, 2);
 
-            var panelEditEffectContrast = new WImageTableLayoutPanel()
+            panelEditEffectContrast = new WImageTableLayoutPanel()
             {
                 Dock = DockStyle.Fill,
                 ColumnCount = 2
@@ -1408,7 +1408,7 @@ namespace Zenvitor.VideoConverter
             tableEffect.Controls.Add(panelEditEffectContrast, 0, 5);
             tableEffect.SetColumnSpan(panelEditEffectContrast, 2);
 
-            var trackBarContrast = new WImageTrackBar()
+            trackBarContrast = new WImageTrackBar()
             {
                 Dock = DockStyle.Fill,
                 JumpToMouse = true,
@@ -1422,7 +1422,7 @@ namespace Zenvitor.VideoConverter
                 SliderScaleRectangle = new Rectangle(3, 0, 3, 0)
             };
 
-            var numberContrast = new WUCUpDownInt(scale)
+            numberContrast = new WUCUpDownInt(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(2, 2, 0, 2),
@@ -1436,7 +1436,7 @@ namespace Zenvitor.VideoConverter
                 ConversionTask.EditEffectController.Contrast = ((WImageTrackBar)sender).Value;
             panelEditEffectContrast.Controls.AddRange(new Control[] { trackBarContrast, numberContrast });
 
-            var lblEffectBrightness = new WImageLabel()
+            lblEffectBrightness = new WImageLabel()
             {
                 Dock = DockStyle.Fill,
                 AutoSize = true,
@@ -1449,7 +1449,7 @@ namespace Zenvitor.VideoConverter
             tableEffect.Controls.Add(lblEffectBrightness, 0, 6);
             tableEffect.SetColumnSpan(lblEffectBrightness, 2);
 
-            var panelEditEffectBrightness = new WImageTableLayoutPanel()
+            panelEditEffectBrightness = new WImageTableLayoutPanel()
             {
                 Dock = DockStyle.Fill,
                 ColumnCount = 2
@@ -1461,7 +1461,7 @@ namespace Zenvitor.VideoConverter
             tableEffect.Controls.Add(panelEditEffectBrightness, 0, 7);
             tableEffect.SetColumnSpan(panelEditEffectBrightness, 2);
 
-            var trackBarBrightness = new WImageTrackBar()
+            trackBarBrightness = new WImageTrackBar()
             {
                 Dock = DockStyle.Fill,
                 JumpToMouse = true,
@@ -1475,7 +1475,7 @@ namespace Zenvitor.VideoConverter
                 SliderScaleRectangle = new Rectangle(3, 0, 3, 0)
             };
 
-            var numberBrightness = new WUCUpDownInt(scale)
+            numberBrightness = new WUCUpDownInt(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(2, 2, 0, 2),
@@ -1487,7 +1487,7 @@ namespace Zenvitor.VideoConverter
                 ConversionTask.EditEffectController.Brightness = ((WImageTrackBar)sender).Value;
             panelEditEffectBrightness.Controls.AddRange(new Control[] { trackBarBrightness, numberBrightness });
 
-            var lblEffectSaturation = new WImageLabel()
+            lblEffectSaturation = new WImageLabel()
             {
                 Dock = DockStyle.Fill,
                 AutoSize = true,
@@ -1500,7 +1500,7 @@ namespace Zenvitor.VideoConverter
             tableEffect.Controls.Add(lblEffectSaturation, 0, 8);
             tableEffect.SetColumnSpan(lblEffectSaturation, 2);
 
-            var panelEditEffectSaturation = new WImageTableLayoutPanel()
+            panelEditEffectSaturation = new WImageTableLayoutPanel()
             {
                 Dock = DockStyle.Fill,
                 ColumnCount = 2
@@ -1512,7 +1512,7 @@ namespace Zenvitor.VideoConverter
             tableEffect.Controls.Add(panelEditEffectSaturation, 0, 9);
             tableEffect.SetColumnSpan(panelEditEffectSaturation, 2);
 
-            var trackBarSaturation = new WImageTrackBar()
+            trackBarSaturation = new WImageTrackBar()
             {
                 Dock = DockStyle.Fill,
                 JumpToMouse = true,
@@ -1526,7 +1526,7 @@ namespace Zenvitor.VideoConverter
                 SliderScaleRectangle = new Rectangle(3, 0, 3, 0)
             };
 
-            var numberSaturation = new WUCUpDownInt(scale)
+            numberSaturation = new WUCUpDownInt(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(2, 2, 0, 2),
@@ -1675,7 +1675,7 @@ namespace Zenvitor.VideoConverter
             ToolTip.SetToolTip(btWatermarkMoveDown, Lang.Get("watermark_move_down"));
             panelWatermarkButtons.Controls.Add(btWatermarkMoveDown, 7, 0);
 
-            var panelListWatermark = new WImageFlowLayoutPanelStartAreaPage()
+            panelListWatermark = new WImageFlowLayoutPanelStartAreaPage()
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(2, 1, 0, 8),
@@ -1760,21 +1760,21 @@ namespace Zenvitor.VideoConverter
             lblWatermarkSizeSeparator.MouseMove += OnMouseMoveHandler;
             panelWatermarkTarget.Controls.Add(lblWatermarkSizeSeparator, 2, 1);
 
-            var numberWatermarkTargetX = new WUCUpDownLong(scale)
+            numberWatermarkTargetX = new WUCUpDownLong(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(0, 10, 0, 5)
             };
             panelWatermarkTarget.Controls.Add(numberWatermarkTargetX, 1, 0);
 
-            var numberWatermarkTargetY = new WUCUpDownLong(scale)
+            numberWatermarkTargetY = new WUCUpDownLong(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(0, 10, 0, 5)
             };
             panelWatermarkTarget.Controls.Add(numberWatermarkTargetY, 3, 0);
 
-            var numberWatermarkTargetW = new WUCUpDownLong(scale)
+            numberWatermarkTargetW = new WUCUpDownLong(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(0, 6, 0, 9),
@@ -1782,7 +1782,7 @@ namespace Zenvitor.VideoConverter
             };
             panelWatermarkTarget.Controls.Add(numberWatermarkTargetW, 1, 1);
 
-            var numberWatermarkTargetH = new WUCUpDownLong(scale)
+            numberWatermarkTargetH = new WUCUpDownLong(scale)
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(0, 6, 0, 9),
@@ -1855,7 +1855,7 @@ namespace Zenvitor.VideoConverter
             lblWatermarkTransparency100.MouseMove += OnMouseMoveHandler;
             panelWatermarkTransparency.Controls.Add(lblWatermarkTransparency100, 2, 1);
 
-            var trackBarWatermarkTransparency = new WImageTrackBar()
+            trackBarWatermarkTransparency = new WImageTrackBar()
             {
                 Dock = DockStyle.Fill,
                 MaxValue = 100,
@@ -2178,7 +2178,7 @@ namespace Zenvitor.VideoConverter
             tableSubtitle.Controls.Add(lblSubtitleSearch, 0, 2);
             tableSubtitle.SetColumnSpan(lblSubtitleSearch, 3);
 
-            var btSubtitleSearch = new WImageButtonRoundCorner()
+            btSubtitleSearch = new WImageButtonRoundCorner()
             {
                 Dock = DockStyle.Fill,
                 Margin = new Padding(2, 0, 0, 0),
@@ -2210,7 +2210,7 @@ namespace Zenvitor.VideoConverter
             tableSubtitle.Controls.Add(btSubtitleSearch, 0, 3);
             tableSubtitle.SetColumnSpan(btSubtitleSearch, 3);
 
-            var lblSubtitleStyle = new WImageLabel()
+            lblSubtitleStyle = new WImageLabel()
             {
                 Dock = DockStyle.Fill,
                 AutoSize = true,
@@ -2264,7 +2264,7 @@ namespace Zenvitor.VideoConverter
             tableSubtitle.Controls.Add(panelSubtitleTransparency, 0, 6);
             tableSubtitle.SetColumnSpan(panelSubtitleTransparency, 3);
 
-            var lblSubtitleTransparencyCaption = new WImageLabel()
+            lblSubtitleTransparencyCaption = new WImageLabel()
             {
                 Dock = DockStyle.Fill,
                 AutoSize = true,
@@ -2278,7 +2278,7 @@ namespace Zenvitor.VideoConverter
             panelSubtitleTransparency.Controls.Add(lblSubtitleTransparencyCaption, 0, 0);
             panelSubtitleTransparency.SetColumnSpan(lblSubtitleTransparencyCaption, 3);
 
-            var lblSubtitleTransparency0 = new WImageLabel()
+            lblSubtitleTransparency0 = new WImageLabel()
             {
                 Dock = DockStyle.Fill,
                 AutoSize = true,
@@ -2291,7 +2291,7 @@ namespace Zenvitor.VideoConverter
             lblSubtitleTransparency0.MouseMove += OnMouseMoveHandler;
             panelSubtitleTransparency.Controls.Add(lblSubtitleTransparency0, 0, 1);
 
-            var lblSubtitleTransparency100 = new WImageLabel()
+            lblSubtitleTransparency100 = new WImageLabel()
             {
                 Dock = DockStyle.Fill,
                 AutoSize = true,
@@ -2338,7 +2338,7 @@ namespace Zenvitor.VideoConverter
             tableSubtitle.Controls.Add(panelSubtitlePosition, 0, 7);
             tableSubtitle.SetColumnSpan(panelSubtitlePosition, 3);
 
-            var lblSubtitlePositionCaption = new WImageLabel()
+            lblSubtitlePositionCaption = new WImageLabel()
             {
                 Dock = DockStyle.Fill,
                 AutoSize = true,
@@ -2352,7 +2352,7 @@ namespace Zenvitor.VideoConverter
             panelSubtitlePosition.Controls.Add(lblSubtitlePositionCaption, 0, 0);
             panelSubtitlePosition.SetColumnSpan(lblSubtitlePositionCaption, 3);
 
-            var lblSubtitlePosition0 = new WImageLabel()
+            lblSubtitlePosition0 = new WImageLabel()
             {
                 Dock = DockStyle.Fill,
                 AutoSize = true,
@@ -2365,7 +2365,7 @@ namespace Zenvitor.VideoConverter
             lblSubtitlePosition0.MouseMove += OnMouseMoveHandler;
             panelSubtitlePosition.Controls.Add(lblSubtitlePosition0, 0, 1);
 
-            var lblSubtitlePosition100 = new WImageLabel()
+            lblSubtitlePosition100 = new WImageLabel()
             {
                 Dock = DockStyle.Fill,
                 AutoSize = true,
@@ -2443,7 +2443,7 @@ namespace Zenvitor.VideoConverter
                 TextAlign = ContentAlignment.MiddleCenter
             };
 
-            var rbSubtitlePositionBottom = new WImageRadioButtonRoundCorner()
+            rbSubtitlePositionBottom = new WImageRadioButtonRoundCorner()
             {
                 Dock = DockStyle.Fill,
                 CornerRadius = new ArcRadiusF(0f, 4.5f, 0f, 4.5f),
@@ -2517,14 +2517,14 @@ namespace Zenvitor.VideoConverter
             btSubtitleReset.Click += (sender, args) => ConversionTask.EditSubtitleController.Reset();
             panelSubtitle.Controls.Add(tableSubtitle);
 
-            PropertyChangedEventHandler editTrimControllerOnPropertyChanged = OnEditTrimControllerPropertyChanged;
-            PropertyChangedEventHandler editAdjustControllerOnPropertyChanged = OnEditAdjustControllerPropertyChanged;
-            PropertyChangedEventHandler editEffectControllerOnPropertyChanged = OnEditEffectControllerPropertyChanged;
-            PropertyChangedEventHandler editWatermarkControllerOnPropertyChanged = OnEditWatermarkControllerPropertyChanged;
-            PropertyChangedEventHandler editSubtitleControllerOnPropertyChanged = OnEditSubtitleControllerPropertyChanged;
-            MouseEventHandler mouseHookerWatermarkOnMouseMove = OnMouseHookerWatermarkMouseMove;
-            MouseEventHandler mouseHookerWatermarkOnMouseDown = OnMouseHookerWatermarkMouseDown;
-            MouseEventHandler mouseHookerWatermarkOnMouseUp = OnMouseHookerWatermarkMouseUp;
+            PropertyChangedEventHandler editTrimControllerOnPropertyChanged = this.editTrimControllerOnPropertyChanged;
+            PropertyChangedEventHandler editAdjustControllerOnPropertyChanged = this.editAdjustControllerOnPropertyChanged;
+            PropertyChangedEventHandler editEffectControllerOnPropertyChanged = this.editEffectControllerOnPropertyChanged;
+            PropertyChangedEventHandler editWatermarkControllerOnPropertyChanged = this.editWatermarkControllerOnPropertyChanged;
+            PropertyChangedEventHandler editSubtitleControllerOnPropertyChanged = this.editSubtitleControllerOnPropertyChanged;
+            mouseHookerWatermarkOnMouseMove = OnMouseHookerWatermarkMouseMove;
+            mouseHookerWatermarkOnMouseDown = OnMouseHookerWatermarkMouseDown;
+            mouseHookerWatermarkOnMouseUp = OnMouseHookerWatermarkMouseUp;
 
             Load += OnFormEditLoad;
             FormClosed += OnFormEditClosed;

@@ -84,6 +84,24 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             }
         }
 
+        /// <summary>
+        /// Step the value by Increment (small) or ten Increments (large), as the arrow keys do.
+        /// </summary>
+        public void IncreaseSmall() { StepBy(1); }
+
+        public void IncreaseLarge() { StepBy(10); }
+
+        public void DecreaseSmall() { StepBy(-1); }
+
+        public void DecreaseLarge() { StepBy(-10); }
+
+        private void StepBy(int count)
+        {
+            dynamic s = Increment;
+            dynamic v = Value;
+            Value = Truncate((TValue)Convert.ChangeType(v + s * count, typeof(TValue), CultureInfo.InvariantCulture));
+        }
+
         public bool ReadOnly
         {
             get { return _readOnly; }

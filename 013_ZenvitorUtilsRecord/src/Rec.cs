@@ -417,11 +417,7 @@ namespace Zenvitor.Utils.Record
                 current.StopPart();
                 current.MoveRegion(pendingLocation.Value);
                 pendingLocation = null;
-                if (Status == enumRecStatus.Recording && !current.StartPart(out message))
-                {
-                    Status = enumRecStatus.Paused;
-                }
-                else
+                if (Status != enumRecStatus.Recording || current.StartPart(out message))
                 {
                     message = null;
                 }

@@ -223,8 +223,7 @@ namespace Zenvitor.Utils.Record
         }
 
         /// <summary>
-        /// Starts ffmpeg on a new part and waits until it captures; the recorded time runs from
-        /// then on.
+        /// Starts ffmpeg on a new part and waits until it captures.
         /// </summary>
         public bool StartPart(out string message)
         {
@@ -238,7 +237,8 @@ namespace Zenvitor.Utils.Record
             var args = new List<string> { "-hide_banner", "-nostats", "-y" };
             if (hasVideo)
             {
-                args.AddRange(new[] { "-thread_queue_size", "512", "-f", "x11grab", "-draw_mouse", drawMouse ? "1" : "0",
+                // No probing: the capture starts when ffmpeg says it does, not some frames before.
+                args.AddRange(new[] { "-thread_queue_size", "512", "-analyzeduration", "0", "-probesize", "32", "-f", "x11grab", "-draw_mouse", drawMouse ? "1" : "0",
                     "-framerate", frameRate.ToString(CultureInfo.InvariantCulture) });
                 if (followMouse)
                 {
@@ -249,7 +249,7 @@ namespace Zenvitor.Utils.Record
             }
             foreach (string source in audioSources)
             {
-                args.AddRange(new[] { "-thread_queue_size", "512", "-f", "pulse", "-i", source });
+                args.AddRange(new[] { "-thread_queue_size", "512", "-analyzeduration", "0", "-probesize", "32", "-f", "pulse", "-i", source });
             }
             if (audioSources.Count == 2)
             {
@@ -271,35 +271,39 @@ namespace Zenvitor.Utils.Record
             }
             args.Add(part);
 
-            var process = new Process { StartInfo = CreateStartInfo(args), EnableRaisingEvents = true };
+            var process = new Process { StartInfo = CreateStartInfo(args) };
             var running = new ManualResetEvent(false);
-            process.ErrorDataReceived += (sender, e) =>
-            {
-                if (e.Data == null)
-                {
-                    running.Set();
-                    return;
-                }
-                lock (captureLog)
-                {
-                    captureLog.Enqueue(e.Data);
-                    if (captureLog.Count > 20)
-                    {
-                        captureLog.Dequeue();
-                    }
-                }
-                if (e.Data.Contains(CaptureRunningLine))
-                {
-                    running.Set();
-                }
-            };
-            process.Exited += (sender, e) => running.Set();
-
+            bool capturing = false;
             captureStopping = false;
             process.Start();
-            process.BeginErrorReadLine();
+            // ffmpeg's messages are read on a thread of their own, so the line that says the
+            // capture runs is seen at once, however busy the thread pool is.
+            var reader = new Thread(() =>
+            {
+                string line;
+                while ((line = process.StandardError.ReadLine()) != null)
+                {
+                    lock (captureLog)
+                    {
+                        captureLog.Enqueue(line);
+                        if (captureLog.Count > 20)
+                        {
+                            captureLog.Dequeue();
+                        }
+                    }
+                    if (line.Contains(CaptureRunningLine))
+                    {
+                        capturing = true;
+                        running.Set();
+                    }
+                }
+                running.Set();
+            });
+            reader.IsBackground = true;
+            reader.Start();
+
             running.WaitOne(10000);
-            if (process.HasExited || !running.WaitOne(0))
+            if (!capturing || process.HasExited)
             {
                 if (!process.HasExited)
                 {
@@ -310,9 +314,9 @@ namespace Zenvitor.Utils.Record
                 return false;
             }
 
+            recorded.Start();
             capture = process;
             parts.Add(part);
-            recorded.Start();
             return true;
         }
 

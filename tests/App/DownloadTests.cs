@@ -17,9 +17,11 @@ namespace Zenvitor.Tests.App
 {
     /// <summary>
     /// The download job as the download page drives it (new VideoDownloader(url, quality), Start,
-    /// ToggleStart), against a server on 127.0.0.1: a page with a title and a video source, and the
-    /// media file with Content-Length and Range support.
+    /// ToggleStart), against a server on 127.0.0.1: a page with a title and a video source, the
+    /// media file with Content-Length and Range support, and an HLS playlist for the engine of
+    /// captured videos (LibDownload).
     /// </summary>
+    [Collection("Program.AppSettings")]
     public sealed class DownloadTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "zenvitor-download-" + Guid.NewGuid().ToString("N"));
@@ -28,7 +30,7 @@ namespace Zenvitor.Tests.App
         private readonly byte[] _media;
         /// <summary>The Range header of each media request ("" for none).</summary>
         private readonly ConcurrentQueue<string> _ranges = new ConcurrentQueue<string>();
-        /// <summary>While set, the first media answer stops after half the file until Release.</summary>
+        /// <summary>When given, the first media answer sends half the file, waits for it, then breaks off.</summary>
         private ManualResetEventSlim _hold;
 
         public DownloadTests()

@@ -6,6 +6,8 @@ using Zenvitor.Infrastructure.Extension;
 
 namespace Zenvitor.Tests.Comm
 {
+    using Utils = Zenvitor.CommUtilities.Utils;
+
     public class UtilsTests
     {
         [Fact]

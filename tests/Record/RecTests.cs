@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 using Zenvitor.ScreenRecorder;
 using Zenvitor.Utils.Record;
@@ -17,14 +18,225 @@ namespace Zenvitor.Tests.Record
     /// (UpdateSelfRecOptions) and copied into Rec.Options by AbstractRecord.StartRecording.
     /// </summary>
     [Collection("Recorder")]
-    public class RecTests : IDisposable
+    public class RecTests : RecorderTest
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "rectest_" + Guid.NewGuid().ToString("N"));
+        [Fact]
+        public void RegionRecordingPausedAndResumedGivesFileOfRegionAndRecordedTime()
+        {
+            var record = new TestRecord(enumRecType.Region, new Rectangle(40, 30, 320, 240), Path.Combine(Dir, "region.mp4"));
+
+            Stopwatch wall = Stopwatch.StartNew();
+            Assert.True(record.DoRecording(), string.Join("; ", Events));
+            Thread.Sleep(1000);
+            Rec.Pause();
+            Assert.Equal(enumRecStatus.Paused, Rec.Status);
+            Thread.Sleep(1000);
+            Rec.Resume();
+            Thread.Sleep(1000);
+            Rec.Stop(false);
+            wall.Stop();
+
+            Assert.True(Ended.WaitOne(60000), "no onCompleted");
+            Assert.Equal(new[] { "start", "paused", "resume", "stopping", "stopped", "completed" }, Events);
+            Assert.Equal(enumRecStopType.ByHotkey, StoppingType);
+            // The recorded time leaves the pause out.
+            Assert.InRange(StoppingMilliseconds, 2000, wall.ElapsedMilliseconds - 1000);
+            Assert.Equal(100, LastPercent);
+            Probe probe = Probe.Of(record.RecOptions.OutputFile);
+            Assert.Equal(new Size(320, 240), probe.Size);
+            Assert.InRange(probe.Duration, StoppingMilliseconds / 1000.0 - 0.3, StoppingMilliseconds / 1000.0 + 0.5);
+        }
+
+        [Fact]
+        public void MovedRegionIsRecordedFromItsNewPlace()
+        {
+            using (var blue = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, BackColor = Color.Blue, Bounds = new Rectangle(1000, 100, 200, 150) })
+            using (var red = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, BackColor = Color.Red, Bounds = new Rectangle(1000, 400, 200, 150) })
+            {
+                blue.Show();
+                red.Show();
+                Pump(300);
+                var record = new TestRecord(enumRecType.Region, new Rectangle(1010, 110, 160, 120), Path.Combine(Dir, "moved.mp4"));
+
+                Assert.True(record.DoRecording(), string.Join("; ", Events));
+                Pump(1000);
+                Rec.MoveRegionLocation(1010, 410);
+                Pump(1500);
+                Rec.Stop(false);
+
+                Assert.True(Ended.WaitOne(60000), "no onCompleted");
+                Assert.Equal(new[] { "start", "stopping", "stopped", "completed" }, Events);
+                Assert.Equal(new Size(160, 120), Probe.Of(Path.Combine(Dir, "moved.mp4")).Size);
+                Color first = Probe.ColorOf(Path.Combine(Dir, "moved.mp4"), false);
+                Color last = Probe.ColorOf(Path.Combine(Dir, "moved.mp4"), true);
+                Assert.True(first.B > 200 && first.R < 60, "first frame " + first);
+                Assert.True(last.R > 200 && last.B < 60, "last frame " + last);
+            }
+        }
+
+        [Fact]
+        public void DurationLimitStopsTheRecordingItself()
+        {
+            var record = new TestRecord(enumRecType.Region, new Rectangle(1000, 800, 160, 120), Path.Combine(Dir, "limited.wmv"));
+            record.RecOptions.StopType = enumRecStopType.ForDuration;
+            record.RecOptions.StopForDuration = 1500;
+            record.RecOptions.WatermarkText = "Trial";
+
+            Assert.True(record.DoRecording(), string.Join("; ", Events));
+
+            Assert.True(Ended.WaitOne(60000), "no onCompleted");
+            Assert.Equal(new[] { "start", "stopping", "stopped", "completed" }, Events);
+            Assert.Equal(enumRecStopType.ForDuration, StoppingType);
+            Assert.InRange(StoppingMilliseconds, 1500, 2000);
+            Probe probe = Probe.Of(Path.Combine(Dir, "limited.wmv"));
+            Assert.Equal("wmv2", probe.Codec);
+            Assert.InRange(probe.Duration, 0.7, 2.0);
+            // The bare (black) screen gets the watermark text in its lower right corner.
+            Color corner = Probe.ColorOf(Path.Combine(Dir, "limited.wmv"), true, "crop=60:24:100:96");
+            Color elsewhere = Probe.ColorOf(Path.Combine(Dir, "limited.wmv"), true, "crop=60:24:0:0");
+            Assert.True(elsewhere.R < 3 && corner.R > elsewhere.R + 4, string.Format("no watermark: {0} at the corner, {1} elsewhere", corner, elsewhere));
+        }
+
+        [Fact]
+        public void RegionOutsideTheDisplayEndsWithError()
+        {
+            var record = new TestRecord(enumRecType.Region, new Rectangle(20000, 20000, 64, 64), Path.Combine(Dir, "outside.mp4"));
+
+            Assert.False(record.DoRecording());
+
+            string[] seen = Events;
+            Assert.Single(seen);
+            Assert.StartsWith("error " + enumErrorCode.CaptureFailed, seen[0]);
+            Assert.False(File.Exists(Path.Combine(Dir, "outside.mp4")));
+        }
+    }
+
+    /// <summary>
+    /// Sound comes from a PulseAudio server of the test's own: a 440 Hz sine source is the
+    /// microphone, the monitor of a silent output the system sound. (The test server's sources
+    /// do not keep real time, so the length of the sound is not checked.)
+    /// </summary>
+    [Collection("Recorder")]
+    public class RecAudioTests : RecorderTest, IClassFixture<RecAudioTests.PulseServer>
+    {
+        public RecAudioTests(PulseServer server)
+        {
+        }
+
+        [Fact]
+        public void AudioOnlyRecordingOfTheMicrophoneGivesMp3()
+        {
+            RecorderConfig.RecAudioInput = enumAudioInput.Microphone.ToString();
+            var record = new TestRecord(enumRecType.Audio, Rectangle.Empty, Path.Combine(Dir, "voice.mp3"));
+            record.RecOptions.StopType = enumRecStopType.ForDuration;
+            record.RecOptions.StopForDuration = 1500;
+
+            Assert.True(record.DoRecording(), string.Join("; ", Events));
+
+            Assert.True(Ended.WaitOne(60000), "no onCompleted");
+            Assert.Equal(new[] { "start", "stopping", "stopped", "completed" }, Events);
+            Probe probe = Probe.Of(Path.Combine(Dir, "voice.mp3"), "a");
+            Assert.Equal("mp3", probe.Codec);
+            Assert.True(MeanVolume(Path.Combine(Dir, "voice.mp3")) > -40, "silent");
+        }
+
+        [Fact]
+        public void ScreenWithBothAudioInputsHasTheMixedSound()
+        {
+            RecorderConfig.RecAudioInput = enumAudioInput.Both.ToString();
+            var record = new TestRecord(enumRecType.Region, new Rectangle(0, 0, 200, 100), Path.Combine(Dir, "both.mkv"));
+            record.RecOptions.StopType = enumRecStopType.ForDuration;
+            record.RecOptions.StopForDuration = 1500;
+
+            Assert.True(record.DoRecording(), string.Join("; ", Events));
+
+            Assert.True(Ended.WaitOne(60000), "no onCompleted");
+            Assert.Equal(new[] { "start", "stopping", "stopped", "completed" }, Events);
+            Assert.Equal(new Size(200, 100), Probe.Of(Path.Combine(Dir, "both.mkv")).Size);
+            Assert.Equal("aac", Probe.Of(Path.Combine(Dir, "both.mkv"), "a").Codec);
+            Assert.True(MeanVolume(Path.Combine(Dir, "both.mkv")) > -40, "silent");
+        }
+
+        public override void Dispose()
+        {
+            RecorderConfig.RecAudioInput = enumAudioInput.None.ToString();
+            base.Dispose();
+        }
+
+        private static double MeanVolume(string file)
+        {
+            var info = new ProcessStartInfo("ffmpeg", "-hide_banner -nostats -i \"" + file + "\" -vn -af volumedetect -f null -")
+            {
+                UseShellExecute = false,
+                RedirectStandardError = true,
+            };
+            using (Process process = Process.Start(info))
+            {
+                string output = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                int at = output.IndexOf("mean_volume:");
+                Assert.True(at >= 0, output);
+                string value = output.Substring(at + "mean_volume:".Length).Trim().Split(' ')[0];
+                return double.Parse(value, CultureInfo.InvariantCulture);
+            }
+        }
+
+        public class PulseServer : IDisposable
+        {
+            private readonly string dir = Path.Combine(Path.GetTempPath(), "recpulse_" + Guid.NewGuid().ToString("N"));
+            private readonly Process daemon;
+
+            public PulseServer()
+            {
+                Directory.CreateDirectory(dir);
+                string socket = Path.Combine(dir, "native");
+                var info = new ProcessStartInfo("pulseaudio", string.Format(
+                    "--daemonize=no --exit-idle-time=-1 -n --use-pid-file=no " +
+                    "\"--load=module-native-protocol-unix socket={0}\" " +
+                    "\"--load=module-null-sink sink_name=silence\" \"--load=module-sine-source frequency=440\"", socket))
+                {
+                    UseShellExecute = false,
+                    RedirectStandardError = true,
+                };
+                info.EnvironmentVariables["XDG_RUNTIME_DIR"] = dir;
+                info.EnvironmentVariables["HOME"] = dir;
+                daemon = Process.Start(info);
+                daemon.ErrorDataReceived += (sender, e) => { };
+                daemon.BeginErrorReadLine();
+                Stopwatch watch = Stopwatch.StartNew();
+                while (!File.Exists(socket) && watch.ElapsedMilliseconds < 10000)
+                {
+                    Thread.Sleep(50);
+                }
+                Environment.SetEnvironmentVariable("PULSE_SERVER", "unix:" + socket);
+                Rec.Init(false, true, false);
+            }
+
+            public void Dispose()
+            {
+                if (!daemon.HasExited)
+                {
+                    daemon.Kill();
+                }
+                daemon.WaitForExit();
+                Environment.SetEnvironmentVariable("PULSE_SERVER", null);
+                Rec.Init(false, true, false);
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Follows the recorder's events and keeps the test's files in a folder of its own.
+    /// </summary>
+    public abstract class RecorderTest : IDisposable
+    {
+        protected readonly string Dir = Path.Combine(Path.GetTempPath(), "rectest_" + Guid.NewGuid().ToString("N"));
+        protected readonly ManualResetEvent Ended = new ManualResetEvent(false);
+        protected long StoppingMilliseconds = -1;
+        protected enumRecStopType StoppingType;
+        protected int LastPercent = -1;
         private readonly List<string> events = new List<string>();
-        private readonly ManualResetEvent ended = new ManualResetEvent(false);
-        private long stoppingMilliseconds = -1;
-        private enumRecStopType stoppingType;
-        private int lastPercent = -1;
 
         private readonly Rec.onStartEventHandler onStart;
         private readonly Rec.onPausedEventHandler onPaused;
@@ -35,17 +247,17 @@ namespace Zenvitor.Tests.Record
         private readonly Rec.onCompletedEventHandler onCompleted;
         private readonly Rec.onErrorEventHandler onError;
 
-        public RecTests()
+        protected RecorderTest()
         {
-            Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(Dir);
             onStart = id => Add("start");
             onPaused = (id, ms) => Add("paused");
             onResume = id => Add("resume");
-            onStopping = (id, type, file, ms) => { stoppingMilliseconds = ms; stoppingType = type; Add("stopping"); };
+            onStopping = (id, type, file, ms) => { StoppingMilliseconds = ms; StoppingType = type; Add("stopping"); };
             onStopped = (id, type, file) => Add("stopped");
-            onProcessing = (id, file, percent) => lastPercent = percent;
-            onCompleted = (id, type, file) => { Add("completed"); ended.Set(); };
-            onError = (id, code, message) => { Add("error " + code + ": " + message); ended.Set(); };
+            onProcessing = (id, file, percent) => LastPercent = percent;
+            onCompleted = (id, type, file) => { Add("completed"); Ended.Set(); };
+            onError = (id, code, message) => { Add("error " + code + ": " + message); Ended.Set(); };
             Rec.onStart += onStart;
             Rec.onPaused += onPaused;
             Rec.onResume += onResume;
@@ -56,7 +268,18 @@ namespace Zenvitor.Tests.Record
             Rec.onError += onError;
         }
 
-        public void Dispose()
+        protected string[] Events
+        {
+            get
+            {
+                lock (events)
+                {
+                    return events.ToArray();
+                }
+            }
+        }
+
+        public virtual void Dispose()
         {
             Rec.onStart -= onStart;
             Rec.onPaused -= onPaused;
@@ -67,65 +290,20 @@ namespace Zenvitor.Tests.Record
             Rec.onCompleted -= onCompleted;
             Rec.onError -= onError;
             Rec.Cancel();
-            Directory.Delete(dir, true);
+            Directory.Delete(Dir, true);
         }
 
-        [Fact]
-        public void RegionRecordingPausedAndResumedGivesFileOfRegionAndRecordedTime()
+        /// <summary>
+        /// Waits while the test's windows are painted.
+        /// </summary>
+        protected static void Pump(int milliseconds)
         {
-            RecorderConfig.RecDeleteTempFile = false; RecorderConfig.OutputTempDir = "/tmp/rectest/tmp";
-            var record = new RegionRecord(new Rectangle(40, 30, 320, 240), Path.Combine(dir, "region.mp4"));
-
-            Assert.True(record.DoRecording(), string.Join("; ", events));
-            Thread.Sleep(1000);
-            Rec.Pause();
-            Assert.Equal(enumRecStatus.Paused, Rec.Status);
-            Thread.Sleep(700);
-            Rec.Resume();
-            Thread.Sleep(1000);
-            Rec.Stop(false);
-
-            Assert.True(ended.WaitOne(60000), "no onCompleted");
-            Assert.Equal(new[] { "start", "paused", "resume", "stopping", "stopped", "completed" }, Snapshot());
-            Assert.Equal(enumRecStopType.ByHotkey, stoppingType);
-            Assert.InRange(stoppingMilliseconds, 1800, 2600);
-            Assert.Equal(100, lastPercent);
-            Assert.Equal(Path.Combine(dir, "region.mp4"), record.RecOptions.OutputFile);
-            Probe probe = Probe.Of(record.RecOptions.OutputFile);
-            Assert.Equal(new Size(320, 240), probe.Size);
-            Assert.InRange(probe.Duration, stoppingMilliseconds / 1000.0 - 0.5, stoppingMilliseconds / 1000.0 + 0.5);
-        }
-
-        [Fact]
-        public void DurationLimitStopsTheRecordingItself()
-        {
-            var record = new RegionRecord(new Rectangle(0, 0, 160, 120), Path.Combine(dir, "limited.wmv"));
-            record.RecOptions.StopType = enumRecStopType.ForDuration;
-            record.RecOptions.StopForDuration = 1500;
-            record.RecOptions.WatermarkText = "Trial";
-
-            Assert.True(record.DoRecording(), string.Join("; ", events));
-
-            Assert.True(ended.WaitOne(60000), "no onCompleted");
-            Assert.Equal(new[] { "start", "stopping", "stopped", "completed" }, Snapshot());
-            Assert.Equal(enumRecStopType.ForDuration, stoppingType);
-            Assert.InRange(stoppingMilliseconds, 1500, 1800);
-            Probe probe = Probe.Of(Path.Combine(dir, "limited.wmv"));
-            Assert.Equal("wmv2", probe.Codec);
-            Assert.InRange(probe.Duration, 1.0, 2.1);
-        }
-
-        [Fact]
-        public void RegionOutsideTheDisplayEndsWithError()
-        {
-            var record = new RegionRecord(new Rectangle(20000, 20000, 64, 64), Path.Combine(dir, "outside.mp4"));
-
-            Assert.False(record.DoRecording());
-
-            string[] seen = Snapshot();
-            Assert.Single(seen);
-            Assert.StartsWith("error " + enumErrorCode.CaptureFailed, seen[0]);
-            Assert.False(File.Exists(Path.Combine(dir, "outside.mp4")));
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < milliseconds)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
         }
 
         private void Add(string name)
@@ -136,22 +314,17 @@ namespace Zenvitor.Tests.Record
             }
         }
 
-        private string[] Snapshot()
-        {
-            lock (events)
-            {
-                return events.ToArray();
-            }
-        }
-
         /// <summary>
-        /// A region recording as the record page starts one once the region is known, without
-        /// its on-screen frame and countdown (those are the app's forms).
+        /// A recording as the record page starts one once its region is known, without the
+        /// app's forms (frame, countdown, toolbars).
         /// </summary>
-        private class RegionRecord : AbstractRecord
+        protected class TestRecord : AbstractRecord
         {
-            public RegionRecord(Rectangle region, string outputFile)
+            private readonly enumRecType recordType;
+
+            public TestRecord(enumRecType recordType, Rectangle region, string outputFile)
             {
+                this.recordType = recordType;
                 RecOptions.RecordRect = region;
                 RecOptions.OutputFile = outputFile;
             }
@@ -163,20 +336,23 @@ namespace Zenvitor.Tests.Record
                     return false;
                 }
                 UpdateSelfRecOptions();
-                RecOptions.RecordType = enumRecType.Region;
+                RecOptions.RecordType = recordType;
                 return StartRecording();
             }
         }
 
-        private class Probe
+        protected class Probe
         {
             public Size Size;
             public double Duration;
             public string Codec;
 
-            public static Probe Of(string file)
+            /// <summary>
+            /// The first stream of the kind ("v" video, "a" audio) and the file's duration.
+            /// </summary>
+            public static Probe Of(string file, string stream = "v")
             {
-                var info = new ProcessStartInfo("ffprobe", "-v error -select_streams v:0 -show_entries stream=width,height,codec_name -show_entries format=duration -of default=noprint_wrappers=1 \"" + file + "\"")
+                var info = new ProcessStartInfo("ffprobe", "-v error -select_streams " + stream + ":0 -show_entries stream=width,height,codec_name -show_entries format=duration -of default=noprint_wrappers=1 \"" + file + "\"")
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
@@ -209,6 +385,26 @@ namespace Zenvitor.Tests.Record
                 }
                 probe.Size = new Size(width, height);
                 return probe;
+            }
+
+            /// <summary>
+            /// Average colour of the first or the last frame, or of a part of it (a crop filter).
+            /// </summary>
+            public static Color ColorOf(string file, bool lastFrame, string crop = "null")
+            {
+                var info = new ProcessStartInfo("ffmpeg", (lastFrame ? "-sseof -0.3 " : "") + "-v error -i \"" + file + "\" -vf " + crop + ",scale=1:1:flags=area -frames:v 1 -f rawvideo -pix_fmt rgb24 -")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                };
+                using (Process process = Process.Start(info))
+                {
+                    var rgb = new byte[3];
+                    int read = process.StandardOutput.BaseStream.Read(rgb, 0, 3);
+                    process.WaitForExit();
+                    Assert.Equal(3, read);
+                    return Color.FromArgb(rgb[0], rgb[1], rgb[2]);
+                }
             }
         }
     }

@@ -41,6 +41,9 @@ namespace Zenvitor.Tests.Res
             var file = Path.Combine(folder, "Testish.xml");
             Directory.CreateDirectory(folder);
             File.WriteAllText(file, "<Product LangName=\"Testish\" FullName=\"Test\" LangCode=\"tt\"><item name=\"ok\" value=\"Okay-ish\" /></Product>");
+            // Packs are re-read when the language is set, after the name is looked up: a pack
+            // added while running is found from the next switch on.
+            Lang.CurrentLanguageName = "English";
             var raised = 0;
             Lang.CurrentLanguageChangedEventHandler handler = (sender, args) => raised++;
             Lang.CurrentLanguageChanged += handler;

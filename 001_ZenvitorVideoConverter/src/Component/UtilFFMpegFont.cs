@@ -113,7 +113,7 @@ namespace Zenvitor.VideoConverter.Component
                 // Cleared so the callbacks report only this run's outcome.
                 InitializedEvent.Reset();
 
-                var content = Resources.FontConfig;
+                var content = Properties.Resources.FontConfig;
                 // The lazy match with Singleline replaces the body of each dir element, even
                 // across line breaks, without spilling into the next element.
                 content = Regex.Replace(content, "(?<=<dir>).*?(?=</dir>)", Environment.GetFolderPath(Environment.SpecialFolder.Fonts), RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant);

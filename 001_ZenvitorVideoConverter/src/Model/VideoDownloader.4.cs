@@ -450,7 +450,7 @@ namespace Zenvitor.VideoConverter.Model
                     var task = sender as ConversionTask;
                     // This relies on ConvertState being ordered, with every state from Ready
                     // upward counting as usable. A null task compares false and ends the wait.
-                    if (task?.State >= ConvertState.Ready)
+                    if (task?.State >= TaskState.Ready)
                     {
                         task.InsertTopExternalAudio(audio);
                         task.ConvertEnd += (o, eventArgs) =>

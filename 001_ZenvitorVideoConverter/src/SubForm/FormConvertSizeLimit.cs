@@ -12,11 +12,9 @@ namespace Zenvitor.VideoConverter.SubForm
     using System.Windows.Forms;
     using Zenvitor.CommUtilities;
     using Zenvitor.VideoConverter.Controls.WControl;
-    using Zenvitor.VideoConverter.Converter;
     using Zenvitor.VideoConverter.Properties;
     using Zenvitor.VideoConverter.Resources;
     using Infrastructure;
-    using Infrastructure.CommUtilities;
     using Infrastructure.Extension;
     using Microsoft.VisualBasic;
 

@@ -11,10 +11,11 @@ using Zenvitor.CommUtilities;
 using Zenvitor.Infrastructure;
 using Zenvitor.Infrastructure.Extension;
 using Zenvitor.Media.FFMpeg.Resources;
-using WControl = Zenvitor.VideoConverter.Controls.WControl;
 
 namespace Zenvitor.VideoConverter.SubForm
 {
+    using WControl = Zenvitor.VideoConverter.Controls.WControl;
+
     /// <summary>
     /// Dialog that edits the first preset of CurProfile and, on close, replaces CurProfile with a
     /// clone whose only preset is a new "custom" copy. The caller sets CurProfile and Quality
@@ -214,6 +215,11 @@ namespace Zenvitor.VideoConverter.SubForm
 
         public Profile CurProfile { get; set; }
 
+        private WControl.WImageRadioButtonRoundCorner rb_quality_high, rb_quality_middle, rb_quality_low;
+
+        private WControl.WUCComboBox<object> cmb_encoder_video_options, cmb_frame_size_options, cmb_frame_rate_options, cmb_bitrate_options,
+            cmb_encoder_audio_options, cmb_channels_options, cmb_sample_rate_options, cmb_audio_bitrate_options;
+
         public int Quality { get; set; }
 
         protected override System.Drawing.Size DefaultSize { get { return new Size(530, 512); } }
@@ -387,7 +393,7 @@ namespace Zenvitor.VideoConverter.SubForm
                         pnl_quality.MouseDown += OnMouseDownHandler;
                         pnl_quality.MouseMove += OnMouseMoveHandler;
                         {
-                            var rb_quality_high = new WControl.WImageRadioButtonRoundCorner
+                            rb_quality_high = new WControl.WImageRadioButtonRoundCorner
                                 {
                                     Dock = DockStyle.Fill,
                                     CornerRadius = new ArcRadiusF(4.5f, 0, 4.5f, 0),
@@ -400,7 +406,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                     Font = GlobalFonts.Font11,
                                     TextAlign = ContentAlignment.MiddleCenter,
                                 };
-                            var rb_quality_middle = new WControl.WImageRadioButtonRoundCorner
+                            rb_quality_middle = new WControl.WImageRadioButtonRoundCorner
                                 {
                                     Dock = DockStyle.Fill,
                                     NormalBorderColor = Color.FromArgb(216, 216, 217),
@@ -414,7 +420,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                     Font = GlobalFonts.Font11,
                                     TextAlign = ContentAlignment.MiddleCenter,
                                 };
-                            var rb_quality_low = new WControl.WImageRadioButtonRoundCorner
+                            rb_quality_low = new WControl.WImageRadioButtonRoundCorner
                                 {
                                     Dock = DockStyle.Fill,
                                     CornerRadius = new ArcRadiusF(0, 4.5f, 0, 4.5f),
@@ -467,7 +473,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                     TextAlign = ContentAlignment.MiddleLeft
                                 };
                             pnl_stream.Controls.Add(txt_encoder_video, 0, 0);
-                            var cmb_encoder_video_options = new WControl.WUCComboBox<object>
+                            cmb_encoder_video_options = new WControl.WUCComboBox<object>
                                 {
                                     Bounds = new Rectangle(16, 44, 222, 28),
                                     CornerRadius = new ArcRadiusF(4.5f),
@@ -530,7 +536,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                     TextAlign = ContentAlignment.MiddleLeft
                                 };
                             pnl_stream.Controls.Add(txt_frame_size, 0, 2);
-                            var cmb_frame_size_options = new WControl.WUCComboBox<object>
+                            cmb_frame_size_options = new WControl.WUCComboBox<object>
                                 {
                                     Bounds = new Rectangle(16, 108, 222, 28),
                                     CornerRadius = new ArcRadiusF(4.5f),
@@ -623,7 +629,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                     TextAlign = ContentAlignment.MiddleLeft,
                                 };
                             pnl_stream.Controls.Add(txt_frame_rate, 2, 0);
-                            var cmb_frame_rate_options = new WControl.WUCComboBox<object>
+                            cmb_frame_rate_options = new WControl.WUCComboBox<object>
                                 {
                                     Bounds = new Rectangle(256, 44, 222, 28),
                                     CornerRadius = new ArcRadiusF(4.5f),
@@ -653,7 +659,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                     TextAlign = ContentAlignment.MiddleLeft,
                                 };
                             pnl_stream.Controls.Add(txt_bitrate, 2, 2);
-                            var cmb_bitrate_options = new WControl.WUCComboBox<object>
+                            cmb_bitrate_options = new WControl.WUCComboBox<object>
                                 {
                                     Bounds = new Rectangle(256, 108, 222, 28),
                                     CornerRadius = new ArcRadiusF(4.5f),
@@ -908,7 +914,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                     TextAlign = ContentAlignment.MiddleLeft
                                 };
                             pnl_audio.Controls.Add(txt_encoder_audio, 0, 0);
-                            var cmb_encoder_audio_options = new WControl.WUCComboBox<object>
+                            cmb_encoder_audio_options = new WControl.WUCComboBox<object>
                                 {
                                     Bounds = new Rectangle(16, 44, 222, 28),
                                     CornerRadius = new ArcRadiusF(4.5f),
@@ -946,7 +952,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                     TextAlign = ContentAlignment.MiddleLeft,
                                 };
                             pnl_audio.Controls.Add(txt_channels, 0, 2);
-                            var cmb_channels_options = new WControl.WUCComboBox<object>
+                            cmb_channels_options = new WControl.WUCComboBox<object>
                                 {
                                     Bounds = new Rectangle(16, 108, 222, 28),
                                     CornerRadius = new ArcRadiusF(4.5f),
@@ -976,7 +982,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                     TextAlign = ContentAlignment.MiddleLeft,
                                 };
                             pnl_audio.Controls.Add(txt_sample_rate, 2, 0);
-                            var cmb_sample_rate_options = new WControl.WUCComboBox<object>
+                            cmb_sample_rate_options = new WControl.WUCComboBox<object>
                                 {
                                     Bounds = new Rectangle(256, 44, 222, 28),
                                     CornerRadius = new ArcRadiusF(4.5f),
@@ -1024,6 +1030,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                     ItemHeight = 20,
                                 };
                             pnl_audio.Controls.Add(cmb_bitrate_options, 2, 3);
+                            cmb_audio_bitrate_options = cmb_bitrate_options;
                             cmb_bitrate_options.Items.Add(Lang.Get("original"));
                             cmb_bitrate_options.Items.AddRange(DefaultAudioBitRate.Cast<object>());
 
@@ -1183,7 +1190,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                     audioValue = CurProfile.Presets[0].Audio == null ? null : CurProfile.Presets[0].Audio.BitRate;
                                     if (!string.IsNullOrEmpty(audioValue))
                                         {
-                                            cmb_bitrate_options.SelectedItem = new DisplayString(audioValue);
+                                            cmb_audio_bitrate_options.SelectedItem = new DisplayString(audioValue);
                                         }
                                 }
 
@@ -1266,7 +1273,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                     SampleRate =
                                         Lang.Get("original").Equals(cmb_sample_rate_options.SelectedItem) ? CurProfile.Presets[0].Audio.SampleRate : Convert.ToString(cmb_sample_rate_options.SelectedItem),
                                     BitRate =
-                                        Lang.Get("original").Equals(Convert.ToString(cmb_bitrate_options.SelectedItem)) ? CurProfile.Presets[0].Audio.BitRate : Convert.ToString(cmb_bitrate_options.SelectedItem is DisplayString ? ((DisplayString)cmb_bitrate_options.SelectedItem).Data : cmb_bitrate_options.SelectedItem),
+                                        Lang.Get("original").Equals(Convert.ToString(cmb_audio_bitrate_options.SelectedItem)) ? CurProfile.Presets[0].Audio.BitRate : Convert.ToString(cmb_audio_bitrate_options.SelectedItem is DisplayString ? ((DisplayString)cmb_audio_bitrate_options.SelectedItem).Data : cmb_audio_bitrate_options.SelectedItem),
                                 };
 
                             // Replaces CurProfile with a deep copy whose only preset is the new

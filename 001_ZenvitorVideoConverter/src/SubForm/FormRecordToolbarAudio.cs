@@ -4,7 +4,6 @@ using Zenvitor.Infrastructure.Extension;
 using Zenvitor.ScreenRecorder;
 using Zenvitor.ScreenRecorder.Controls;
 using Zenvitor.Utils.Record;
-using Zenvitor.VideoConverter.Controls.Context;
 using Zenvitor.VideoConverter.Controls.WControl;
 using Zenvitor.VideoConverter.Resources;
 using System;

@@ -12,7 +12,6 @@ using Zenvitor.Infrastructure.SystemEx;
 using Zenvitor.ScreenRecorder;
 using Zenvitor.Utils.Record;
 using Zenvitor.VideoConverter.Controls.WControl;
-using Zenvitor.VideoConverter.Recording;
 using Zenvitor.VideoConverter.Resources;
 
 namespace Zenvitor.VideoConverter.SubForm
@@ -501,7 +500,7 @@ namespace Zenvitor.VideoConverter.SubForm
                             var device = comboBoxSelCam.SelectedItem as WebCamDevice;
                             if (device == null) return;
                             // The spectrum box is shown only when an audio input is in use.
-                            picAudioShow.Visible = RecordEnv.UsingAudioInput != enumRecordAudioSource.None;
+                            picAudioShow.Visible = RecordEnv.UsingAudioInput != enumAudioInput.None;
                             StartedRecord = RecordFactory.CreateRecord(enumRecType.Webcam);
                             StartedRecord.RecOptions.WebcamDevice = device;
                             if (picAudioShow.Visible)

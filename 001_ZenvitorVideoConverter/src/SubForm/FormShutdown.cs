@@ -240,10 +240,18 @@ namespace Zenvitor.VideoConverter.SubForm
             }
             // Forced power-off (/f closes apps without asking) with a 6 second delay, giving this
             // dialog time to close and report its result.
-            Process.Start(
-                    new ProcessStartInfo("cmd",
-                                         "/c shutdown /s /f /t 6")
-                    { UseShellExecute = true, CreateNoWindow = true, WindowStyle = ProcessWindowStyle.Hidden });
+            // Where there is no cmd (not Windows) the shutdown can't be started: it is logged.
+            try
+            {
+                Process.Start(
+                        new ProcessStartInfo("cmd",
+                                             "/c shutdown /s /f /t 6")
+                        { UseShellExecute = true, CreateNoWindow = true, WindowStyle = ProcessWindowStyle.Hidden });
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                Zenvitor.Infrastructure.Utility.Log.E("Shutdown", ex);
+            }
             // Yes tells a ShowDialog caller that shutdown was started, as distinct from Cancel.
             DialogResult = DialogResult.Yes;
             Close();

@@ -12,9 +12,9 @@ namespace Zenvitor.ScreenRecorder.BaseForms
     /// <summary>
     /// Base of the recorder's borderless forms. With DisableUserClose set the user cannot close
     /// the form (Alt+F4); DoClose closes it anyway. A TransparencyKey is honoured through the
-    /// form's Region: after each paint the form keeps only the pixels that are not the key colour
-    /// (and its visible child controls), so the desktop shows through the rest even where the
-    /// windowing system paints the key colour.
+    /// window's shape: after each paint the form keeps only the pixels that are not the key
+    /// colour (and its visible child controls), so the desktop shows through the rest even where
+    /// the windowing system paints the key colour.
     /// </summary>
     public class BaseForm : Form
     {
@@ -128,7 +128,8 @@ namespace Zenvitor.ScreenRecorder.BaseForms
         }
 
         /// <summary>
-        /// Sets the form's Region to the rectangles, unless it has them already.
+        /// Gives the form the shape of the rectangles (Region and the window on the display),
+        /// unless it has it already.
         /// </summary>
         protected void ApplyShape(List<Rectangle> rectangles)
         {
@@ -151,6 +152,19 @@ namespace Zenvitor.ScreenRecorder.BaseForms
             if (old != null)
             {
                 old.Dispose();
+            }
+            if (IsHandleCreated)
+            {
+                WindowShape.Apply(Handle, shape);
+            }
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            if (shape != null)
+            {
+                WindowShape.Apply(Handle, shape);
             }
         }
 

@@ -9,11 +9,13 @@ namespace Zenvitor.VideoConverter.Controls.WControl.Model
     /// neighbouring sections. The rectangles are the pixel places the track bar lays out for
     /// drawing and hit testing.
     /// </summary>
+    [Serializable]
     public class ClipRange : IComparable<ClipRange>, IComparable
     {
         private long _left;
         private long _right;
 
+        [field: NonSerialized]
         public event EventHandler ValueChanged;
 
         public long Left

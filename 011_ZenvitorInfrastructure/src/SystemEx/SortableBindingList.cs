@@ -30,6 +30,23 @@ namespace Zenvitor.Infrastructure.SystemEx
         {
         }
 
+        /// <summary>
+        /// Adds the item unless an equal one is in the list; true when it was added. The download
+        /// list calls it through dynamic, so it is an instance method.
+        /// </summary>
+        public bool AddDistinct(T item)
+        {
+            lock (Items)
+            {
+                if (Contains(item))
+                {
+                    return false;
+                }
+                Add(item);
+                return true;
+            }
+        }
+
         protected override bool SupportsSortingCore
         {
             get { return true; }

@@ -8,7 +8,6 @@ using Zenvitor.Infrastructure.Utility;
 using Zenvitor.Media.FFMpeg;
 using Zenvitor.VideoConverter.Component;
 using Zenvitor.VideoConverter.Controls.WControl;
-using Zenvitor.VideoConverter.Controls.WControl.Video;
 
 namespace Zenvitor.VideoConverter.Model.Controller
 {
@@ -123,7 +122,7 @@ namespace Zenvitor.VideoConverter.Model.Controller
         {
             if (insertToHead)
             {
-                ((watermarks ?? new Watermark[0]).Reverse()).ForEach(watermark => Watermarks.Insert(0, watermark));
+                ((watermarks ?? new Watermark[0]).AsEnumerable().Reverse()).ForEach(watermark => Watermarks.Insert(0, watermark));
             }
             else
             {

@@ -5,6 +5,7 @@ using System.Management;
 using Zenvitor.Utils.Record;
 using Zenvitor.Utils.Record.Utils;
 using System.IO;
+using Zenvitor.Infrastructure.Extension;
 using Zenvitor.VideoConverter;
 using Zenvitor.VideoConverter.Component;
 using ConfigFile = Zenvitor.VideoConverter.Component.ConfigFile;
@@ -561,9 +562,14 @@ namespace Zenvitor.ScreenRecorder
             {
                 hiddenUI = false;
 
-                Program.MainForm.ShowActivate(null, true);
+                // Called on the recorder's thread: the window is shown on its own thread (under
+                // Mono a form shown from another thread hangs).
+                Program.MainForm.InvokeIfRequired(() =>
+                {
+                    Program.MainForm.ShowActivate(null, true);
 
-                System.Windows.Forms.Application.DoEvents();
+                    System.Windows.Forms.Application.DoEvents();
+                });
             }
         }
 

@@ -34,7 +34,7 @@ namespace Zenvitor.Infrastructure.Mvvm.Observable
             return true;
         }
 
-        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        public void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             DumpChangedProperty(propertyName);
             var handler = PropertyChanged;

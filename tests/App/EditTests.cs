@@ -1,0 +1,198 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+using Zenvitor.Media.FFMpeg.Resources;
+using Zenvitor.Tests.Media;
+using Zenvitor.VideoConverter;
+using Zenvitor.VideoConverter.Component.ConfigFile;
+using Zenvitor.VideoConverter.Model;
+using Zenvitor.VideoEditor.Helper;
+
+namespace Zenvitor.Tests.App
+{
+    /// <summary>
+    /// The edit window's jobs, done through the task's controllers as FormEdit joins them, and
+    /// converted with the task's own ffmpeg arguments.
+    /// </summary>
+    [Collection("Program.AppSettings")]
+    public sealed class EditTests : IDisposable
+    {
+        private readonly MediaFiles _files = new MediaFiles();
+
+        public EditTests()
+        {
+            if (Program.AppSettings == null)
+            {
+                Program.AppSettings = new Settings();
+            }
+        }
+
+        public void Dispose() => _files.Dispose();
+
+        [Fact]
+        public void TrimAndCrop_GiveTheKeptDuration_AndTheCropSize()
+        {
+            var task = Validated(_files.Clip("clip.mp4", 4));
+
+            // The seek bar counts milliseconds; "add trim marker" puts a range at the play
+            // position, and the start/end boxes move its edges.
+            var trim = task.EditTrimController;
+            trim.MinPlayPosition = 0;
+            trim.MaxPlayPosition = 4000;
+            trim.PlayPosition = 1000;
+            trim.AddTrimMarker(100);
+            trim.SetClipRangeLeft(1000);
+            trim.SetClipRangeRight(3000);
+
+            // The crop frame dragged on the preview, kept at the crop area's size.
+            var adjust = task.EditAdjustController;
+            adjust.IsEditingCrop = true;
+            adjust.CropRect = new Rectangle(20, 10, 80, 60);
+            adjust.IsEditingCrop = false;
+            adjust.SelectedAspectRatioIndex = 1;
+
+            Assert.True(Convert(task));
+            var probe = Probe(task.ConvertTask.out_file);
+            Assert.Equal("80x60", probe.Item1);
+            Assert.InRange(probe.Item2, 1.8, 2.3);
+        }
+
+        [Fact]
+        public void TextWatermarkAndSrtSubtitle_AreInTheArguments_AndTheConversionSucceeds()
+        {
+            var task = Validated(_files.Clip("clip.mp4", 2));
+            string srt = _files.PathOf("words.srt");
+            File.WriteAllText(srt, "1\n00:00:00,000 --> 00:00:01,500\nHello\n");
+
+            var watermarks = task.EditWatermarkController;
+            watermarks.AddWatermarkText();
+            watermarks.CurrentWatermark.Text = "Zenvitor";
+            watermarks.CurrentWatermark.Rectangle = new RectangleF(0.1f, 0.1f, 0.5f, 0.2f);
+            Assert.True(task.EditSubtitleController.InsertTopExternalSubtitle(srt));
+
+            task.PrepareData();
+            string args = task.GetCmdargv();
+            Assert.Contains("overlay", args);
+            Assert.Contains("movie=", args);
+            Assert.Contains("subtitles=filename=", args);
+            Assert.Contains("words.srt", args);
+
+            Assert.True(Convert(task));
+            Assert.True(new FileInfo(task.ConvertTask.out_file).Length > 0);
+        }
+
+        [Fact]
+        public void EditWindow_Cancel_RestoresTheTaskSettings()
+        {
+            var task = Validated(_files.Clip("clip.mp4", 2));
+            task.EditEffectController.Brightness = 20;
+
+            bool edited = false;
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (sender, args) =>
+            {
+                var form = Application.OpenForms.OfType<FormEdit>().FirstOrDefault(f => f.Visible);
+                if (form == null)
+                {
+                    return;
+                }
+                var confirm = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f != form && f.Visible && f.Modal && !(f is FormEdit));
+                if (confirm != null)
+                {
+                    // "Keep the changes?" No.
+                    confirm.DialogResult = DialogResult.No;
+                }
+                else if (!edited)
+                {
+                    edited = true;
+                    task.EditEffectController.Brightness = -40;
+                    task.EditAdjustController.RotateRight();
+                    task.EditTrimController.MaxPlayPosition = 2000;
+                    task.EditTrimController.AddTrimMarker(100);
+                }
+                else
+                {
+                    form.DialogResult = DialogResult.Cancel;
+                }
+            };
+            timer.Start();
+            try
+            {
+                FormEdit.Edit(null, task);
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+
+            Assert.True(edited);
+            Assert.Equal(20, task.EditEffectController.Brightness);
+            Assert.Equal(0, task.EditAdjustController.Rotation);
+            Assert.Empty(task.EditTrimController.ClipRanges);
+        }
+
+        [Fact]
+        public void ExternalFileWithSeveralStreams_GivesItsSubtitleStream()
+        {
+            var task = Validated(_files.Clip("clip.mp4", 2));
+            string mkv = _files.ClipWithSubtitle("subs.mkv");
+
+            Assert.True(task.EditSubtitleController.InsertTopExternalSubtitle(mkv));
+
+            var info = task.EditSubtitleController.CurrentSubtitleStreamInfo;
+            Assert.True(info.IsExternal);
+            Assert.Equal(AVMediaType.AVMEDIA_TYPE_SUBTITLE, info.Info.Value.codec_type);
+            Assert.Equal(2, info.Info.Value.index);
+        }
+
+        private string Dest => _files.PathOf("out");
+
+        private ConversionTask Validated(string path)
+        {
+            var task = new ConversionTask(path)
+            {
+                DestDirectory = Dest,
+                OutProfile = XmlProfiles.Instance.Profiles.First(profile => profile.Name == "MP4")
+            };
+            var done = new ManualResetEventSlim();
+            task.Validate(null, (sender, args) => done.Set());
+            Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(TaskState.Valid, task.State);
+            return task;
+        }
+
+        private static bool Convert(ConversionTask task)
+        {
+            bool succeeded = false;
+            var ended = new ManualResetEventSlim();
+            task.ConvertEnd += (sender, args) =>
+            {
+                succeeded = args.Data;
+                ended.Set();
+            };
+            task.PrepareData();
+            task.Converting = true;
+            Assert.True(ended.Wait(TimeSpan.FromSeconds(60)));
+            return succeeded;
+        }
+
+        /// <summary>The first picture's "WxH" and the file's duration in seconds.</summary>
+        private static Tuple<string, double> Probe(string path)
+        {
+            string args = "-v error -select_streams v:0 -show_entries stream=width,height:format=duration -of default=nw=1 \"" + path + "\"";
+            using (var p = Process.Start(new ProcessStartInfo("ffprobe", args) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                var values = p.StandardOutput.ReadToEnd().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(line => line.Split('=')).ToDictionary(pair => pair[0], pair => pair[1]);
+                p.WaitForExit();
+                return Tuple.Create(values["width"] + "x" + values["height"], double.Parse(values["duration"], CultureInfo.InvariantCulture));
+            }
+        }
+    }
+}
