@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+using Zenvitor.CommUtilities;
+using Zenvitor.VideoConverter;
+using Zenvitor.VideoConverter.Component.ConfigFile;
+using Zenvitor.VideoConverter.Controls.WControl;
+using Zenvitor.VideoConverter.SubForm;
+
+namespace Zenvitor.Tests.App
+{
+    /// <summary>
+    /// The program's start and its settings. Lang switches one process-wide language.
+    /// </summary>
+    [Collection("MainWindow")]
+    public class ProgramTests
+    {
+        private static Control Find(Control root, Func<Control, bool> match)
+        {
+            return match(root) ? root : root.Controls.Cast<Control>().Select(c => Find(c, match)).FirstOrDefault(c => c != null);
+        }
+
+        [Fact]
+        public void Start_ShowsTheMainWindowWithItsFourTabs_ALanguageSwitchChangesItsCaptions_AndItClosesCleanly()
+        {
+            string[] tabNames = null;
+            string caption = null, switched = null;
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    Program.Start();
+                    var form = Program.MainForm;
+                    Program.AppSettings.ConfirmOnClose = false;
+                    Program.AppSettings.CloseToTray = false;
+                    using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+                    {
+                        // The trial reminder of the start is closed as soon as it lets itself be
+                        // closed; then the window is checked and closed.
+                        timer.Tick += (sender, args) =>
+                        {
+                            var reminder = Application.OpenForms.OfType<FormRegisterReminder>().FirstOrDefault();
+                            if (reminder != null)
+                            {
+                                reminder.Close();
+                                return;
+                            }
+                            if (!form.Visible) return;
+                            timer.Stop();
+                            var tabs = (TabControl)Find(form, c => c is WImageTabControl);
+                            tabNames = tabs.TabPages.Cast<TabPage>().Select(page => page.Name).ToArray();
+                            var btAdd = (Control)typeof(FormMain).GetField("btAdd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                            caption = btAdd.Text;
+                            // A second language pack beside the program; packs are re-read on each switch.
+                            var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Lang");
+                            Directory.CreateDirectory(folder);
+                            File.WriteAllText(Path.Combine(folder, "Testish.xml"),
+                                "<Product LangName=\"Testish\" FullName=\"Test\" LangCode=\"tt\"><item name=\"add_files\" value=\"Add them\" /></Product>");
+                            try
+                            {
+                                Lang.CurrentLanguageName = "English";
+                                Lang.CurrentLanguageName = "Testish";
+                                switched = btAdd.Text;
+                            }
+                            finally
+                            {
+                                Directory.Delete(folder, true);
+                                Lang.CurrentLanguageName = "English";
+                            }
+                            form.Close();
+                        };
+                        timer.Start();
+                        Application.Run(form);
+                    }
+                    Program.Exit();
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+
+            Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the main window did not close");
+            Assert.Null(error);
+            Assert.Equal(new[] { "MainTabConvert", "MainTabDownload", "MainTabRecord", "MainTabMV" }, tabNames);
+            Assert.Equal("Add Files", caption);
+            Assert.Equal("Add them", switched);
+        }
+
+        [Fact]
+        public void Settings_AreSavedAndLoadedBack_WithTheirHotkeys()
+        {
+            var settings = new Settings();
+            var saved = settings.ConvertOutputDir;
+            try
+            {
+                settings.ConvertOutputDir = "/tmp/converted elsewhere";
+                settings.Hotkeys.RecordingStop = Keys.Control | Keys.Shift | Keys.S;
+                settings.Save();
+
+                var loaded = new Settings();
+                loaded.Load();
+                Assert.Equal("/tmp/converted elsewhere", loaded.ConvertOutputDir);
+                Assert.Equal(Keys.Control | Keys.Shift | Keys.S, loaded.Hotkeys.RecordingStop);
+
+                // A read-only working copy (the preferences dialog) writes nothing.
+                var copy = new Settings { ReadOnly = true };
+                copy.Assign(loaded);
+                copy.ConvertOutputDir = "/tmp/not saved";
+                copy.Save();
+                var again = new Settings();
+                again.Load();
+                Assert.Equal("/tmp/converted elsewhere", again.ConvertOutputDir);
+            }
+            finally
+            {
+                settings.Reset();
+                settings.ConvertOutputDir = saved;
+                settings.Save();
+            }
+        }
+
+        [Fact]
+        public void MessageBox_ReturnsTheClickedButton()
+        {
+            using (var owner = new Form())
+            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                owner.Show();
+                timer.Tick += (sender, args) =>
+                {
+                    var box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f != owner);
+                    var yes = box == null ? null : Find(box, c => c is IButtonControl && c.Text == Lang.Get("yes"));
+                    if (yes != null)
+                    {
+                        timer.Stop();
+                        ((IButtonControl)yes).PerformClick();
+                    }
+                };
+                timer.Start();
+
+                Assert.Equal(DialogResult.Yes, WMessageBox.Show(owner, "Convert?", "Question", MessageBoxButtons.YesNo, MessageBoxIcon.Question));
+            }
+        }
+    }
+}
