@@ -18,7 +18,7 @@ namespace Zenvitor.VideoConverter
     partial class FormMain : WFormPlayerBase
     {
         /// <summary>
-        /// The three states the main action button can show; the button's current label and
+        /// The states the main action button can show; the button's current label and
         /// behaviour are chosen from this value.
         /// </summary>
         private enum StartButtonStatus
@@ -34,8 +34,7 @@ namespace Zenvitor.VideoConverter
             /// </summary>
             Stop = 2,
             /// <summary>
-            /// Shown after a recording failed or was stopped while an earlier recording mode can
-            /// be repeated.
+            /// Shown after a recording error when there is a last recording to repeat.
             /// </summary>
             Pause = 3,
             /// <summary>

@@ -99,7 +99,6 @@ namespace Zenvitor.VideoConverter
                 ForeColor = Color.FromArgb(205, 207, 210),
                 HoverBackColor = Color.FromArgb(28, 163, 233),
                 DownBackColor = Color.FromArgb(23, 134, 191),
-                DropDownButtonImage = Images.recording_record_arrow,
                 DropDownMenu = new ContextMenuStrip { Font = GlobalFonts.Font12 },
             };
             _dropDownRecord.ButtonClick += (sender, args) => page.OnRecordButtonMouseClick(sender, null);
@@ -139,8 +138,8 @@ namespace Zenvitor.VideoConverter
 
             // The audio inputs, tagged by their input; the saved one is checked.
             context.toolStripMenuItemAudio1 = new ToolStripMenuItem(null, Images.recording_sound_none, OnAudioInputItemClick) { Tag = enumAudioInput.None };
-            context.toolStripMenuItemAudio2 = new ToolStripMenuItem(null, null, OnAudioInputItemClick) { Tag = enumAudioInput.System };
-            context.toolStripMenuItemAudio3 = new ToolStripMenuItem(null, null, OnAudioInputItemClick) { Tag = enumAudioInput.Microphone };
+            context.toolStripMenuItemAudio2 = new ToolStripMenuItem(null, Images.recording_sound, OnAudioInputItemClick) { Tag = enumAudioInput.System };
+            context.toolStripMenuItemAudio3 = new ToolStripMenuItem(null, Images.recording_sound, OnAudioInputItemClick) { Tag = enumAudioInput.Microphone };
             context.toolStripMenuItemAudio4 = new ToolStripMenuItem(null, Images.recording_sound, OnAudioInputItemClick) { Tag = enumAudioInput.Both };
             dropDownAudio.DropDownMenu.Items.AddRange(new ToolStripItem[]
             {
@@ -152,23 +151,35 @@ namespace Zenvitor.VideoConverter
             dropDownAudio.DropDownItems.OfType<ToolStripMenuItem>()
                 .ForEach(item => item.Checked = Convert.ToString(item.Tag) == RecorderConfig.RecAudioInput);
 
-            // The recorded files. The name column turns editable only for a rename.
+            // The recorded files. Only a rename edits a cell (a name).
             var dataGridView = new WImageDataGridView
             {
                 Dock = DockStyle.Fill,
                 AutoGenerateColumns = false,
+                ReadOnly = false,
+                EditMode = DataGridViewEditMode.EditProgrammatically,
                 BackgroundColor = Color.FromArgb(72, 84, 100),
                 ForeColor = Color.FromArgb(205, 207, 210),
                 ColumnHeadersHeight = 36,
             };
+            dataGridView.RowTemplate.ReadOnly = false;
             dataGridView.DefaultCellStyle.BackColor = Color.FromArgb(72, 84, 100);
             dataGridView.DefaultCellStyle.SelectionBackColor = Color.FromArgb(28, 163, 233);
-            dataGridView.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "FileName", FillWeight = 60, ReadOnly = true });
+            dataGridView.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "FileName", FillWeight = 60 });
             dataGridView.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "Size", FillWeight = 20, ReadOnly = true });
             dataGridView.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "Duration", FillWeight = 20, ReadOnly = true });
             dataGridView.DataSource = RecordFiles;
             dataGridView.CellFormatting += page.OnRecordGridCellFormatting;
-            dataGridView.CellParsing += RecordFiles_CellParsing;
+            // A rename is committed through RecordFiles_CellParsing. Mono's grid never raises
+            // CellParsing: the typed name is handed on while the edit is validated.
+            dataGridView.CellValidating += (sender, args) =>
+            {
+                if (dataGridView.IsCurrentCellInEditMode)
+                {
+                    RecordFiles_CellParsing(sender, new DataGridViewCellParsingEventArgs(args.RowIndex, args.ColumnIndex,
+                        args.FormattedValue, typeof(string), dataGridView.CurrentCell.InheritedStyle));
+                }
+            };
             dataGridView.CellDoubleClick += dgvRecordFiles_CellDoubleClick;
             dataGridView.MouseDown += page.OnRecordGridMouseDown;
             dataGridView.KeyDown += page.OnRecordGridKeyDown;
@@ -281,6 +292,11 @@ namespace Zenvitor.VideoConverter
             FormClosed += context.PageClosed;
             Lang.CurrentLanguageChanged += page.OnLanguageChanged;
             Lang.CurrentLanguageChanged += OnRecordButtonLanguageChanged;
+            FormClosed += (sender, args) =>
+            {
+                Lang.CurrentLanguageChanged -= page.OnLanguageChanged;
+                Lang.CurrentLanguageChanged -= OnRecordButtonLanguageChanged;
+            };
 
             SetStartButtonStatus(StartButtonStatus.Record);
             context.PageCreated(panelPage, EventArgs.Empty);

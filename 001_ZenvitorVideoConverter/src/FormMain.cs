@@ -161,8 +161,6 @@ namespace Zenvitor.VideoConverter
             lblJobs.MouseMove += WFormBase.OnMouseMoveHandler;
             lblJobs.AddDataBinding(_ => _.Text, ConversionParameter.Instance, _ => _.ConversionTasks, true, DataSourceUpdateMode.Never).Format += (sender, args) =>
                 args.Value = $"{Lang.Get("jobs")}: {((args.Value as Collection<ConversionTask>)?.Count ?? 0)}";
-            // Mono does not read a bound list-valued property again when PropertyChanged names it.
-            ConversionParameter.Instance.ConversionTasks.CollectionChanged += (sender, args) => lblJobs.DataBindings[0].ReadValue();
             lblStatus = new WImageLabel
             {
                 Dock = DockStyle.Fill,
@@ -944,7 +942,7 @@ namespace Zenvitor.VideoConverter
                     {
                         // Removing in reverse keeps the positions of the remaining selected items
                         // stable while they are taken out.
-                        conversionItems.AsEnumerable().Reverse().ForEach(_panelStartAreaPage.Controls.Remove);
+                        conversionItems.Reverse().ForEach(_panelStartAreaPage.Controls.Remove);
                     }
                     finally
                     {

@@ -168,7 +168,7 @@ namespace Zenvitor.VideoConverter
                 DownImage = Resources.Images.close_down,
                 HoverImage = Resources.Images.close_hover
             };
-            btClose.Click += (sender, args) => Close();
+            btClose.Click += (sender, args) => base.Close();
             // As CancelButton, Esc closes through btClose. That goes through Close() and so
             // through the FormClosing confirmation below.
             CancelButton = btClose;

@@ -31,11 +31,17 @@ namespace Zenvitor.Media.FFMpeg
         public int out_reso_w;
         public int out_reso_h;
         public string aspect_ratio;
+        /// <summary>
+        /// The crop, rotation and flips of the edit, as a video filter chain for the preview; null
+        /// or empty for none.
+        /// </summary>
+        public string picture_filter;
 
         /// <summary>
-        /// Pushes the effect settings into an open player: contrast, brightness and saturation as
-        /// an eq video filter, the volume as a volume audio filter. Neutral values clear the
-        /// filter. Speed, audio delay and subtitles are separate player fields that the forms set.
+        /// Pushes the effect settings into an open player: the picture filter, then contrast,
+        /// brightness and saturation as an eq video filter, the volume as a volume audio filter.
+        /// Neutral values clear the filter. Speed, audio delay and subtitles are separate player
+        /// fields that the forms set.
         /// </summary>
         public void ApplySetting(IntPtr playId)
         {
@@ -43,6 +49,7 @@ namespace Zenvitor.Media.FFMpeg
             string videoFilter = source.contrast == 1 && source.brightness == 0 && source.saturation == 1
                 ? null
                 : string.Format(CultureInfo.InvariantCulture, "eq=contrast={0}:brightness={1}:saturation={2}", source.contrast, source.brightness, source.saturation);
+            videoFilter = string.IsNullOrEmpty(picture_filter) ? videoFilter : videoFilter == null ? picture_filter : picture_filter + "," + videoFilter;
             string audioFilter = source.volume == 100
                 ? null
                 : string.Format(CultureInfo.InvariantCulture, "volume={0}", source.volume / 100.0);

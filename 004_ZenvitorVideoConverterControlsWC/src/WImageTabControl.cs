@@ -1,3 +1,5 @@
+using System;
+using System.Drawing;
 using System.Windows.Forms;
 using Zenvitor.Infrastructure;
 
@@ -12,6 +14,16 @@ namespace Zenvitor.VideoConverter.Controls.WControl
         protected override bool ShowFocusCues
         {
             get { return false; }
+        }
+
+        /// <summary>
+        /// The pages lie 40 px below the top and 8 px inside the other edges: the callers place
+        /// the control that much larger than the panel it shows through, so that the tab strip
+        /// and the borders fall outside it (Mono's own tab strip is thinner than Windows').
+        /// </summary>
+        public override Rectangle DisplayRectangle
+        {
+            get { return Rectangle.FromLTRB(8, 40, Math.Max(8, Width - 8), Math.Max(40, Height - 8)); }
         }
 
         public WImageTabControl()

@@ -106,7 +106,7 @@ namespace Zenvitor.Tests.App
                 if (confirm != null)
                 {
                     // "Keep the changes?" No.
-                    confirm.DialogResult = DialogResult.No;
+                    confirm.BeginInvoke(new Action(() => confirm.DialogResult = DialogResult.No));
                 }
                 else if (!edited)
                 {
@@ -118,7 +118,9 @@ namespace Zenvitor.Tests.App
                 }
                 else
                 {
-                    form.DialogResult = DialogResult.Cancel;
+                    // Esc (the window's cancel button), posted so that this tick returns and the
+                    // next ones can answer the question.
+                    form.BeginInvoke(new Action(() => form.CancelButton.PerformClick()));
                 }
             };
             timer.Start();

@@ -29,66 +29,60 @@ namespace Zenvitor.Tests.App
         {
             string[] tabNames = null;
             string caption = null, switched = null;
-            Exception error = null;
-            var thread = new Thread(() =>
+            var closed = new ManualResetEventSlim();
+            UiThread.Run(() =>
             {
-                try
+                Program.Start();
+                var form = Program.MainForm;
+                Program.AppSettings.ConfirmOnClose = false;
+                Program.AppSettings.CloseToTray = false;
+                var timer = new System.Windows.Forms.Timer { Interval = 200 };
+                // The trial reminder of the start is closed as soon as it lets itself be closed;
+                // then the window is checked and closed.
+                timer.Tick += (sender, args) =>
                 {
-                    Program.Start();
-                    var form = Program.MainForm;
-                    Program.AppSettings.ConfirmOnClose = false;
-                    Program.AppSettings.CloseToTray = false;
-                    using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+                    var reminder = Application.OpenForms.OfType<FormRegisterReminder>().FirstOrDefault();
+                    if (reminder != null)
                     {
-                        // The trial reminder of the start is closed as soon as it lets itself be
-                        // closed; then the window is checked and closed.
-                        timer.Tick += (sender, args) =>
-                        {
-                            var reminder = Application.OpenForms.OfType<FormRegisterReminder>().FirstOrDefault();
-                            if (reminder != null)
-                            {
-                                reminder.Close();
-                                return;
-                            }
-                            if (!form.Visible) return;
-                            timer.Stop();
-                            var tabs = (TabControl)Find(form, c => c is WImageTabControl);
-                            tabNames = tabs.TabPages.Cast<TabPage>().Select(page => page.Name).ToArray();
-                            var btAdd = (Control)typeof(FormMain).GetField("btAdd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                            caption = btAdd.Text;
-                            // A second language pack beside the program; packs are re-read on each switch.
-                            var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Lang");
-                            Directory.CreateDirectory(folder);
-                            File.WriteAllText(Path.Combine(folder, "Testish.xml"),
-                                "<Product LangName=\"Testish\" FullName=\"Test\" LangCode=\"tt\"><item name=\"add_files\" value=\"Add them\" /></Product>");
-                            try
-                            {
-                                Lang.CurrentLanguageName = "English";
-                                Lang.CurrentLanguageName = "Testish";
-                                switched = btAdd.Text;
-                            }
-                            finally
-                            {
-                                Directory.Delete(folder, true);
-                                Lang.CurrentLanguageName = "English";
-                            }
-                            form.Close();
-                        };
-                        timer.Start();
-                        Application.Run(form);
+                        reminder.Close();
+                        return;
                     }
-                    Program.Exit();
-                }
-                catch (Exception ex)
+                    if (!form.Visible) return;
+                    timer.Stop();
+                    var tabs = (TabControl)Find(form, c => c is WImageTabControl);
+                    tabNames = tabs.TabPages.Cast<TabPage>().Select(page => page.Name).ToArray();
+                    var btAdd = (Control)typeof(FormMain).GetField("btAdd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                    caption = btAdd.Text;
+                    // A second language pack beside the program; packs are re-read on each switch.
+                    var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Lang");
+                    Directory.CreateDirectory(folder);
+                    File.WriteAllText(Path.Combine(folder, "Testish.xml"),
+                        "<Product LangName=\"Testish\" FullName=\"Test\" LangCode=\"tt\"><item name=\"add_files\" value=\"Add them\" /></Product>");
+                    try
+                    {
+                        Lang.CurrentLanguageName = "English";
+                        Lang.CurrentLanguageName = "Testish";
+                        switched = btAdd.Text;
+                    }
+                    finally
+                    {
+                        Directory.Delete(folder, true);
+                        Lang.CurrentLanguageName = "English";
+                    }
+                    form.Close();
+                };
+                form.FormClosed += (sender, args) =>
                 {
-                    error = ex;
-                }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+                    timer.Dispose();
+                    closed.Set();
+                };
+                timer.Start();
+                form.Show();
+            }, TimeSpan.FromSeconds(30));
 
-            Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the main window did not close");
-            Assert.Null(error);
+            Assert.True(closed.Wait(TimeSpan.FromSeconds(60)), "the main window did not close");
+            // The other tests share the process: the closed window is not theirs.
+            Program.MainForm = null;
             Assert.Equal(new[] { "MainTabConvert", "MainTabDownload", "MainTabRecord", "MainTabMV" }, tabNames);
             Assert.Equal("Add Files", caption);
             Assert.Equal("Add them", switched);

@@ -127,11 +127,13 @@ namespace Zenvitor.Tests.App
             OnUi(() => _form.Close());
             _ui.Join(30000);
             Program.MainForm = null;
+            // The recorder settings go back to the saved ones.
+            RecorderConfig.LoadConfig();
             Directory.Delete(_dir, true);
         }
 
         [Fact]
-        public void RegionRepeatedByTheRecordButton_PausedAndResumed_IsListedWithItsSizeAndDuration()
+        public void RegionRepeatedByTheRecordButton_PausedAndResumed_IsListedWithItsSizeAndDuration_AndRenamedThere()
         {
             var recordButton = FindAll(_form).OfType<UCDropDownButton>().Single(button => button.SplitMode);
 
@@ -173,6 +175,23 @@ namespace Zenvitor.Tests.App
             Assert.Equal(TimeSpan.FromSeconds(Math.Floor(probe.Duration)), TimeSpan.Parse(duration, CultureInfo.InvariantCulture));
             Assert.True(buttonEnabled);
             Assert.True(visible);
+
+            // F2 on the entry edits its title; the typed title renames the file.
+            string renamed = Path.Combine(_dir, "my recording" + Path.GetExtension(_stoppingFile));
+            string listed = null;
+            OnUi(() =>
+            {
+                var grid = FindAll(_form).OfType<WImageDataGridView>().Single(view => view.DataSource == _form.RecordFiles);
+                grid.ClearSelection();
+                grid.Rows[0].Selected = true;
+                Invoke(grid, "OnKeyDown", new KeyEventArgs(Keys.F2));
+                grid.EditingControl.Text = "my recording";
+                grid.EndEdit();
+                listed = _form.RecordFiles[0].FileName;
+            });
+            Assert.True(File.Exists(renamed));
+            Assert.False(File.Exists(_stoppingFile));
+            Assert.Equal(Path.GetFileName(renamed), listed);
             Assert.False(RecordProcessor.IsRecording);
         }
 
@@ -223,10 +242,17 @@ namespace Zenvitor.Tests.App
         private static void Click(Control control)
         {
             var args = new MouseEventArgs(MouseButtons.Left, 1, 4, control.Height / 2, 0);
-            foreach (string name in new[] { "OnMouseDown", "OnMouseUp" })
-            {
-                control.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { args });
-            }
+            Invoke(control, "OnMouseDown", args);
+            Invoke(control, "OnMouseUp", args);
+        }
+
+        /// <summary>
+        /// Hands the control an input event as the window system would.
+        /// </summary>
+        private static void Invoke(Control control, string onEvent, EventArgs args)
+        {
+            control.GetType().GetMethod(onEvent, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { args.GetType() }, null)
+                .Invoke(control, new object[] { args });
         }
 
         private void Add(string name)

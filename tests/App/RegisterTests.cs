@@ -39,37 +39,24 @@ namespace Zenvitor.Tests.App
         public void Check_InTheTrial_ShowsTheReminder()
         {
             bool shown = false;
-            Exception error = null;
-            var thread = new Thread(() =>
+            UiThread.Run(() =>
             {
-                try
+                using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
                 {
-                    using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+                    timer.Tick += (sender, args) =>
                     {
-                        timer.Tick += (sender, args) =>
+                        var reminder = Application.OpenForms.OfType<FormRegisterReminder>().FirstOrDefault();
+                        if (reminder != null)
                         {
-                            var reminder = Application.OpenForms.OfType<FormRegisterReminder>().FirstOrDefault();
-                            if (reminder != null)
-                            {
-                                shown = true;
-                                // Refused by the reminder until its countdown has run out.
-                                reminder.Close();
-                            }
-                        };
-                        timer.Start();
-                        Register.Check(null);
-                    }
+                            shown = true;
+                            reminder.Close();
+                        }
+                    };
+                    timer.Start();
+                    Register.Check(null);
                 }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+            }, TimeSpan.FromSeconds(30));
 
-            Assert.True(thread.Join(TimeSpan.FromSeconds(30)), "the reminder did not close");
-            Assert.Null(error);
             Assert.True(shown);
         }
     }

@@ -32,6 +32,15 @@ namespace Zenvitor.Tests
         });
 
         /// <summary>
+        /// Started when the test assembly loads, before any test makes a control.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Start()
+        {
+            GC.KeepAlive(Invoker.Value);
+        }
+
+        /// <summary>
         /// Runs the action on the UI thread and waits for it; its exception is thrown here.
         /// </summary>
         public static void Run(Action action, TimeSpan timeout)
@@ -62,5 +71,16 @@ namespace Zenvitor.Tests
                 throw new InvalidOperationException("failed on the UI thread", error);
             }
         }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// The compiler's module initializer attribute, which net48 does not declare.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
     }
 }

@@ -76,6 +76,8 @@ namespace Zenvitor.VideoConverter.Model
             EditEffectController = new EditEffectController(() => ConvertTask);
             EditWatermarkController = new EditWatermarkController(() => ConvertTask);
             EditSubtitleController = new EditSubtitleController(() => ConvertTask);
+            // The preview shows the adjusted picture, but the whole source while the crop frame is dragged on it.
+            EditAdjustController.PropertyChanged += (sender, args) => ConvertTask.picture_filter = EditAdjustController.IsEditingCrop ? null : string.Join(",", PictureFilters());
         }
 
         #region Properties

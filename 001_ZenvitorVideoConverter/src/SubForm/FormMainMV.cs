@@ -254,10 +254,10 @@ namespace Zenvitor.VideoConverter.SubForm
             }
 
             var argv = slideshow.GetCmdargv(PreviewSize(slideshow.Size));
-            _pendingTask = task;
-            _pendingPlayed = played;
             if (argv == _previewArgv)
             {
+                _pendingTask = task;
+                _pendingPlayed = played;
                 if (_render == null)
                 {
                     Start();
@@ -267,6 +267,8 @@ namespace Zenvitor.VideoConverter.SubForm
             }
 
             Reset(false);
+            _pendingTask = task;
+            _pendingPlayed = played;
             var render = new CancellationTokenSource();
             var file = PathExt.GetValidPath(Global.TempDir, "mv_preview_" + Guid.NewGuid().ToString("N"), "mp4");
             _render = render;
@@ -312,7 +314,8 @@ namespace Zenvitor.VideoConverter.SubForm
             _pendingTask = null;
             _pendingPlayed = null;
             Play = null;
-            if (!keepPreview)
+            // A preview not rendered yet is dropped anyway.
+            if (!keepPreview || _previewFile == null)
             {
                 DeleteFile(_previewFile);
                 _previewFile = null;

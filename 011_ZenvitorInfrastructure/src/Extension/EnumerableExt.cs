@@ -94,6 +94,20 @@ namespace Zenvitor.Infrastructure.Extension
         }
 
         /// <summary>
+        /// The index of the first element equal to the value, or -1.
+        /// </summary>
+        public static int IndexOf<T>(this IEnumerable<T> source, T value)
+        {
+            var index = 0;
+            foreach (var item in source)
+            {
+                if (EqualityComparer<T>.Default.Equals(item, value)) return index;
+                index++;
+            }
+            return -1;
+        }
+
+        /// <summary>
         /// Adds the item unless an item of the list equals it by equals(existing, item); true when added.
         /// </summary>
         public static bool AddIfNotExist<T>(this IList<T> list, T item, Func<T, T, bool> equals)

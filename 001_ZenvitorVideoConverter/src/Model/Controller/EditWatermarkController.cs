@@ -122,7 +122,7 @@ namespace Zenvitor.VideoConverter.Model.Controller
         {
             if (insertToHead)
             {
-                ((watermarks ?? new Watermark[0]).AsEnumerable().Reverse()).ForEach(watermark => Watermarks.Insert(0, watermark));
+                ((watermarks ?? new Watermark[0]).Reverse()).ForEach(watermark => Watermarks.Insert(0, watermark));
             }
             else
             {
