@@ -25,7 +25,10 @@ namespace Zenvitor.Infrastructure.NativeMethod
         /// </summary>
         public static IntPtr GetActiveWindow()
         {
-            var form = Form.ActiveForm ?? Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.IsHandleCreated && f.ContainsFocus);
+            // Without a window manager X activates nothing: then the newest shown form of this
+            // thread, as Windows keeps one active window per thread.
+            var form = Form.ActiveForm ?? Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.IsHandleCreated && f.ContainsFocus)
+                ?? Application.OpenForms.OfType<Form>().LastOrDefault(f => f.IsHandleCreated && f.Visible && !f.InvokeRequired);
             return form != null ? form.Handle : IntPtr.Zero;
         }
 
