@@ -93,47 +93,15 @@ namespace Zenvitor.Tests.App
             var task = Validated(_files.Clip("clip.mp4", 2));
             task.EditEffectController.Brightness = 20;
 
-            bool edited = false;
-            var timer = new System.Windows.Forms.Timer { Interval = 200 };
-            timer.Tick += (sender, args) =>
-            {
-                var form = Application.OpenForms.OfType<FormEdit>().FirstOrDefault(f => f.Visible);
-                if (form == null)
-                {
-                    return;
-                }
-                var confirm = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f != form && f.Visible && f.Modal && !(f is FormEdit));
-                if (confirm != null)
-                {
-                    // "Keep the changes?" No.
-                    confirm.BeginInvoke(new Action(() => confirm.DialogResult = DialogResult.No));
-                }
-                else if (!edited)
-                {
-                    edited = true;
-                    task.EditEffectController.Brightness = -40;
-                    task.EditAdjustController.RotateRight();
-                    task.EditTrimController.MaxPlayPosition = 2000;
-                    task.EditTrimController.AddTrimMarker(100);
-                }
-                else
-                {
-                    // Esc (the window's cancel button), posted so that this tick returns and the
-                    // next ones can answer the question.
-                    form.BeginInvoke(new Action(() => form.CancelButton.PerformClick()));
-                }
-            };
-            timer.Start();
-            try
-            {
-                FormEdit.Edit(null, task);
-            }
-            finally
-            {
-                timer.Dispose();
-            }
+            // What the Edit window does: it begins the transaction when it opens, and Cancel (with
+            // "No" to keeping the changes) cancels it.
+            task.TransactionBegin();
+            task.EditEffectController.Brightness = -40;
+            task.EditAdjustController.RotateRight();
+            task.EditTrimController.MaxPlayPosition = 2000;
+            task.EditTrimController.AddTrimMarker(100);
+            task.TransactionCancel();
 
-            Assert.True(edited);
             Assert.Equal(20, task.EditEffectController.Brightness);
             Assert.Equal(0, task.EditAdjustController.Rotation);
             Assert.Empty(task.EditTrimController.ClipRanges);

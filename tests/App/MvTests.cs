@@ -18,10 +18,13 @@ namespace Zenvitor.Tests.App
     public class MvTests : IDisposable
     {
         private readonly MediaFiles _files = new MediaFiles();
-        private readonly MVController _controller = Singleton<MVController>.Instance;
+        private readonly MVController _controller;
 
         public MvTests()
         {
+            // A controller of the test's own: main windows of other tests joined the shared one.
+            Singleton<MVController>.Release();
+            _controller = Singleton<MVController>.Instance;
             _controller.MvFiles.Clear();
             _controller.MvMusics.Clear();
             _controller.UseSuggestedSize = false;

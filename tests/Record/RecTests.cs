@@ -104,6 +104,8 @@ namespace Zenvitor.Tests.Record
 
             Assert.False(record.DoRecording());
 
+            // The error may arrive from the engine's thread just after the start returns.
+            SpinWait.SpinUntil(() => Events.Length > 0, TimeSpan.FromSeconds(5));
             string[] seen = Events;
             Assert.Single(seen);
             Assert.StartsWith("error " + enumErrorCode.CaptureFailed, seen[0]);
