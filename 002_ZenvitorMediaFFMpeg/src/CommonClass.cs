@@ -91,10 +91,6 @@ namespace Zenvitor.Media.FFMpeg
         /// Guards codec opening and stream probing.
         /// </summary>
         internal static readonly object codec_lock = new object();
-        /// <summary>
-        /// Guards the font cache build.
-        /// </summary>
-        internal static readonly object fontcache_lock = new object();
 
         /// <summary>
         /// Shared static playback flag.
@@ -775,25 +771,6 @@ namespace Zenvitor.Media.FFMpeg
             }
             // The return value carries no information.
             return 0;
-        }
-
-        /// <summary>
-        /// Treats differences up to 1e-5 as equal. For example, 25.000001 and 25.0 compare as 0.
-        /// </summary>
-        public static int CompareDouble(double d1, double d2)
-        {
-            double eps = 1e-05;
-            double diff = d1 - d2;
-            if (Math.Abs(diff) <= eps)
-            {
-                return 0;
-            }
-            if (diff < eps)
-            {
-                return -1;
-            }
-            // d1 is larger by more than the tolerance.
-            return 1;
         }
 
         /// <summary>
@@ -2629,71 +2606,6 @@ namespace Zenvitor.Media.FFMpeg
         }
         #endregion
 
-        #region  fonts
-        /// <summary>
-        /// Creates the cache folder if needed. Returns -1 on any failure.
-        /// </summary>
-        private static int SetCachePath(string path)
-        {
-            try
-            {
-                if (!Directory.Exists(path))
-                {
-                    Directory.CreateDirectory(path);
-                }
-                return 0;
-            }
-            catch (Exception)
-            {
-                return -1;
-            }
-        }
-
-        /// <summary>
-        /// Reads the cache directory from a fonts.conf file.
-        /// </summary>
-        public static string GetFontCachePath(string path)
-        {
-            // Returns the text between <cachedir> and </cachedir> on the first line containing the
-            // open tag. The open tag's length is cut from the start of the line, so the tag must
-            // begin the line with no indentation. Returns null if the file is missing or
-            // unreadable, or the tag is absent.
-            try
-            {
-                StreamReader sr = new StreamReader(path);
-                string str = "";
-                // Open tag of the cache directory element.
-                const string cachepath = "<cachedir>";
-
-                // index holds the tag position while scanning.
-                int index = -1;
-                // Reads line by line until the cache tag appears. The reader is closed on both the
-                // found and not-found paths.
-                while ((str = sr.ReadLine()) != null)
-                {
-                    if ((index = str.IndexOf(cachepath)) >= 0)
-                    {
-                        sr.Close();
-                        // Drops the open tag from the line start.
-                        str = str.Substring(cachepath.Length);
-                        // End of the cache directory value.
-                        index = str.IndexOf("</cachedir>");
-                        // Keeps the text before the close tag.
-                        str = str.Substring(0, index);
-                        return str;
-                    }
-                }
-                sr.Close();
-
-            }
-            catch (Exception ex)
-            {
-                Log.E(ex);
-            }
-            return null;
-        }
-        #endregion
-
         #region  Init
 
         /// <summary>
@@ -2751,79 +2663,6 @@ namespace Zenvitor.Media.FFMpeg
         }
 
         /// <summary>
-        /// Warms the subtitle font cache. When the cache folder is missing or empty, it builds a
-        /// throwaway filter graph with a subtitles filter on test.srt, so the font scan happens now
-        /// instead of during the first conversion. InitFish subscribers get TASK_FINISH or
-        /// TASK_ERROR in every path that gets past the test.srt check.
-        /// </summary>
-        public static int InitFonts()
-        {
-            int ret = 0;
-            // The cache path is read from the bundled fonts.conf.
-            string path = GetFontCachePath(Application.StartupPath.ToString() + "\\etc\\fonts\\fonts.conf");
-            // test.srt is resolved against the current working directory, not the startup folder
-            // used for fonts.conf.
-            if (!File.Exists("test.srt"))
-            {
-                if (ao != null)
-                {
-                    ao(new Progress_EventData { taskstate = Taskstate.TASK_ERROR }, null);
-                }
-                Log.E("InitFonts error:test.srt does not exit!");
-                return -1;
-            }
-            // Serializes cache building so two callers cannot both scan fonts into the same
-            // folder.
-            lock (fontcache_lock)
-            {
-                // Builds only when the folder is missing or empty.
-                if (!Directory.Exists(path) || Directory.GetFiles(path).Length == 0)
-                {
-                    // Folder creation failure is not checked here. The graph build still runs.
-                    SetCachePath(path);
-                    // A throwaway graph, freed below.
-                    IntPtr ptr = AVFilterDll.avfilter_graph_alloc();
-                    SubtitleInfo sif = new SubtitleInfo
-                    {
-                        subtitles_path = "test.srt"
-                    };
-                    IntPtr last_filter = IntPtr.Zero;
-                    IntPtr filt_asink = IntPtr.Zero;
-                    // A sink filter gives the subtitles filter an output to link to.
-                    ret = AVFilterDll.avfilter_graph_create_filter(ref filt_asink, AVFilterDll.avfilter_get_by_name("buffersink"), "ffplay_buffersink", null, IntPtr.Zero, ptr);
-                    if (ret >= 0)
-                    {
-                        last_filter = filt_asink;
-                        // Running the subtitles filter once on the sample file triggers the font
-                        // scan into the cache.
-                        ret = AVUtil.init_ass_new2(ptr, "subtitles", "test.srt", ref sif.subtitle_params, ref last_filter, 0, 0, 1);
-                    }
-                    // The graph is freed whether or not the filters were created.
-                    AVFilterDll.avfilter_graph_free(ref ptr);
-                    if (ao != null)
-                    {
-                        ao(new Progress_EventData { taskstate = ret < 0 ? Taskstate.TASK_ERROR : Taskstate.TASK_FINISH }, null);
-                    }
-                }
-                else
-                {
-                    if (ao != null)
-                    {
-                        ao(new Progress_EventData { taskstate = Taskstate.TASK_FINISH }, null);
-                    }
-                }
-                // Failure is logged and returned.
-                if (ret < 0)
-                {
-                    Log.E("InitFonts error");
-                    return ret;
-                }
-                // Returns 0 or the negative filter result.
-                return ret;
-            }
-        }
-
-        /// <summary>
         /// SDL_Quit runs only if InitFFMpegDll started SDL. Clearing InitDllDone lets a later
         /// InitFFMpegDll run fully again.
         /// </summary>
@@ -2851,22 +2690,6 @@ namespace Zenvitor.Media.FFMpeg
         #endregion
 
         #region Tool
-        /// <summary>
-        /// Estimated frame count from microseconds and fps. For example, 10,000,000 µs at 25 fps
-        /// gives 250. Returns -1 when the duration or rate is zero.
-        /// </summary>
-        public static long GetVideoFrameCount(ConvertTask task)
-        {
-            if (task.duration <= 0 || CompareDouble(task.in_framerate, 0) == 0)
-            {
-                return -1;
-            }
-            long nCurrentCount = 0;
-            // The duration is in microseconds, hence the division by one million.
-            nCurrentCount = (long)(task.duration * task.in_framerate / 1000000.0);
-            return nCurrentCount;
-        }
-
         /// <summary>
         /// 对视频转换任务设置3D参数
         /// </summary>
