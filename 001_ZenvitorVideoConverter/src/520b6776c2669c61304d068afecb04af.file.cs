@@ -169,6 +169,8 @@ namespace Zenvitor.VideoConverter
 
 		private WImageLabel lblStatusDownload;
 
+		private CallBackFunctions _callBackFunctions;
+
 		private bool _findingVideoAdvanced;
 
 		private int _startingFindVideo;

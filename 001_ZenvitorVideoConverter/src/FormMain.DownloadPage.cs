@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Configuration;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -66,7 +67,7 @@ namespace Zenvitor.VideoConverter
 
             // Passive downloads report through the engine's callbacks; the video is matched by Url,
             // the key the list keeps unique.
-            LibDownload.SetCallBackFunctions(new LibDownload.CallBackFunctions
+            _callBackFunctions = new LibDownload.CallBackFunctions
             {
                 DownloadStatusChanged = (video, status) =>
                 {
@@ -77,7 +78,8 @@ namespace Zenvitor.VideoConverter
                         downloader.SetDownloadStatus(status);
                     }
                 }
-            });
+            };
+            LibDownload.SetCallBackFunctions(_callBackFunctions);
 
             var panelPage = new DownloadPage
             {
@@ -134,6 +136,34 @@ namespace Zenvitor.VideoConverter
             comboBoxQuality.Items.AddRange(Enum.GetValues(typeof(enumVideoQuality)).Cast<object>().ToArray());
             comboBoxQuality.SelectedItem = enumVideoQuality.Quality_HD;
             Func<enumVideoQuality> quality = () => (enumVideoQuality)comboBoxQuality.SelectedItem;
+
+            // The capture (a proxy the browser is pointed at, port CaptureProxyPort of the config)
+            // hands over each request and each video, audio or playlist answer it passes on.
+            _callBackFunctions.HttpRequest = lines =>
+            {
+                string url, name, originalUrl;
+                var result = DownloadFilters.Test(lines, Tuple.Create(comboBoxQuality.SelectedIndex, comboBoxQuality.Items.Count),
+                    out url, out name, out originalUrl);
+                if (result == DownloadFilters.FilterResult.TakeOver)
+                {
+                    AddVideoActive(url, quality(), name, originalUrl, true);
+                }
+                return result;
+            };
+            _callBackFunctions.VideoFound = video => AddVideoPassive(video);
+            int port;
+            if (int.TryParse(ConfigurationManager.AppSettings["CaptureProxyPort"], out port))
+            {
+                try
+                {
+                    LibDownload.StartCapture(port);
+                    panelPage.Disposed += (sender, args) => LibDownload.StopCapture();
+                }
+                catch (Exception ex)
+                {
+                    Log.E(ex);
+                }
+            }
 
             btAddToDownload = new WImageButtonDefault { Margin = new Padding(4, 0, 0, 0) };
             btAddToDownload.Click += (sender, args) =>

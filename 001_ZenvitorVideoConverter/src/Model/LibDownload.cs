@@ -29,9 +29,10 @@ namespace Zenvitor.VideoConverter.Model
     /// <summary>
     /// The download engine of captured (passive) videos: an HTTP file, resumed with a Range request,
     /// or an HLS playlist fetched segment by segment. A job runs on its own thread and reports its
-    /// VideoDownloadStatus to the CallBackFunctions the main form has set.
+    /// VideoDownloadStatus to the CallBackFunctions the main form has set. The capture of the
+    /// browser's traffic is a stand-in (stubs/Net).
     /// </summary>
-    internal static class LibDownload
+    internal static partial class LibDownload
     {
         private static readonly ConcurrentDictionary<VideoDownloadInformation, CancellationTokenSource> Jobs =
             new ConcurrentDictionary<VideoDownloadInformation, CancellationTokenSource>();
@@ -51,6 +52,17 @@ namespace Zenvitor.VideoConverter.Model
         internal sealed class CallBackFunctions
         {
             public Action<VideoDownloadInformation, VideoDownloadStatus> DownloadStatusChanged;
+
+            /// <summary>
+            /// The header lines of a request the capture passes on, the request line first.
+            /// Abandon keeps its answer from being reported as found.
+            /// </summary>
+            public Func<string[], DownloadFilters.FilterResult> HttpRequest;
+
+            /// <summary>
+            /// A video, audio or HLS playlist answer the capture has passed on.
+            /// </summary>
+            public Action<VideoDownloadInformation> VideoFound;
         }
 
         /// <summary>

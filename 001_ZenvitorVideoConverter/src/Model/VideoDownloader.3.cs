@@ -74,8 +74,6 @@ namespace Zenvitor.VideoConverter.Model
 
                 if (_videoPassive != null) {
                     Initialize(_cts.Token).ContinueWith(taskInitialize => {
-                        Status = DownloadStatus.Downloading;
-
                         // ExistPaths is shared, so the output and cache names are chosen and
                         // reserved under one lock. Without it, two downloaders with the same
                         // FileName could pick the same path. _specifyPath keeps the names from the
@@ -96,6 +94,8 @@ namespace Zenvitor.VideoConverter.Model
                                 _specifyPath = true;
                             }
                         }
+                        // The list is saved on this change, so it keeps the paths a resume needs.
+                        Status = DownloadStatus.Downloading;
 
                         Directory.CreateDirectory(TempPath);
 
@@ -109,8 +109,6 @@ namespace Zenvitor.VideoConverter.Model
                     _allGetSize = _allExistSize = _totalSize = 0;
 
                     Initialize(_cts.Token).ContinueWith(taskInitialize => {
-                        Status = DownloadStatus.Downloading;
-
                         lock (ExistPaths) {
                             if (!_specifyPath) {
                                 OutFile =
@@ -124,6 +122,7 @@ namespace Zenvitor.VideoConverter.Model
                                 _specifyPath = true;
                             }
                         }
+                        Status = DownloadStatus.Downloading;
 
                         // The folder is captured here so the cleanup after merging deletes this
                         // run's cache, even if TempPath changes later.
