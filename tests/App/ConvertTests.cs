@@ -138,6 +138,24 @@ namespace Zenvitor.Tests.App
         }
 
         [Fact]
+        public void Merge_OfTwoFrameRates_KeepsSoundAndPictureTogether()
+        {
+            Add(_files.Clip("a.mp4", 6, rate: 25), _files.Clip("b.mp4", 4, rate: 30));
+            var parameter = ConversionParameter.Instance;
+            parameter.CurProfile = Preset("MP4", "Same as source");
+            parameter.MergeMode = true;
+            ConvertAll(true);
+
+            string destPath = _files.PathOf("merged.mp4");
+            Assert.Equal(0, CommonClass.ConcatMedias(parameter.ConversionTasks.Select(task => task.ConvertTask.out_file).ToArray(), destPath));
+            // The video's and the audio's duration.
+            var durations = Process.Start(new ProcessStartInfo("ffprobe", "-v error -show_entries stream=duration -of csv=p=0 \"" + destPath + "\"") { UseShellExecute = false, RedirectStandardOutput = true })
+                .StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(2, durations.Length);
+            Assert.All(durations, duration => Assert.InRange(double.Parse(duration, CultureInfo.InvariantCulture), 9.8, 10.3));
+        }
+
+        [Fact]
         public void MissingAndNonMediaFiles_AreReported_AndNotConverted()
         {
             string text = _files.PathOf("notes.mp4");

@@ -20,11 +20,11 @@ namespace Zenvitor.Tests.Media
 
         public string PathOf(string name) => Path.Combine(Dir, name);
 
-        /// <summary>A clip of the given length: 160x120 test picture at 10 fps and/or a sine tone.</summary>
-        public string Clip(string name, int seconds, bool video = true, bool audio = true)
+        /// <summary>A clip of the given length: 160x120 test picture at rate fps and/or a sine tone.</summary>
+        public string Clip(string name, int seconds, bool video = true, bool audio = true, int rate = 10)
         {
             string args = "-hide_banner -nostdin -v error -y";
-            if (video) args += $" -f lavfi -i testsrc=size=160x120:rate=10:duration={seconds}";
+            if (video) args += $" -f lavfi -i testsrc=size=160x120:rate={rate}:duration={seconds}";
             if (audio) args += $" -f lavfi -i sine=frequency=440:duration={seconds}";
             if (video) args += " -c:v libx264 -preset ultrafast -pix_fmt yuv420p";
             if (audio) args += " -c:a aac";

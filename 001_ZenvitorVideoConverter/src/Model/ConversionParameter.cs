@@ -215,6 +215,8 @@ namespace Zenvitor.VideoConverter.Model
                             preset.Video.IsUseOriginal = false;
                             preset.Video.IsNotSetWidth = false;
                             preset.Video.IsNotSetHeight = false;
+                            // And one frame rate: the parts are joined by stream copy, which keeps each part's own timing.
+                            if (string.IsNullOrEmpty(preset.Video.FrameRate)) preset.Video.FrameRate = ConversionTasks.First().ConvertTask.in_framerate.ToString(System.Globalization.CultureInfo.InvariantCulture);
                             profile = new Profile
                             {
                                 Name = "Merged_preset",
