@@ -6,6 +6,7 @@ using System.Linq.Expressions;
 using System.Windows.Forms;
 using Zenvitor.Infrastructure;
 using Zenvitor.Infrastructure.Extension;
+using Zenvitor.Infrastructure.NativeMethod;
 using Zenvitor.Infrastructure.SystemEx;
 
 namespace Zenvitor.VideoConverter.Controls.WControl
@@ -115,9 +116,12 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             }
         }
 
+        /// <summary>
+        /// This form is the active window (without a window manager, as GetActiveWindow finds it).
+        /// </summary>
         public bool Active
         {
-            get { return ActiveForm == this; }
+            get { return IsHandleCreated && NativeMethods.GetActiveWindow() == Handle; }
         }
 
         protected override CreateParams CreateParams

@@ -21,6 +21,25 @@ namespace Zenvitor.Tests.Controls
         }
 
         [Fact]
+        public void ShownWindow_IsActive_WithAnOverlayShownOverIt()
+        {
+            using (var form = new WFormBase { StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(100, 100, 300, 200) })
+            {
+                var panel = new WImagePanel { Dock = DockStyle.Fill };
+                form.Controls.Add(panel);
+                form.Show();
+                using (var overlay = new PlayerMask(panel))
+                {
+                    overlay.Show();
+                    Application.DoEvents();
+
+                    // What the Convert list's mouse handlers ask before they act.
+                    Assert.True(form.Active);
+                }
+            }
+        }
+
+        [Fact]
         public void DragOnAPanel_MovesTheWindowByTheMouseTravel()
         {
             using (var form = new WFormBase { StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(100, 100, 300, 200) })

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
@@ -15,6 +16,9 @@ namespace Zenvitor.Infrastructure.NativeMethod
     {
         public static readonly HandleRef NullHandleRef = new HandleRef(null, IntPtr.Zero);
 
+        /// <summary>Form's protected ShowWithoutActivation.</summary>
+        private static readonly PropertyInfo ShowWithoutActivation = typeof(Form).GetProperty("ShowWithoutActivation", BindingFlags.Instance | BindingFlags.NonPublic);
+
         public delegate IntPtr WndProc(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
         #region Window functions (WinForms)
@@ -26,9 +30,11 @@ namespace Zenvitor.Infrastructure.NativeMethod
         public static IntPtr GetActiveWindow()
         {
             // Without a window manager X activates nothing: then the newest shown form of this
-            // thread, as Windows keeps one active window per thread.
-            var form = Form.ActiveForm ?? Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.IsHandleCreated && f.ContainsFocus)
-                ?? Application.OpenForms.OfType<Form>().LastOrDefault(f => f.IsHandleCreated && f.Visible && !f.InvokeRequired);
+            // thread, as Windows keeps one active window per thread. A form shown without
+            // activation (an overlay, which Mono gives the focus all the same) never becomes it.
+            var forms = Application.OpenForms.OfType<Form>().Where(f => f.IsHandleCreated && !(bool)ShowWithoutActivation.GetValue(f, null));
+            var form = Form.ActiveForm ?? forms.FirstOrDefault(f => f.ContainsFocus)
+                ?? forms.LastOrDefault(f => f.Visible && !f.InvokeRequired);
             return form != null ? form.Handle : IntPtr.Zero;
         }
 
