@@ -311,8 +311,9 @@ namespace Zenvitor.VideoConverter.SubForm
             {
                 var hWnd = NativeMethods.GetActiveWindow();
                 // Each form's Handle is compared on that form's own thread, because forms may
-                // belong to different UI threads.
-                wind = Application.OpenForms.OfType<Form>().FirstOrDefault(window => Convert.ToBoolean(window.InvokeIfRequired(new Func<IntPtr, bool>(arg => window.Handle == arg), hWnd)));
+                // belong to different UI threads. A form without a window is skipped: reading its
+                // Handle would make one (an empty window on screen).
+                wind = Application.OpenForms.OfType<Form>().FirstOrDefault(window => Convert.ToBoolean(window.InvokeIfRequired(new Func<IntPtr, bool>(arg => window.IsHandleCreated && window.Handle == arg), hWnd)));
                 if (wind == null)
                     return DialogResult.None;
             }

@@ -157,8 +157,9 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             var hWnd = NativeMethods.GetActiveWindow();
             // The owner is the open form whose handle matches the active window; each handle is
             // read through InvokeIfRequired so forms owned by other UI threads are queried on
-            // their own thread, and the boxed result is turned back into a bool.
-            var owner = Application.OpenForms.OfType<Form>().FirstOrDefault(window => Convert.ToBoolean(window.InvokeIfRequired(new Func<IntPtr, bool>(arg => window.Handle == arg), hWnd)));
+            // their own thread, and the boxed result is turned back into a bool. A form without a
+            // window is skipped: reading its Handle would make one (an empty window on screen).
+            var owner = Application.OpenForms.OfType<Form>().FirstOrDefault(window => Convert.ToBoolean(window.InvokeIfRequired(new Func<IntPtr, bool>(arg => window.IsHandleCreated && window.Handle == arg), hWnd)));
 
             return Show(ref dontShowAgain, owner, text, caption, textCheckBox, buttons, icon);
         }
