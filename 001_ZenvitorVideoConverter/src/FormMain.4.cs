@@ -64,9 +64,9 @@ namespace Zenvitor.VideoConverter
                     if (mask != null)
                     {
                         // Tag is cleared before Close so nothing else picks up a mask that is
-                        // being closed.
+                        // being closed. Dispose closes it: Mono ignores Close on a disabled form.
                         _player.Tag = null;
-                        mask.Close();
+                        mask.Dispose();
                     }
                 }
             }
@@ -92,7 +92,7 @@ namespace Zenvitor.VideoConverter
             if (mask != null)
             {
                 _player.Tag = null;
-                mask.Close();
+                mask.Dispose();
             }
             // Any existing mask is closed before a new one is made, so at most one watermark
             // overlay hangs off the player Tag. Without a conversion task the source size stays

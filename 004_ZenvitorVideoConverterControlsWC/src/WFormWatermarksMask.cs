@@ -109,6 +109,15 @@ namespace Zenvitor.VideoConverter.WControl
             RePaint();
         }
 
+        /// <summary>
+        /// The watermarks are drawn again as they are now (a moved or retyped one included).
+        /// </summary>
+        public override void Refresh()
+        {
+            LoadCurrent();
+            base.Refresh();
+        }
+
         private RectangleF ClientRectangleOf(Watermark watermark)
         {
             var client = ClientRectangle;
@@ -157,13 +166,14 @@ namespace Zenvitor.VideoConverter.WControl
                     }
                     else if (!string.IsNullOrEmpty(watermark.Text) && watermark.TextFont != null)
                     {
-                        // The text is scaled to fill its rectangle, as it is burnt in.
+                        // The whole text is scaled into its rectangle, as it is burnt in.
                         var size = g.MeasureString(watermark.Text, watermark.TextFont);
                         if (size.Width > 0 && size.Height > 0)
                         {
                             var state = g.Save();
+                            var scale = Math.Min(rect.Width / size.Width, rect.Height / size.Height);
                             g.TranslateTransform(rect.X, rect.Y);
-                            g.ScaleTransform(rect.Width / size.Width, rect.Height / size.Height);
+                            g.ScaleTransform(scale, scale);
                             var alpha = (int)Math.Round(255 * (1 - watermark.Transparency / 100f)).EnsureRange(0, 255);
                             using (var brush = new SolidBrush(Color.FromArgb(alpha, watermark.TextColor)))
                             {

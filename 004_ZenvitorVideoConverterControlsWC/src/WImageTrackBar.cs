@@ -136,8 +136,8 @@ namespace Zenvitor.VideoConverter.Controls.WControl
         }
 
         /// <summary>
-        /// Hides the base property, so PropertyChanged is raised only when the value is set through
-        /// this type, not through a gTrackBar reference.
+        /// Hides the base property; a value set through a gTrackBar reference (a click, a drag, a
+        /// key) or by SetValue (the player's position) raises PropertyChanged below.
         /// </summary>
         public new int Value
         {
@@ -147,6 +147,18 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                 base.Value = value;
                 OnPropertyChanged(() => Value);
             }
+        }
+
+        protected override void OnValueChanged(EventArgs e)
+        {
+            base.OnValueChanged(e);
+            OnPropertyChanged(() => Value);
+        }
+
+        public new void SetValue(int value)
+        {
+            base.SetValue(value);
+            OnPropertyChanged(() => Value);
         }
 
         public new int MaxValue

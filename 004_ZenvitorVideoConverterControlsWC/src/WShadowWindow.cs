@@ -217,6 +217,9 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                         DrawParentControl(g, composed.Size);
                         g.DrawImage(bitmap, 0, 0, bitmap.Width, bitmap.Height);
                     }
+                    // The window keeps only the pixels drawn on it (its X shape): the rest shows
+                    // what lies beneath, such as the video drawn into the parent's own window.
+                    WindowShape.Apply(Handle, WindowShape.ShapeOf(bitmap, pixel => (uint)pixel >> 24 > 1));
                     bitmap.Dispose();
                     var oldImage = BackgroundImage;
                     BackgroundImage = composed;

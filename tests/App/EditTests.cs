@@ -4,13 +4,16 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using Zenvitor.CommUtilities;
 using Zenvitor.Media.FFMpeg.Resources;
 using Zenvitor.Tests.Media;
 using Zenvitor.VideoConverter;
 using Zenvitor.VideoConverter.Component.ConfigFile;
+using Zenvitor.VideoConverter.Controls.WControl;
 using Zenvitor.VideoConverter.Model;
 using Zenvitor.VideoEditor.Helper;
 
@@ -88,6 +91,77 @@ namespace Zenvitor.Tests.App
         }
 
         [Fact]
+        public void AddMarker_StartsAtThePositionClickedOnTheSeekBar()
+        {
+            var task = Validated(_files.Clip("clip.mp4", 12));
+            int shown = -1;
+            long start = -1;
+            UiThread.Run(() =>
+            {
+                var timer = new System.Windows.Forms.Timer { Interval = 500 };
+                timer.Tick += (sender, args) =>
+                {
+                    var form = FormEdit.Instance;
+                    if (!form.Visible) return;
+                    timer.Stop();
+                    // A click a quarter along the seek bar, then "Add marker".
+                    var bar = (WImageTrackBar)typeof(FormEdit).GetField("_trackBarPlay", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                    var track = bar.SliderRectangle;
+                    typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(bar, new object[] { new MouseEventArgs(MouseButtons.Left, 1, track.Left + track.Width / 4, track.Top + track.Height / 2, 0) });
+                    shown = bar.Value;
+                    var add = (Button)Find(form, control => control is Button && control.Text == Lang.Get("add_trim_marker"));
+                    add.PerformClick();
+                    start = task.EditTrimController.ClipRanges.Select(range => range.Left).FirstOrDefault();
+                    // OK closes the window without the "save the changes?" question.
+                    form.DialogResult = DialogResult.OK;
+                };
+                timer.Start();
+                FormEdit.Edit(null, task);
+                timer.Dispose();
+            }, TimeSpan.FromSeconds(60));
+
+            Assert.InRange(shown, 2800, 3200);
+            Assert.Equal(shown, start);
+        }
+
+        [Fact]
+        public void TextWatermark_ComesOutWhole_InABoxOfAnotherShape()
+        {
+            var task = Validated(_files.Clip("clip.mp4", 2));
+            var watermark = task.EditWatermarkController;
+            watermark.AddWatermarkText();
+            watermark.CurrentWatermark.Text = "ZENTEST";
+            // The whole frame's width and more height than the text needs, as when the width of
+            // a long text is capped at the frame's.
+            watermark.CurrentWatermark.Rectangle = new RectangleF(0, 0.2f, 1, 0.6f);
+
+            // The text's pixels: where a white and a black text give other colours.
+            Assert.True(Convert(task));
+            var white = Frame(task.ConvertTask.out_file);
+            watermark.CurrentWatermark.TextColor = Color.Black;
+            Assert.True(Convert(task));
+            var black = Frame(task.ConvertTask.out_file);
+            var ink = InkBounds(white.Width, white.Height, (x, y) => white.GetPixel(x, y).GetBrightness() - black.GetPixel(x, y).GetBrightness() > 0.5);
+
+            // The text drawn plainly: the output's text has its shape (not a cut "ZENT").
+            RectangleF whole;
+            using (var plain = new Bitmap(1000, 300))
+            {
+                using (var g = Graphics.FromImage(plain))
+                {
+                    g.Clear(Color.Black);
+                    g.DrawString("ZENTEST", watermark.CurrentWatermark.TextFont, Brushes.White, PointF.Empty);
+                }
+                whole = InkBounds(plain.Width, plain.Height, (x, y) => plain.GetPixel(x, y).GetBrightness() > 0.5);
+            }
+            Assert.InRange(ink.Width / ink.Height, whole.Width / whole.Height * 0.85, whole.Width / whole.Height * 1.15);
+            Assert.InRange(ink.Top, 0.2 * white.Height - 2, 0.8 * white.Height);
+            white.Dispose();
+            black.Dispose();
+        }
+
+        [Fact]
         public void EditWindow_Cancel_RestoresTheTaskSettings()
         {
             var task = Validated(_files.Clip("clip.mp4", 2));
@@ -119,6 +193,47 @@ namespace Zenvitor.Tests.App
             Assert.True(info.IsExternal);
             Assert.Equal(AVMediaType.AVMEDIA_TYPE_SUBTITLE, info.Info.Value.codec_type);
             Assert.Equal(2, info.Info.Value.index);
+        }
+
+        private static Bitmap Frame(string path)
+        {
+            string png = path + ".png";
+            using (var p = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -y -ss 1 -i \"" + path + "\" -frames:v 1 \"" + png + "\"") { UseShellExecute = false }))
+            {
+                p.WaitForExit();
+            }
+            using (var image = Image.FromFile(png))
+            {
+                return new Bitmap(image);
+            }
+        }
+
+        private static RectangleF InkBounds(int width, int height, Func<int, int, bool> ink)
+        {
+            int left = width, top = height, right = -1, bottom = -1;
+            for (int y = 0; y < height; y++)
+            {
+                for (int x = 0; x < width; x++)
+                {
+                    if (!ink(x, y)) continue;
+                    left = Math.Min(left, x);
+                    top = Math.Min(top, y);
+                    right = Math.Max(right, x);
+                    bottom = Math.Max(bottom, y);
+                }
+            }
+            return RectangleF.FromLTRB(left, top, right + 1, bottom + 1);
+        }
+
+        private static Control Find(Control parent, Func<Control, bool> match)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                if (match(control)) return control;
+                var found = Find(control, match);
+                if (found != null) return found;
+            }
+            return null;
         }
 
         private string Dest => _files.PathOf("out");

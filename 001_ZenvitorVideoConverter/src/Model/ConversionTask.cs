@@ -456,13 +456,15 @@ namespace Zenvitor.VideoConverter.Model
                             }
                             else if (!string.IsNullOrEmpty(watermark.Text) && watermark.TextFont != null)
                             {
-                                // The text fills its rectangle, as the mask shows it.
+                                // The whole text is scaled into its rectangle, as the mask shows it; one
+                                // scale for both sides (libgdiplus lays text out at the larger of two).
                                 SizeF textSize = g.MeasureString(watermark.Text, watermark.TextFont);
                                 if (textSize.Width > 0 && textSize.Height > 0)
                                 {
                                     var state = g.Save();
+                                    var scale = Math.Min(rect.Width / textSize.Width, rect.Height / textSize.Height);
                                     g.TranslateTransform(rect.X, rect.Y);
-                                    g.ScaleTransform(rect.Width / textSize.Width, rect.Height / textSize.Height);
+                                    g.ScaleTransform(scale, scale);
                                     using (var brush = new SolidBrush(Color.FromArgb(Convert.ToInt32(255 * (1 - watermark.Transparency / 100f)).EnsureRange(0, 255), watermark.TextColor)))
                                     {
                                         g.DrawString(watermark.Text, watermark.TextFont, brush, PointF.Empty);

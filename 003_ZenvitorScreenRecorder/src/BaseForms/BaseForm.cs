@@ -4,8 +4,8 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Zenvitor.Infrastructure.Utility;
 
 namespace Zenvitor.ScreenRecorder.BaseForms
 {
@@ -67,64 +67,6 @@ namespace Zenvitor.ScreenRecorder.BaseForms
                 shapePending = true;
                 BeginInvoke(new Action(UpdateKeyShape));
             }
-        }
-
-        /// <summary>
-        /// The region of the pixels for which opaque is true, as rectangles joined row by row.
-        /// </summary>
-        protected static List<Rectangle> ShapeOf(Bitmap bitmap, Func<int, bool> opaque)
-        {
-            var rectangles = new List<Rectangle>();
-            int width = bitmap.Width;
-            int height = bitmap.Height;
-            BitmapData data = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-            try
-            {
-                var row = new int[width];
-                // Runs of the previous row, by start and end, with the index of their rectangle;
-                // a run with the same ends in the next row makes that rectangle taller.
-                var open = new Dictionary<long, int>();
-                for (int y = 0; y < height; y++)
-                {
-                    Marshal.Copy(data.Scan0 + y * data.Stride, row, 0, width);
-                    var next = new Dictionary<long, int>();
-                    int x = 0;
-                    while (x < width)
-                    {
-                        while (x < width && !opaque(row[x]))
-                        {
-                            x++;
-                        }
-                        int start = x;
-                        while (x < width && opaque(row[x]))
-                        {
-                            x++;
-                        }
-                        if (x > start)
-                        {
-                            long key = ((long)start << 32) | (uint)x;
-                            int index;
-                            if (open.TryGetValue(key, out index))
-                            {
-                                Rectangle r = rectangles[index];
-                                rectangles[index] = new Rectangle(r.X, r.Y, r.Width, r.Height + 1);
-                            }
-                            else
-                            {
-                                index = rectangles.Count;
-                                rectangles.Add(new Rectangle(start, y, x - start, 1));
-                            }
-                            next[key] = index;
-                        }
-                    }
-                    open = next;
-                }
-            }
-            finally
-            {
-                bitmap.UnlockBits(data);
-            }
-            return rectangles;
         }
 
         /// <summary>
@@ -194,7 +136,7 @@ namespace Zenvitor.ScreenRecorder.BaseForms
                     }
                 }
                 int key = Color.FromArgb(255, TransparencyKey).ToArgb();
-                rectangles = ShapeOf(bitmap, pixel => pixel != key);
+                rectangles = WindowShape.ShapeOf(bitmap, pixel => pixel != key);
             }
             rectangles.AddRange(Controls.Cast<Control>().Where(control => control.Visible).Select(control => control.Bounds));
             ApplyShape(rectangles);

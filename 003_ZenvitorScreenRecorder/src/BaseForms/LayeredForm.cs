@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
+using Zenvitor.Infrastructure.Utility;
 
 namespace Zenvitor.ScreenRecorder.BaseForms
 {
@@ -31,7 +32,7 @@ namespace Zenvitor.ScreenRecorder.BaseForms
             {
                 old.Dispose();
             }
-            ApplyShape(ShapeOf(layer, pixel => (pixel >> 24) != 0));
+            ApplyShape(WindowShape.ShapeOf(layer, pixel => (pixel >> 24) != 0));
             Invalidate();
         }
 
