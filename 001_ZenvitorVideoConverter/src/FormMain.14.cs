@@ -235,6 +235,7 @@ namespace Zenvitor.VideoConverter
                 // Audio items are refreshed and the last record is restored before the recorder
                 // events are attached, so no recorder callback sees a half-set page.
                 RefreshAudioInputItems();
+                toolStripMenuItemRecord5.Enabled = RecordEnv.UsingAudioInput != enumAudioInput.None;
 
                 RecordFiles_Load();
 

@@ -126,7 +126,6 @@ namespace Zenvitor.VideoConverter
             context.toolStripMenuItemRecord4 = new ToolStripMenuItem(null, Images.recording_record_camera, page.azr) { Tag = enumRecType.Webcam };
             context.toolStripMenuItemRecord5 = new ToolStripMenuItem(null, Images.recording_record_sound) { Tag = enumRecType.Audio };
             context.toolStripMenuItemRecord5.DropDownItems.AddRange(RecordEnv.AudioFormats.Select(page.CreateAudioFormatMenuItem).ToArray());
-            context.toolStripMenuItemRecord5.Enabled = RecordEnv.UsingAudioInput != enumAudioInput.None;
             _dropDownRecord.DropDownMenu.Items.AddRange(new ToolStripItem[]
             {
                 context.toolStripMenuItemRecord1,

@@ -235,6 +235,12 @@ namespace Zenvitor.Utils.Record
             }
 
             var args = new List<string> { "-hide_banner", "-nostats", "-y" };
+            // The audio inputs open first (a PulseAudio source takes up to seconds): the screen grab,
+            // opened last, begins with the capture.
+            foreach (string source in audioSources)
+            {
+                args.AddRange(new[] { "-thread_queue_size", "512", "-analyzeduration", "0", "-probesize", "32", "-f", "pulse", "-i", source });
+            }
             if (hasVideo)
             {
                 // No probing: the capture starts when ffmpeg says it does, not some frames before.
@@ -247,17 +253,12 @@ namespace Zenvitor.Utils.Record
                 args.AddRange(new[] { "-video_size", string.Format("{0}x{1}", region.Width, region.Height),
                     "-i", string.Format("{0}+{1},{2}", Environment.GetEnvironmentVariable("DISPLAY"), region.X, region.Y) });
             }
-            foreach (string source in audioSources)
-            {
-                args.AddRange(new[] { "-thread_queue_size", "512", "-analyzeduration", "0", "-probesize", "32", "-f", "pulse", "-i", source });
-            }
             if (audioSources.Count == 2)
             {
-                int first = hasVideo ? 1 : 0;
-                args.AddRange(new[] { "-filter_complex", string.Format("[{0}:a][{1}:a]amix=inputs=2[a]", first, first + 1), "-map", "[a]" });
+                args.AddRange(new[] { "-filter_complex", "[0:a][1:a]amix=inputs=2[a]", "-map", "[a]" });
                 if (hasVideo)
                 {
-                    args.AddRange(new[] { "-map", "0:v" });
+                    args.AddRange(new[] { "-map", "2:v" });
                 }
             }
             if (hasVideo)
@@ -302,10 +303,11 @@ namespace Zenvitor.Utils.Record
             reader.IsBackground = true;
             reader.Start();
 
-            running.WaitOne(10000);
+            bool answered = running.WaitOne(10000);
             if (!capturing || process.HasExited)
             {
-                if (!process.HasExited)
+                // An ffmpeg whose messages ended is ending by itself: killing it could meet it gone.
+                if (!answered)
                 {
                     process.Kill();
                 }

@@ -159,6 +159,21 @@ namespace Zenvitor.Tests.Record
             Assert.True(MeanVolume(Path.Combine(Dir, "both.mkv")) > -40, "silent");
         }
 
+        [Fact]
+        public void ScreenWithSoundBeginsWhenTheRecordedTimeDoes()
+        {
+            RecorderConfig.RecAudioInput = enumAudioInput.System.ToString();
+            var record = new TestRecord(enumRecType.Region, new Rectangle(0, 0, 200, 100), Path.Combine(Dir, "voiced.mp4"));
+            record.RecOptions.StopType = enumRecStopType.ForDuration;
+            record.RecOptions.StopForDuration = 1500;
+
+            Assert.True(record.DoRecording(), string.Join("; ", Events));
+
+            Assert.True(Ended.WaitOne(60000), "no onCompleted");
+            // The sound source takes a while to open; the screen is not grabbed meanwhile.
+            Assert.InRange(Probe.Of(Path.Combine(Dir, "voiced.mp4")).Duration, StoppingMilliseconds / 1000.0 - 0.3, StoppingMilliseconds / 1000.0 + 0.5);
+        }
+
         public override void Dispose()
         {
             RecorderConfig.RecAudioInput = enumAudioInput.None.ToString();

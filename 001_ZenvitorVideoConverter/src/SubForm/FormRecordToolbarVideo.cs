@@ -1228,6 +1228,8 @@ namespace Zenvitor.VideoConverter.SubForm
                 Rec.onResume -= OnRecResumed;
                 Rec.onStopping -= OnRecStopping;
                 Program.MainForm.HotKey -= onHotKey;
+                // The drawing layer ends with the toolbar (Mono does not close owned forms).
+                _editForm.DoClose();
             };
 
             // language

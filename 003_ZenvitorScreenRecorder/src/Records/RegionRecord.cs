@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
 
 using Zenvitor.Utils.Record;
@@ -64,11 +65,13 @@ namespace Zenvitor.ScreenRecorder
             backgroundForm.SetRecRegion(region, RecorderConfig.RecShowBoundary && ShowBoundary);
             backgroundForm.FormClosed += (sender, e) => backgroundForm = null;
             RecOptions.AudioFeedbackDisplayBox = backgroundForm.AudioFeedbackControl;
-            backgroundForm.CountdownFinished += (sender, e) => StartRecording();
+            // The recording starts off the UI thread, which paints the screen while ffmpeg opens its
+            // inputs; a failure comes as Rec.onError.
+            backgroundForm.CountdownFinished += (sender, e) => ThreadPool.QueueUserWorkItem(state => StartRecording());
             backgroundForm.Show();
 
             // Without a countdown the form never finishes one: the recording starts now.
-            return backgroundForm.ShowCountdown || StartRecording();
+            return backgroundForm.ShowCountdown || ThreadPool.QueueUserWorkItem(state => StartRecording());
         }
 
         /// <summary>
