@@ -1079,8 +1079,9 @@ static void utf8_to_utf16(const char *s, uint16_t *out, int size)
 /* The caller steps through the records with IntPtr.ToInt32(): they must lie below 2 GiB. */
 EXPORT void *GetStreamInfo(const uint8_t *path, int *size, int64_t *duration)
 {
-    static void *last;
-    static size_t last_len;
+    /* per thread: callers on several threads probe at once, each copying its own result */
+    static __thread void *last;
+    static __thread size_t last_len;
     *size = 0;
     *duration = 0;
     char *p = arg_str(path);
@@ -1119,13 +1120,11 @@ EXPORT void *GetStreamInfo(const uint8_t *path, int *size, int64_t *duration)
     int64_t d = media_duration(ctx);
     *duration = d > 0 ? d : 0;
     avformat_close_input(&ctx);
-    /* the previous result is freed here: callers copy the records right after the call */
-    pthread_mutex_lock(&g_lock);
+    /* the thread's previous result is freed here: callers copy the records right after the call */
     if (last)
         munmap(last, last_len);
     last = rec;
     last_len = len;
-    pthread_mutex_unlock(&g_lock);
     return rec;
 }
 
