@@ -178,6 +178,8 @@ namespace Zenvitor.VideoConverter
                                      ContextMenuStrip = menu
                                  };
                 awu.NotifyIcon.DoubleClick += (o, eventArgs) => awu.ShowActivate(null, false);
+                // Under Mono a tray icon still shown when Main returns keeps the process from ending.
+                awu.FormClosed += delegate { awu.NotifyIcon.Dispose(); };
                 // Keeps the tray tooltip in step with the window title.
                 awu.TextChanged += delegate { awu.NotifyIcon.Text = awu.Text; };
                 // LoadText runs once now and again on every language change through

@@ -1025,7 +1025,7 @@ namespace Zenvitor.VideoConverter
                         {
                             // Selecting a picture shows that picture's transition effect as the
                             // current one.
-                            Controller.SetCurrentMvEffect(((ImageInfo)args.Item.Tag).Trans_Effect);
+                            Controller.CurrentMvEffect = Controller.MvEffects.FirstOrDefault(effect => effect.Effect == ((ImageInfo)args.Item.Tag).Trans_Effect);
                         }
                     };
                     listViewPictures.MouseDown += (sender, args) =>

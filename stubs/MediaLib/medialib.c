@@ -590,7 +590,7 @@ static const char *xfade_name(const TransitionContext *t)
 
 static int shown(const VideoContext *v)
 {
-    return v->path != NULL && v->end - v->start > 0;
+    return v->path != NULL;
 }
 
 static int has_transition(const VideoContext *v)

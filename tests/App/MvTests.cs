@@ -1,11 +1,16 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using Zenvitor.Infrastructure.SystemEx;
 using Zenvitor.Media.FFMpeg;
 using Zenvitor.Tests.Media;
+using Zenvitor.VideoConverter;
+using Zenvitor.VideoConverter.Component.ConfigFile;
+using Zenvitor.VideoConverter.Controls.WControl;
 using Zenvitor.VideoConverter.Model;
 using Zenvitor.VideoConverter.SubForm;
 
@@ -133,7 +138,7 @@ namespace Zenvitor.Tests.App
             return Run("ffprobe", $"-v error -select_streams v:0 -show_entries {entries} -of csv=p=0:s={separator} \"{path}\"").Trim();
         }
 
-        private static string Run(string exe, string args)
+        internal static string Run(string exe, string args)
         {
             using (var p = Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
@@ -141,6 +146,83 @@ namespace Zenvitor.Tests.App
                 p.WaitForExit();
                 return output;
             }
+        }
+    }
+
+    /// <summary>
+    /// The MV page of the main window: a picture selected in its list (as the list selects the
+    /// picture whose delete button is pressed) shows its transition and changes no picture's.
+    /// </summary>
+    [Collection("MainWindow")]
+    public class MvPageTests
+    {
+        [Fact]
+        public void SelectingAPicture_ShowsItsTransition_AndLeavesTheCurrentPicturesOwn()
+        {
+            ImageEffect current = ImageEffect.None, shown = ImageEffect.None;
+            var closed = new ManualResetEventSlim();
+            using (var media = new MediaFiles())
+            {
+                var files = new[] { media.PathOf("a.jpg"), media.PathOf("b.png") };
+                files.ToList().ForEach(file => MvTests.Run("ffmpeg", $"-hide_banner -nostdin -v error -y -f lavfi -i testsrc=size=320x240 -frames:v 1 \"{file}\""));
+                UiThread.Run(() =>
+                {
+                    if (Program.AppSettings == null)
+                    {
+                        Program.AppSettings = new Settings();
+                    }
+                    Program.AppSettings.ConfirmOnClose = false;
+                    Program.AppSettings.CloseToTray = false;
+                    Program.AppSettings.Hotkeys.Enabled = false;
+                    var form = Program.MainForm = new FormMain();
+                    var timer = new System.Windows.Forms.Timer { Interval = 200 };
+                    timer.Tick += (sender, args) =>
+                    {
+                        // The trial reminder of the start is closed as soon as it lets itself be closed.
+                        var reminder = Application.OpenForms.OfType<FormRegisterReminder>().FirstOrDefault();
+                        if (reminder != null)
+                        {
+                            reminder.Close();
+                            return;
+                        }
+                        if (!form.Visible) return;
+                        timer.Stop();
+                        var controller = Singleton<MVController>.Instance;
+                        try
+                        {
+                            controller.AddMvFiles(files);
+                            controller.MvFiles[0].File.Trans_Effect = ImageEffect.TransPeelDown;
+                            controller.MvFiles[1].File.Trans_Effect = ImageEffect.TransRippleNW;
+                            controller.SetCurrentMvFile(controller.MvFiles[0].File);
+                            FindAll(form).OfType<WDragListView>().Single().Items[1].Selected = true;
+                            current = controller.MvFiles[0].File.Trans_Effect;
+                            shown = controller.CurrentMvEffect.Effect;
+                        }
+                        finally
+                        {
+                            controller.MvFiles.Clear();
+                            form.Close();
+                        }
+                    };
+                    form.FormClosed += (sender, args) =>
+                    {
+                        timer.Dispose();
+                        closed.Set();
+                    };
+                    timer.Start();
+                    form.Show();
+                }, TimeSpan.FromSeconds(30));
+
+                Assert.True(closed.Wait(TimeSpan.FromSeconds(60)), "the main window did not close");
+            }
+            Program.MainForm = null;
+            Assert.Equal(ImageEffect.TransPeelDown, current);
+            Assert.Equal(ImageEffect.TransRippleNW, shown);
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> FindAll(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(control => new[] { control }.Concat(FindAll(control)));
         }
     }
 }

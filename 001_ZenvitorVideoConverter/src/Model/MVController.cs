@@ -141,7 +141,7 @@ namespace Zenvitor.VideoConverter.Model
         public MvEffect CurrentMvEffect
         {
             get { return _currentMvEffect; }
-            private set
+            set
             {
                 _currentMvEffect = value;
                 OnPropertyChanged(nameof(CurrentMvEffect));

@@ -35,6 +35,7 @@ namespace Zenvitor.VideoConverter.SubForm
                 Dock = DockStyle.Fill,
                 RowCount = 5,
                 Padding = new Padding(20, 10, 20, 10),
+                ForeColor = Color.FromArgb(51, 51, 51),
             };
             layout.MouseDown += OnMouseDownHandler;
             layout.MouseMove += OnMouseMoveHandler;

@@ -443,6 +443,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                 FlatStyle = FlatStyle.Flat,
                                 Text = Lang.Get("video"),
                                 Font = GlobalFonts.Font12,
+                                ForeColor = Color.FromArgb(51, 51, 51),
                             };
                         grp_stream.MouseDown += OnMouseDownHandler;
                         grp_stream.MouseMove += OnMouseMoveHandler;
@@ -884,6 +885,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                 FlatStyle = FlatStyle.Flat,
                                 Text = Lang.Get("audio"),
                                 Font = GlobalFonts.Font12,
+                                ForeColor = Color.FromArgb(51, 51, 51),
                             };
                         grp_audio.MouseDown += OnMouseDownHandler;
                         grp_audio.MouseMove += OnMouseMoveHandler;
