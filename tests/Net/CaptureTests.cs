@@ -32,6 +32,7 @@ namespace Zenvitor.Tests.Net
         private readonly Settings _settings = Program.AppSettings;
         private FormMain _form;
         private System.Windows.Forms.Timer _timer;
+        private readonly ManualResetEventSlim _closed = new ManualResetEventSlim();
 
         public CaptureTests()
         {
@@ -69,6 +70,7 @@ namespace Zenvitor.Tests.Net
                 _timer = new System.Windows.Forms.Timer { Interval = 200 };
                 _timer.Tick += (sender, args) => Application.OpenForms.OfType<FormRegisterReminder>().ToList().ForEach(reminder => reminder.Close());
                 _timer.Start();
+                _form.FormClosed += (sender, args) => _closed.Set();
                 _form.Show();
             }, TimeSpan.FromSeconds(60));
         }
@@ -149,11 +151,17 @@ namespace Zenvitor.Tests.Net
 
         public void Dispose()
         {
-            UiThread.Run(() =>
+            // A trial reminder that the downloads opened keeps the window from closing until it is
+            // gone; the window is closed before the next test looks at the screen.
+            UiThread.Run(() => _timer.Tick += (sender, args) =>
             {
-                _timer.Dispose();
-                _form.Close();
+                if (!Application.OpenForms.OfType<FormRegisterReminder>().Any())
+                {
+                    _form.Close();
+                }
             }, TimeSpan.FromSeconds(60));
+            Assert.True(_closed.Wait(TimeSpan.FromSeconds(60)), "the main window did not close");
+            UiThread.Run(() => _timer.Dispose(), TimeSpan.FromSeconds(60));
             Program.MainForm = null;
             Program.AppSettings = _settings;
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _xdgConfigHome);
