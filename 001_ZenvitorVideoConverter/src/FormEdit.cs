@@ -545,6 +545,8 @@ namespace Zenvitor.VideoConverter
                 // example, X = 192 on a 1920 px wide output gives 0.1. The zero-size check
                 // keeps the divisions finite.
                 watermark.Rectangle = new RectangleF((float)numberWatermarkTargetX.Value / size.Width, (float)numberWatermarkTargetY.Value / size.Height, (float)numberWatermarkTargetW.Value / size.Width, (float)numberWatermarkTargetH.Value / size.Height);
+                // A typed place stays as a dragged one does.
+                watermark.IsSetRectangle = true;
                 c.OnPropertyChanged("CurrentWatermark");
             }
         }

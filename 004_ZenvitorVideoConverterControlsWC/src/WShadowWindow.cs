@@ -147,6 +147,10 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                 return;
             var parent = ParentControl.Parent;
             Bounds = parent == null ? ParentControl.Bounds : parent.RectangleToScreen(ParentControl.Bounds);
+            // Mono raises the form's LocationChanged before its window has moved on the X server,
+            // so the place is read again once the move is done.
+            if (sender == _parentForm)
+                ParentControl.BeginInvoke(new EventHandler(ParentOnBoundsChanged), this, e);
         }
 
         private void ParentOnDisposed(object sender, EventArgs e)

@@ -1241,7 +1241,8 @@ static void decoder_stop(player *p)
     pthread_mutex_unlock(&p->m);
 }
 
-/* Decodes from the current position, scaled into the window, as raw BGRA at PLAYER_FPS. */
+/* Decodes from the current position, stretched over the whole window as the program's crop and
+ * watermark overlays map the frame, as raw BGRA at PLAYER_FPS. */
 static void decoder_start(player *p)
 {
     pthread_mutex_lock(&p->m);
@@ -1251,8 +1252,7 @@ static void decoder_start(player *p)
         sb_printf(&vf, "%s,", p->vf);
     if (p->subtitles && *p->subtitles)
         sb_printf(&vf, "subtitles=%s,", p->subtitles);
-    sb_printf(&vf, "setpts=PTS/%.4f,fps=%d,scale=%d:%d:force_original_aspect_ratio=decrease,format=bgra,pad=%d:%d:-1:-1",
-              p->speed, PLAYER_FPS, w, h, w, h);
+    sb_printf(&vf, "setpts=PTS/%.4f,fps=%d,scale=%d:%d,format=bgra", p->speed, PLAYER_FPS, w, h);
     strvec a = {0};
     sv_push(&a, "ffmpeg");
     sv_push(&a, "-hide_banner");

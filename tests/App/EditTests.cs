@@ -15,6 +15,7 @@ using Zenvitor.VideoConverter;
 using Zenvitor.VideoConverter.Component.ConfigFile;
 using Zenvitor.VideoConverter.Controls.WControl;
 using Zenvitor.VideoConverter.Model;
+using Zenvitor.VideoConverter.WControl;
 using Zenvitor.VideoEditor.Helper;
 
 namespace Zenvitor.Tests.App
@@ -102,10 +103,11 @@ namespace Zenvitor.Tests.App
                 timer.Tick += (sender, args) =>
                 {
                     var form = FormEdit.Instance;
-                    if (!form.Visible) return;
+                    var bar = (WImageTrackBar)Field(form, "_trackBarPlay");
+                    // Once the player has given the bar the clip's length (12 s).
+                    if (!form.Visible || bar.MaxValue < 11900) return;
                     timer.Stop();
                     // A click a quarter along the seek bar, then "Add marker".
-                    var bar = (WImageTrackBar)typeof(FormEdit).GetField("_trackBarPlay", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
                     var track = bar.SliderRectangle;
                     typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
                         .Invoke(bar, new object[] { new MouseEventArgs(MouseButtons.Left, 1, track.Left + track.Width / 4, track.Top + track.Height / 2, 0) });
@@ -124,6 +126,48 @@ namespace Zenvitor.Tests.App
             Assert.InRange(shown, 2800, 3200);
             Assert.Equal(shown, start);
         }
+
+        [Fact]
+        public void WatermarkPlacedWithTheFields_StaysThere_WhenItsTextChanges()
+        {
+            var task = Validated(_files.Clip("clip.mp4", 4));
+            var watermarks = task.EditWatermarkController;
+            RectangleF typed = RectangleF.Empty, retyped = RectangleF.Empty;
+            UiThread.Run(() =>
+            {
+                var timer = new System.Windows.Forms.Timer { Interval = 500 };
+                timer.Tick += (sender, args) =>
+                {
+                    var form = FormEdit.Instance;
+                    if (!form.Visible) return;
+                    // On the watermark page a text watermark, its X field typed in, then a letter
+                    // added to its text.
+                    if (watermarks.CurrentWatermark == null)
+                    {
+                        ((TabControl)Field(form, "tabEdit")).SelectedIndex = 3;
+                        watermarks.AddWatermarkText();
+                    }
+                    var item = Find(form, control => control is WUCItemWatermark);
+                    var text = item == null ? null : Find(item, control => control is TextBox);
+                    if (text == null) return;
+                    timer.Stop();
+                    text.Text = "Z";
+                    ((WUCUpDownLong)Field(form, "numberWatermarkTargetX")).Value = 8;
+                    typed = watermarks.CurrentWatermark.Rectangle;
+                    text.Text += "e";
+                    retyped = watermarks.CurrentWatermark.Rectangle;
+                    form.DialogResult = DialogResult.OK;
+                };
+                timer.Start();
+                FormEdit.Edit(null, task);
+                timer.Dispose();
+            }, TimeSpan.FromSeconds(60));
+
+            Assert.Equal(0.05f, typed.X, 3);
+            Assert.Equal(typed.Location, retyped.Location);
+        }
+
+        private static object Field(FormEdit form, string name) => typeof(FormEdit).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 
         [Fact]
         public void TextWatermark_ComesOutWhole_InABoxOfAnotherShape()
