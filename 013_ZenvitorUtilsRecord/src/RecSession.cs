@@ -45,12 +45,14 @@ namespace Zenvitor.Utils.Record
         private readonly bool deleteTempFiles;
         private readonly string tempDir;
         private readonly List<string> parts = new List<string>();
+        private readonly Dictionary<string, long> partLengths = new Dictionary<string, long>();
         private readonly Stopwatch recorded = new Stopwatch();
         private readonly Queue<string> captureLog = new Queue<string>();
 
         private Rectangle region;
         private Process capture;
         private bool captureStopping;
+        private volatile int written;
 
         public RecSession(Rec.Option options, Screen screen)
         {
@@ -98,6 +100,10 @@ namespace Zenvitor.Utils.Record
                     int x = Math.Max(bounds.Left, Math.Min(mouse.X - region.Width / 2, bounds.Right - region.Width));
                     int y = Math.Max(bounds.Top, Math.Min(mouse.Y - region.Height / 2, bounds.Bottom - region.Height));
                     region = new Rectangle(x, y, region.Width, region.Height);
+                    break;
+                case enumRecType.Audio:
+                    // One pixel is grabbed, not recorded: the clock the sound is taken by.
+                    region = new Rectangle(0, 0, 1, 1);
                     break;
             }
 
@@ -234,37 +240,50 @@ namespace Zenvitor.Utils.Record
                 captureLog.Clear();
             }
 
-            var args = new List<string> { "-hide_banner", "-nostats", "-y" };
+            // The progress lines on stdout tell StopPart how far the part is written.
+            var args = new List<string> { "-hide_banner", "-nostats", "-y", "-progress", "pipe:1", "-stats_period", "0.1" };
             // The audio inputs open first (a PulseAudio source takes up to seconds): the screen grab,
-            // opened last, begins with the capture.
+            // opened last, begins with the capture. The sound is timed by the wall clock when it comes
+            // (pulse's own times settle only after a second or so), as the grab is, and set on the
+            // grab's clock (-isync).
             foreach (string source in audioSources)
             {
-                args.AddRange(new[] { "-thread_queue_size", "512", "-analyzeduration", "0", "-probesize", "32", "-f", "pulse", "-i", source });
+                args.AddRange(new[] { "-thread_queue_size", "512", "-analyzeduration", "0", "-probesize", "32", "-use_wallclock_as_timestamps", "1",
+                    "-isync", audioSources.Count.ToString(CultureInfo.InvariantCulture), "-f", "pulse", "-i", source });
             }
-            if (hasVideo)
+            // No probing: the capture starts when ffmpeg says it does, not some frames before.
+            args.AddRange(new[] { "-thread_queue_size", "512", "-analyzeduration", "0", "-probesize", "32", "-f", "x11grab", "-draw_mouse", drawMouse ? "1" : "0",
+                "-framerate", frameRate.ToString(CultureInfo.InvariantCulture) });
+            if (followMouse)
             {
-                // No probing: the capture starts when ffmpeg says it does, not some frames before.
-                args.AddRange(new[] { "-thread_queue_size", "512", "-analyzeduration", "0", "-probesize", "32", "-f", "x11grab", "-draw_mouse", drawMouse ? "1" : "0",
-                    "-framerate", frameRate.ToString(CultureInfo.InvariantCulture) });
-                if (followMouse)
-                {
-                    args.AddRange(new[] { "-follow_mouse", "centered" });
-                }
-                args.AddRange(new[] { "-video_size", string.Format("{0}x{1}", region.Width, region.Height),
-                    "-i", string.Format("{0}+{1},{2}", Environment.GetEnvironmentVariable("DISPLAY"), region.X, region.Y) });
+                args.AddRange(new[] { "-follow_mouse", "centered" });
             }
+            args.AddRange(new[] { "-video_size", string.Format("{0}x{1}", region.Width, region.Height),
+                "-i", string.Format("{0}+{1},{2}", Environment.GetEnvironmentVariable("DISPLAY"), region.X, region.Y) });
+            // Each sound is laid by its times from the grab's first frame on, so what a source
+            // buffered while opening is left out; in small frames, which Process cuts the part by.
+            string resample = "aresample=async=1:min_hard_comp=0.05:first_pts=0";
             if (audioSources.Count == 2)
             {
-                args.AddRange(new[] { "-filter_complex", "[0:a][1:a]amix=inputs=2[a]", "-map", "[a]" });
+                args.AddRange(new[] { "-filter_complex", string.Format("[0:a]{0}[a0];[1:a]{0}[a1];[a0][a1]amix=inputs=2,asetnsamples=1024[a]", resample), "-map", "[a]" });
                 if (hasVideo)
                 {
                     args.AddRange(new[] { "-map", "2:v" });
                 }
             }
+            else if (audioSources.Count == 1)
+            {
+                args.AddRange(new[] { "-af", resample + ",asetnsamples=1024" });
+            }
             if (hasVideo)
             {
-                // Lossless and quick; any size, odd ones too.
-                args.AddRange(new[] { "-c:v", "libx264rgb", "-preset", "ultrafast", "-qp", "0" });
+                // Lossless and quick; any size, odd ones too. No frames held in the encoder, which
+                // would hold back the sound too.
+                args.AddRange(new[] { "-c:v", "libx264rgb", "-preset", "ultrafast", "-tune", "zerolatency", "-qp", "0" });
+            }
+            else
+            {
+                args.Add("-vn");
             }
             if (audioSources.Count > 0)
             {
@@ -276,7 +295,17 @@ namespace Zenvitor.Utils.Record
             var running = new ManualResetEvent(false);
             bool capturing = false;
             captureStopping = false;
+            written = 0;
+            process.OutputDataReceived += (sender, e) =>
+            {
+                long microseconds;
+                if (e.Data != null && e.Data.StartsWith("out_time_us=") && long.TryParse(e.Data.Substring("out_time_us=".Length), out microseconds))
+                {
+                    written = (int)(microseconds / 1000);
+                }
+            };
             process.Start();
+            process.BeginOutputReadLine();
             // ffmpeg's messages are read on a thread of their own, so the line that says the
             // capture runs is seen at once, however busy the thread pool is.
             var reader = new Thread(() =>
@@ -335,10 +364,15 @@ namespace Zenvitor.Utils.Record
                 return;
             }
             captureStopping = true;
+            long length = recorded.ElapsedMilliseconds - partLengths.Values.Sum();
+            partLengths[parts[parts.Count - 1]] = length;
             try
             {
                 if (!process.HasExited)
                 {
+                    // A sound source may deliver late, in blocks of up to seconds: ffmpeg goes on
+                    // until the part holds its recorded time, where Process cuts it.
+                    SpinWait.SpinUntil(() => written >= length || process.HasExited, 5000);
                     process.StandardInput.Write("q");
                     process.StandardInput.Flush();
                 }
@@ -383,7 +417,8 @@ namespace Zenvitor.Utils.Record
             }
 
             string list = Path.Combine(tempDir, "parts.txt");
-            File.WriteAllLines(list, recordedParts.Select(part => "file '" + part.Replace("'", "'\\''") + "'").ToArray());
+            File.WriteAllLines(list, recordedParts.Select(part => "file '" + part.Replace("'", "'\\''") + "'\noutpoint " +
+                (partLengths[part] / 1000.0).ToString(CultureInfo.InvariantCulture)).ToArray());
 
             string format = Path.GetExtension(OutputFile).TrimStart('.').ToUpperInvariant();
             var args = new List<string> { "-hide_banner", "-nostats", "-y", "-f", "concat", "-safe", "0", "-i", list };

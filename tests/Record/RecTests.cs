@@ -139,7 +139,7 @@ namespace Zenvitor.Tests.Record
             Assert.Equal(new[] { "start", "stopping", "stopped", "completed" }, Events);
             Probe probe = Probe.Of(Path.Combine(Dir, "voice.mp3"), "a");
             Assert.Equal("mp3", probe.Codec);
-            Assert.True(MeanVolume(Path.Combine(Dir, "voice.mp3")) > -40, "silent");
+            Assert.True(Detected(Path.Combine(Dir, "voice.mp3"), "-vn -af volumedetect", "mean_volume:") > -40, "silent");
         }
 
         [Fact]
@@ -156,7 +156,7 @@ namespace Zenvitor.Tests.Record
             Assert.Equal(new[] { "start", "stopping", "stopped", "completed" }, Events);
             Assert.Equal(new Size(200, 100), Probe.Of(Path.Combine(Dir, "both.mkv")).Size);
             Assert.Equal("aac", Probe.Of(Path.Combine(Dir, "both.mkv"), "a").Codec);
-            Assert.True(MeanVolume(Path.Combine(Dir, "both.mkv")) > -40, "silent");
+            Assert.True(Detected(Path.Combine(Dir, "both.mkv"), "-vn -af volumedetect", "mean_volume:") > -40, "silent");
         }
 
         [Fact]
@@ -166,12 +166,33 @@ namespace Zenvitor.Tests.Record
             var record = new TestRecord(enumRecType.Region, new Rectangle(0, 0, 200, 100), Path.Combine(Dir, "voiced.mp4"));
             record.RecOptions.StopType = enumRecStopType.ForDuration;
             record.RecOptions.StopForDuration = 1500;
+            string beep = Path.Combine(Dir, "beep.wav");
+            Process.Start(new ProcessStartInfo("ffmpeg", "-v error -nostdin -f lavfi -i sine=frequency=1000:duration=0.3 \"" + beep + "\"") { UseShellExecute = false }).WaitForExit();
+            var halfway = new ManualResetEvent(false);
+            Rec.onRecordingEventHandler recording = (id, millisecond) => { if (millisecond >= 500) halfway.Set(); };
+            Rec.onRecording += recording;
 
-            Assert.True(record.DoRecording(), string.Join("; ", Events));
-
-            Assert.True(Ended.WaitOne(60000), "no onCompleted");
+            using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, BackColor = Color.Black, Bounds = new Rectangle(0, 0, 200, 100) })
+            {
+                form.Show();
+                form.Refresh();
+                Assert.True(record.DoRecording(), string.Join("; ", Events));
+                Assert.True(halfway.WaitOne(5000), "not recording");
+                // The recorded picture turns white as a beep is played into the output whose sound
+                // is recorded.
+                form.BackColor = Color.White;
+                form.Refresh();
+                Process.Start(new ProcessStartInfo("paplay", "-d silence \"" + beep + "\"") { UseShellExecute = false });
+                Assert.True(Ended.WaitOne(60000), "no onCompleted");
+            }
+            Rec.onRecording -= recording;
             // The sound source takes a while to open; the screen is not grabbed meanwhile.
             Assert.InRange(Probe.Of(Path.Combine(Dir, "voiced.mp4")).Duration, StoppingMilliseconds / 1000.0 - 0.3, StoppingMilliseconds / 1000.0 + 0.5);
+            // Sound and picture together: the beep starts with the white picture, give or take a
+            // frame and its own delay.
+            double white = Detected(Path.Combine(Dir, "voiced.mp4"), "-an -vf blackdetect=d=0.1", "black_end:");
+            double sound = Detected(Path.Combine(Dir, "voiced.mp4"), "-vn -af silencedetect=d=0.1", "silence_end:");
+            Assert.InRange(sound - white, -0.1, 0.15);
         }
 
         public override void Dispose()
@@ -180,9 +201,12 @@ namespace Zenvitor.Tests.Record
             base.Dispose();
         }
 
-        private static double MeanVolume(string file)
+        /// <summary>
+        /// The first value that a filter of ffmpeg (the options) reports after the key.
+        /// </summary>
+        private static double Detected(string file, string options, string key)
         {
-            var info = new ProcessStartInfo("ffmpeg", "-hide_banner -nostats -i \"" + file + "\" -vn -af volumedetect -f null -")
+            var info = new ProcessStartInfo("ffmpeg", "-hide_banner -nostats -i \"" + file + "\" " + options + " -f null -")
             {
                 UseShellExecute = false,
                 RedirectStandardError = true,
@@ -191,9 +215,9 @@ namespace Zenvitor.Tests.Record
             {
                 string output = process.StandardError.ReadToEnd();
                 process.WaitForExit();
-                int at = output.IndexOf("mean_volume:");
+                int at = output.IndexOf(key);
                 Assert.True(at >= 0, output);
-                string value = output.Substring(at + "mean_volume:".Length).Trim().Split(' ')[0];
+                string value = output.Substring(at + key.Length).Trim().Split(' ')[0];
                 return double.Parse(value, CultureInfo.InvariantCulture);
             }
         }

@@ -1,3 +1,4 @@
+using System.Threading;
 using Zenvitor.Utils.Record;
 using Zenvitor.VideoConverter.SubForm;
 
@@ -42,9 +43,10 @@ namespace Zenvitor.ScreenRecorder
             toolbar.FormClosed += (sender, e) => toolbar = null;
             RecOptions.AudioFeedbackType = enumAudioFeedback.Spectrum;
             RecOptions.AudioFeedbackDisplayBox = toolbar.AudioFeedbackControl;
-            // Shown first: it follows the recorder's events from its Load on.
+            // Shown first: it follows the recorder's events from its Load on. The recording starts
+            // off the UI thread, as a region's does; a failure comes as Rec.onError.
             toolbar.Show();
-            return StartRecording();
+            return ThreadPool.QueueUserWorkItem(state => StartRecording());
         }
     }
 }
