@@ -97,31 +97,21 @@ namespace Zenvitor.Tests.App
             var task = Validated(_files.Clip("clip.mp4", 12));
             int shown = -1;
             long start = -1;
-            UiThread.Run(() =>
+            Edit(task, form =>
             {
-                var timer = new System.Windows.Forms.Timer { Interval = 500 };
-                timer.Tick += (sender, args) =>
-                {
-                    var form = FormEdit.Instance;
-                    var bar = (WImageTrackBar)Field(form, "_trackBarPlay");
-                    // Once the player has given the bar the clip's length (12 s).
-                    if (!form.Visible || bar.MaxValue < 11900) return;
-                    timer.Stop();
-                    // A click a quarter along the seek bar, then "Add marker".
-                    var track = bar.SliderRectangle;
-                    typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .Invoke(bar, new object[] { new MouseEventArgs(MouseButtons.Left, 1, track.Left + track.Width / 4, track.Top + track.Height / 2, 0) });
-                    shown = bar.Value;
-                    var add = (Button)Find(form, control => control is Button && control.Text == Lang.Get("add_trim_marker"));
-                    add.PerformClick();
-                    start = task.EditTrimController.ClipRanges.Select(range => range.Left).FirstOrDefault();
-                    // OK closes the window without the "save the changes?" question.
-                    form.DialogResult = DialogResult.OK;
-                };
-                timer.Start();
-                FormEdit.Edit(null, task);
-                timer.Dispose();
-            }, TimeSpan.FromSeconds(60));
+                var bar = (WImageTrackBar)Field(form, "_trackBarPlay");
+                // Once the player has given the bar the clip's length (12 s).
+                if (bar.MaxValue < 11900) return false;
+                // A click a quarter along the seek bar, then "Add marker".
+                var track = bar.SliderRectangle;
+                typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(bar, new object[] { new MouseEventArgs(MouseButtons.Left, 1, track.Left + track.Width / 4, track.Top + track.Height / 2, 0) });
+                shown = bar.Value;
+                var add = (Button)Find(form, control => control is Button && control.Text == Lang.Get("add_trim_marker"));
+                add.PerformClick();
+                start = task.EditTrimController.ClipRanges.Select(range => range.Left).FirstOrDefault();
+                return true;
+            });
 
             Assert.InRange(shown, 2800, 3200);
             Assert.Equal(shown, start);
@@ -133,6 +123,36 @@ namespace Zenvitor.Tests.App
             var task = Validated(_files.Clip("clip.mp4", 4));
             var watermarks = task.EditWatermarkController;
             RectangleF typed = RectangleF.Empty, retyped = RectangleF.Empty;
+            Edit(task, form =>
+            {
+                // On the watermark page a text watermark, its X field typed in, then a letter
+                // added to its text.
+                if (watermarks.CurrentWatermark == null)
+                {
+                    ((TabControl)Field(form, "tabEdit")).SelectedIndex = 3;
+                    watermarks.AddWatermarkText();
+                }
+                var item = Find(form, control => control is WUCItemWatermark);
+                var text = item == null ? null : Find(item, control => control is TextBox);
+                if (text == null) return false;
+                text.Text = "Z";
+                ((WUCUpDownLong)Field(form, "numberWatermarkTargetX")).Value = 8;
+                typed = watermarks.CurrentWatermark.Rectangle;
+                text.Text += "e";
+                retyped = watermarks.CurrentWatermark.Rectangle;
+                return true;
+            });
+
+            Assert.Equal(0.05f, typed.X, 3);
+            Assert.Equal(typed.Location, retyped.Location);
+        }
+
+        /// <summary>
+        /// Opens the task's edit window and, once it shows, runs the step on each tick until the
+        /// step says it is done; then OK closes the window without the "save the changes?" question.
+        /// </summary>
+        private static void Edit(ConversionTask task, Func<FormEdit, bool> step)
+        {
             UiThread.Run(() =>
             {
                 var timer = new System.Windows.Forms.Timer { Interval = 500 };
@@ -140,31 +160,16 @@ namespace Zenvitor.Tests.App
                 {
                     var form = FormEdit.Instance;
                     if (!form.Visible) return;
-                    // On the watermark page a text watermark, its X field typed in, then a letter
-                    // added to its text.
-                    if (watermarks.CurrentWatermark == null)
-                    {
-                        ((TabControl)Field(form, "tabEdit")).SelectedIndex = 3;
-                        watermarks.AddWatermarkText();
-                    }
-                    var item = Find(form, control => control is WUCItemWatermark);
-                    var text = item == null ? null : Find(item, control => control is TextBox);
-                    if (text == null) return;
                     timer.Stop();
-                    text.Text = "Z";
-                    ((WUCUpDownLong)Field(form, "numberWatermarkTargetX")).Value = 8;
-                    typed = watermarks.CurrentWatermark.Rectangle;
-                    text.Text += "e";
-                    retyped = watermarks.CurrentWatermark.Rectangle;
-                    form.DialogResult = DialogResult.OK;
+                    if (step(form))
+                        form.DialogResult = DialogResult.OK;
+                    else
+                        timer.Start();
                 };
                 timer.Start();
                 FormEdit.Edit(null, task);
                 timer.Dispose();
             }, TimeSpan.FromSeconds(60));
-
-            Assert.Equal(0.05f, typed.X, 3);
-            Assert.Equal(typed.Location, retyped.Location);
         }
 
         private static object Field(FormEdit form, string name) => typeof(FormEdit).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
