@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using Zenvitor.Infrastructure.SystemEx;
@@ -160,62 +159,37 @@ namespace Zenvitor.Tests.App
         public void SelectingAPicture_ShowsItsTransition_AndLeavesTheCurrentPicturesOwn()
         {
             ImageEffect current = ImageEffect.None, shown = ImageEffect.None;
-            var closed = new ManualResetEventSlim();
             using (var media = new MediaFiles())
             {
                 var files = new[] { media.PathOf("a.jpg"), media.PathOf("b.png") };
                 files.ToList().ForEach(file => MvTests.Run("ffmpeg", $"-hide_banner -nostdin -v error -y -f lavfi -i testsrc=size=320x240 -frames:v 1 \"{file}\""));
-                UiThread.Run(() =>
+                ProgramTests.WithMainWindow(() =>
                 {
                     if (Program.AppSettings == null)
                     {
                         Program.AppSettings = new Settings();
                     }
-                    Program.AppSettings.ConfirmOnClose = false;
-                    Program.AppSettings.CloseToTray = false;
                     Program.AppSettings.Hotkeys.Enabled = false;
-                    var form = Program.MainForm = new FormMain();
-                    var timer = new System.Windows.Forms.Timer { Interval = 200 };
-                    timer.Tick += (sender, args) =>
+                    return Program.MainForm = new FormMain();
+                }, form =>
+                {
+                    var controller = Singleton<MVController>.Instance;
+                    try
                     {
-                        // The trial reminder of the start is closed as soon as it lets itself be closed.
-                        var reminder = Application.OpenForms.OfType<FormRegisterReminder>().FirstOrDefault();
-                        if (reminder != null)
-                        {
-                            reminder.Close();
-                            return;
-                        }
-                        if (!form.Visible) return;
-                        timer.Stop();
-                        var controller = Singleton<MVController>.Instance;
-                        try
-                        {
-                            controller.AddMvFiles(files);
-                            controller.MvFiles[0].File.Trans_Effect = ImageEffect.TransPeelDown;
-                            controller.MvFiles[1].File.Trans_Effect = ImageEffect.TransRippleNW;
-                            controller.SetCurrentMvFile(controller.MvFiles[0].File);
-                            FindAll(form).OfType<WDragListView>().Single().Items[1].Selected = true;
-                            current = controller.MvFiles[0].File.Trans_Effect;
-                            shown = controller.CurrentMvEffect.Effect;
-                        }
-                        finally
-                        {
-                            controller.MvFiles.Clear();
-                            form.Close();
-                        }
-                    };
-                    form.FormClosed += (sender, args) =>
+                        controller.AddMvFiles(files);
+                        controller.MvFiles[0].File.Trans_Effect = ImageEffect.TransPeelDown;
+                        controller.MvFiles[1].File.Trans_Effect = ImageEffect.TransRippleNW;
+                        controller.SetCurrentMvFile(controller.MvFiles[0].File);
+                        FindAll(form).OfType<WDragListView>().Single().Items[1].Selected = true;
+                        current = controller.MvFiles[0].File.Trans_Effect;
+                        shown = controller.CurrentMvEffect.Effect;
+                    }
+                    finally
                     {
-                        timer.Dispose();
-                        closed.Set();
-                    };
-                    timer.Start();
-                    form.Show();
-                }, TimeSpan.FromSeconds(30));
-
-                Assert.True(closed.Wait(TimeSpan.FromSeconds(60)), "the main window did not close");
+                        controller.MvFiles.Clear();
+                    }
+                });
             }
-            Program.MainForm = null;
             Assert.Equal(ImageEffect.TransPeelDown, current);
             Assert.Equal(ImageEffect.TransRippleNW, shown);
         }

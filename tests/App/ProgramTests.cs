@@ -29,16 +29,53 @@ namespace Zenvitor.Tests.App
         {
             string[] tabNames = null;
             string caption = null, switched = null;
+            WithMainWindow(() =>
+            {
+                Program.Start();
+                return Program.MainForm;
+            }, form =>
+            {
+                var tabs = (TabControl)Find(form, c => c is WImageTabControl);
+                tabNames = tabs.TabPages.Cast<TabPage>().Select(page => page.Name).ToArray();
+                var btAdd = (Control)typeof(FormMain).GetField("btAdd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                caption = btAdd.Text;
+                // A second language pack beside the program; packs are re-read on each switch.
+                var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Lang");
+                Directory.CreateDirectory(folder);
+                File.WriteAllText(Path.Combine(folder, "Testish.xml"),
+                    "<Product LangName=\"Testish\" FullName=\"Test\" LangCode=\"tt\"><item name=\"add_files\" value=\"Add them\" /></Product>");
+                try
+                {
+                    Lang.CurrentLanguageName = "English";
+                    Lang.CurrentLanguageName = "Testish";
+                    switched = btAdd.Text;
+                }
+                finally
+                {
+                    Directory.Delete(folder, true);
+                    Lang.CurrentLanguageName = "English";
+                }
+            });
+
+            Assert.Equal(new[] { "MainTabConvert", "MainTabDownload", "MainTabRecord", "MainTabMV" }, tabNames);
+            Assert.Equal("Add Files", caption);
+            Assert.Equal("Add them", switched);
+        }
+
+        /// <summary>
+        /// Opens the main window on the UI thread (with the settings it closes by), closes the trial
+        /// reminder of the start as soon as it lets itself be closed, runs the step once the window
+        /// shows, then closes the window and waits until it has closed.
+        /// </summary>
+        internal static void WithMainWindow(Func<FormMain> open, Action<FormMain> step)
+        {
             var closed = new ManualResetEventSlim();
             UiThread.Run(() =>
             {
-                Program.Start();
-                var form = Program.MainForm;
+                var form = open();
                 Program.AppSettings.ConfirmOnClose = false;
                 Program.AppSettings.CloseToTray = false;
                 var timer = new System.Windows.Forms.Timer { Interval = 200 };
-                // The trial reminder of the start is closed as soon as it lets itself be closed;
-                // then the window is checked and closed.
                 timer.Tick += (sender, args) =>
                 {
                     var reminder = Application.OpenForms.OfType<FormRegisterReminder>().FirstOrDefault();
@@ -49,27 +86,14 @@ namespace Zenvitor.Tests.App
                     }
                     if (!form.Visible) return;
                     timer.Stop();
-                    var tabs = (TabControl)Find(form, c => c is WImageTabControl);
-                    tabNames = tabs.TabPages.Cast<TabPage>().Select(page => page.Name).ToArray();
-                    var btAdd = (Control)typeof(FormMain).GetField("btAdd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                    caption = btAdd.Text;
-                    // A second language pack beside the program; packs are re-read on each switch.
-                    var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Lang");
-                    Directory.CreateDirectory(folder);
-                    File.WriteAllText(Path.Combine(folder, "Testish.xml"),
-                        "<Product LangName=\"Testish\" FullName=\"Test\" LangCode=\"tt\"><item name=\"add_files\" value=\"Add them\" /></Product>");
                     try
                     {
-                        Lang.CurrentLanguageName = "English";
-                        Lang.CurrentLanguageName = "Testish";
-                        switched = btAdd.Text;
+                        step(form);
                     }
                     finally
                     {
-                        Directory.Delete(folder, true);
-                        Lang.CurrentLanguageName = "English";
+                        form.Close();
                     }
-                    form.Close();
                 };
                 form.FormClosed += (sender, args) =>
                 {
@@ -83,9 +107,6 @@ namespace Zenvitor.Tests.App
             Assert.True(closed.Wait(TimeSpan.FromSeconds(60)), "the main window did not close");
             // The other tests share the process: the closed window is not theirs.
             Program.MainForm = null;
-            Assert.Equal(new[] { "MainTabConvert", "MainTabDownload", "MainTabRecord", "MainTabMV" }, tabNames);
-            Assert.Equal("Add Files", caption);
-            Assert.Equal("Add them", switched);
         }
 
         [Fact]
