@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -21,9 +22,10 @@ namespace Zenvitor.VideoConverter.Controls.WControl
     /// video, the frame as shown and as decoded) and are used by derived classes to map between
     /// that picture and the window.
     /// </summary>
-    public class WShadowWindow : Form, INotifyPropertyChanged
+    public class WShadowWindow : Form, INotifyPropertyChanged, IMessageFilter
     {
         private const int WS_EX_LAYERED = 0x00080000;
+        private const int WM_NCHITTEST = 0x84, WM_MOUSEMOVE = 0x200, WM_LBUTTONDOWN = 0x201, WM_LBUTTONUP = 0x202, HTTRANSPARENT = -1;
         private const int WS_EX_TOOLWINDOW = 0x00000080;
         private const int WS_EX_NOACTIVATE = 0x08000000;
 
@@ -33,6 +35,8 @@ namespace Zenvitor.VideoConverter.Controls.WControl
         private Size _sourceOriginalSize;
         private Form _parentForm;
         private bool _drawingParent;
+        private List<Rectangle> _hitShape = new List<Rectangle>();
+        private bool _pressTaken;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -139,6 +143,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             parentControl.Paint += ParentOnPaint;
 
             Shown += (sender, args) => RePaint();
+            Application.AddMessageFilter(this);
         }
 
         private void ParentOnBoundsChanged(object sender, EventArgs e)
@@ -224,6 +229,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                     // The window keeps only the pixels drawn on it (its X shape): the rest shows
                     // what lies beneath, such as the video drawn into the parent's own window.
                     WindowShape.Apply(Handle, WindowShape.ShapeOf(bitmap, pixel => (uint)pixel >> 24 > 1));
+                    _hitShape = WindowShape.ShapeOf(bitmap, pixel => (uint)pixel >> 24 > 0);
                     bitmap.Dispose();
                     var oldImage = BackgroundImage;
                     BackgroundImage = composed;
@@ -275,10 +281,44 @@ namespace Zenvitor.VideoConverter.Controls.WControl
         {
         }
 
+        /// <summary>
+        /// A layered window takes the mouse wherever its alpha is not 0, but the X shape keeps only
+        /// the pixels drawn above alpha 1, so a press on the others lands on the parent control.
+        /// Such a press, with the moves and the release that follow it, is handed to this window,
+        /// unless its WM_NCHITTEST lets the press through.
+        /// </summary>
+        public bool PreFilterMessage(ref Message m)
+        {
+            if (m.Msg < WM_MOUSEMOVE || m.Msg > WM_LBUTTONUP || !Visible || !ParentControl.IsHandleCreated || m.HWnd != ParentControl.Handle)
+                return false;
+            var screen = ParentControl.PointToScreen(new Point(m.LParam.ToInt32()));
+            var point = PointToClient(screen);
+            if (m.Msg == WM_LBUTTONDOWN)
+            {
+                var hitTest = Message.Create(Handle, WM_NCHITTEST, IntPtr.Zero, (IntPtr)((screen.Y << 16) | (screen.X & 0xFFFF)));
+                WndProc(ref hitTest);
+                _pressTaken = _hitShape.Exists(r => r.Contains(point)) && (int)hitTest.Result != HTTRANSPARENT;
+            }
+            if (!_pressTaken)
+                return false;
+            var args = new MouseEventArgs(MouseButtons.Left, m.Msg == WM_LBUTTONDOWN ? 1 : 0, point.X, point.Y, 0);
+            if (m.Msg == WM_LBUTTONDOWN)
+                OnMouseDown(args);
+            else if (m.Msg == WM_MOUSEMOVE)
+                OnMouseMove(args);
+            else
+            {
+                _pressTaken = false;
+                OnMouseUp(args);
+            }
+            return true;
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
+                Application.RemoveMessageFilter(this);
                 if (_parentForm != null)
                 {
                     _parentForm.LocationChanged -= ParentOnBoundsChanged;
