@@ -261,8 +261,11 @@ namespace Zenvitor.Utils.Record
             args.AddRange(new[] { "-video_size", string.Format("{0}x{1}", region.Width, region.Height),
                 "-i", string.Format("{0}+{1},{2}", Environment.GetEnvironmentVariable("DISPLAY"), region.X, region.Y) });
             // Each sound is laid by its times from the grab's first frame on, so what a source
-            // buffered while opening is left out; in small frames, which Process cuts the part by.
-            string resample = "aresample=async=1:min_hard_comp=0.05:first_pts=0";
+            // buffered while opening is left out. Then it goes on whole: its times jump, as sound
+            // comes in bursts (a monitor is read up to 0.1 s apart, some sources send seconds at
+            // once), so only a gap or overlap of over a second is filled or cut. In small frames,
+            // which Process cuts the part by.
+            string resample = "aresample=async=1:min_hard_comp=1:first_pts=0";
             if (audioSources.Count == 2)
             {
                 args.AddRange(new[] { "-filter_complex", string.Format("[0:a]{0}[a0];[1:a]{0}[a1];[a0][a1]amix=inputs=2,asetnsamples=1024[a]", resample), "-map", "[a]" });

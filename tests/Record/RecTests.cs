@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -139,7 +140,7 @@ namespace Zenvitor.Tests.Record
             Assert.Equal(new[] { "start", "stopping", "stopped", "completed" }, Events);
             Probe probe = Probe.Of(Path.Combine(Dir, "voice.mp3"), "a");
             Assert.Equal("mp3", probe.Codec);
-            Assert.True(Detected(Path.Combine(Dir, "voice.mp3"), "-vn -af volumedetect", "mean_volume:") > -40, "silent");
+            Assert.True(Detected(Path.Combine(Dir, "voice.mp3"), "-vn -af volumedetect", "mean_volume:")[0] > -40, "silent");
         }
 
         [Fact]
@@ -156,7 +157,7 @@ namespace Zenvitor.Tests.Record
             Assert.Equal(new[] { "start", "stopping", "stopped", "completed" }, Events);
             Assert.Equal(new Size(200, 100), Probe.Of(Path.Combine(Dir, "both.mkv")).Size);
             Assert.Equal("aac", Probe.Of(Path.Combine(Dir, "both.mkv"), "a").Codec);
-            Assert.True(Detected(Path.Combine(Dir, "both.mkv"), "-vn -af volumedetect", "mean_volume:") > -40, "silent");
+            Assert.True(Detected(Path.Combine(Dir, "both.mkv"), "-vn -af volumedetect", "mean_volume:")[0] > -40, "silent");
         }
 
         [Fact]
@@ -165,9 +166,9 @@ namespace Zenvitor.Tests.Record
             RecorderConfig.RecAudioInput = enumAudioInput.System.ToString();
             var record = new TestRecord(enumRecType.Region, new Rectangle(0, 0, 200, 100), Path.Combine(Dir, "voiced.mp4"));
             record.RecOptions.StopType = enumRecStopType.ForDuration;
-            record.RecOptions.StopForDuration = 1500;
-            string beep = Path.Combine(Dir, "beep.wav");
-            Process.Start(new ProcessStartInfo("ffmpeg", "-v error -nostdin -f lavfi -i sine=frequency=1000:duration=0.3 \"" + beep + "\"") { UseShellExecute = false }).WaitForExit();
+            record.RecOptions.StopForDuration = 4000;
+            string tone = Path.Combine(Dir, "tone.wav");
+            Process.Start(new ProcessStartInfo("ffmpeg", "-v error -nostdin -f lavfi -i sine=frequency=1000:duration=5 \"" + tone + "\"") { UseShellExecute = false }).WaitForExit();
             var halfway = new ManualResetEvent(false);
             Rec.onRecordingEventHandler recording = (id, millisecond) => { if (millisecond >= 500) halfway.Set(); };
             Rec.onRecording += recording;
@@ -178,21 +179,22 @@ namespace Zenvitor.Tests.Record
                 form.Refresh();
                 Assert.True(record.DoRecording(), string.Join("; ", Events));
                 Assert.True(halfway.WaitOne(5000), "not recording");
-                // The recorded picture turns white as a beep is played into the output whose sound
-                // is recorded.
+                // The recorded picture turns white as a steady tone begins to play into the output
+                // whose sound is recorded; it lasts past the recording's end.
                 form.BackColor = Color.White;
                 form.Refresh();
-                Process.Start(new ProcessStartInfo("paplay", "-d silence \"" + beep + "\"") { UseShellExecute = false });
+                Process.Start(new ProcessStartInfo("paplay", "-d silence \"" + tone + "\"") { UseShellExecute = false });
                 Assert.True(Ended.WaitOne(60000), "no onCompleted");
             }
             Rec.onRecording -= recording;
             // The sound source takes a while to open; the screen is not grabbed meanwhile.
             Assert.InRange(Probe.Of(Path.Combine(Dir, "voiced.mp4")).Duration, StoppingMilliseconds / 1000.0 - 0.3, StoppingMilliseconds / 1000.0 + 0.5);
-            // Sound and picture together: the beep starts with the white picture, give or take a
-            // frame and its own delay.
-            double white = Detected(Path.Combine(Dir, "voiced.mp4"), "-an -vf blackdetect=d=0.1", "black_end:");
-            double sound = Detected(Path.Combine(Dir, "voiced.mp4"), "-vn -af silencedetect=d=0.1", "silence_end:");
-            Assert.InRange(sound - white, -0.1, 0.15);
+            // Sound and picture together: the tone starts with the white picture, give or take a
+            // frame and its own delay; after that it has no gap, however its sound came in.
+            double white = Detected(Path.Combine(Dir, "voiced.mp4"), "-an -vf blackdetect=d=0.1", "black_end:")[0];
+            double[] sound = Detected(Path.Combine(Dir, "voiced.mp4"), "-vn -af silencedetect=n=-40dB:d=0.03", "silence_end:");
+            Assert.InRange(sound[0] - white, -0.1, 0.15);
+            Assert.Single(sound);
         }
 
         public override void Dispose()
@@ -202,9 +204,9 @@ namespace Zenvitor.Tests.Record
         }
 
         /// <summary>
-        /// The first value that a filter of ffmpeg (the options) reports after the key.
+        /// The values that a filter of ffmpeg (the options) reports after the key, in order.
         /// </summary>
-        private static double Detected(string file, string options, string key)
+        private static double[] Detected(string file, string options, string key)
         {
             var info = new ProcessStartInfo("ffmpeg", "-hide_banner -nostats -i \"" + file + "\" " + options + " -f null -")
             {
@@ -215,10 +217,9 @@ namespace Zenvitor.Tests.Record
             {
                 string output = process.StandardError.ReadToEnd();
                 process.WaitForExit();
-                int at = output.IndexOf(key);
-                Assert.True(at >= 0, output);
-                string value = output.Substring(at + key.Length).Trim().Split(' ')[0];
-                return double.Parse(value, CultureInfo.InvariantCulture);
+                Assert.True(output.Contains(key), output);
+                return output.Split(new[] { key }, StringSplitOptions.None).Skip(1)
+                    .Select(rest => double.Parse(rest.Trim().Split(' ')[0], CultureInfo.InvariantCulture)).ToArray();
             }
         }
 

@@ -10,6 +10,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Text;
 using System.Windows.Forms;
+using System.Threading;
 using log4net;
 
 namespace Zenvitor.VideoConverter.SubForm
@@ -250,14 +251,15 @@ namespace Zenvitor.VideoConverter.SubForm
                 {
                     // The display is updated before the recorder call so the button reacts at
                     // once; the recorder's own paused event later confirms it with the real time.
+                    // The recorder is called off the UI thread: it waits for ffmpeg.
                     UpdateControls(true, -1);
-                    RecordProcessor.PauseRecording();
+                    ThreadPool.QueueUserWorkItem(state => RecordProcessor.PauseRecording());
                     cbx.CheckState = CheckState.Unchecked;
                 }
                 else
                 {
                     UpdateControls(false, -1);
-                    RecordProcessor.ResumeRecording();
+                    ThreadPool.QueueUserWorkItem(state => RecordProcessor.ResumeRecording());
                     cbx.CheckState = CheckState.Checked;
                 }
             };

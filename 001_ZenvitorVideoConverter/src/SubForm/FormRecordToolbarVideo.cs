@@ -5,6 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Linq;
 using System.Windows.Forms;
+using System.Threading;
 using Zenvitor.CommUtilities;
 using Zenvitor.Infrastructure;
 using Zenvitor.Infrastructure.Extension;
@@ -983,7 +984,8 @@ namespace Zenvitor.VideoConverter.SubForm
             };
             // AutoCheck is false, so the check state only changes here, after the recorder has
             // been told to pause or resume. The state is read before it is flipped: unchecked
-            // means paused, so the click resumes.
+            // means paused, so the click resumes. The recorder is called off the UI thread: it
+            // waits for ffmpeg to end or begin a part.
             btPlay.Click += (sender, args) =>
             {
                 var btn = sender as CheckBox;
@@ -992,13 +994,13 @@ namespace Zenvitor.VideoConverter.SubForm
                     if (btn.CheckState == CheckState.Unchecked)
                     {
                         UpdateControls(false, -1);
-                        RecordProcessor.ResumeRecording();
+                        ThreadPool.QueueUserWorkItem(state => RecordProcessor.ResumeRecording());
                         btn.CheckState = CheckState.Checked;
                     }
                     else
                     {
                         UpdateControls(true, -1);
-                        RecordProcessor.PauseRecording();
+                        ThreadPool.QueueUserWorkItem(state => RecordProcessor.PauseRecording());
                         btn.CheckState = CheckState.Unchecked;
                     }
                 }

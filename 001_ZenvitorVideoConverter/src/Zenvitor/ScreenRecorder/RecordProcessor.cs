@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Management;
+using System.Threading;
 
 using Zenvitor.Utils.Record;
 using Zenvitor.Utils.Record.Utils;
@@ -345,14 +346,15 @@ namespace Zenvitor.ScreenRecorder
         public static void PauseOrResume()
         {
             // Goes by the paused flag, which only the OnRecPaused and OnRecResume callbacks
-            // change, not by the result of the call made here.
+            // change, not by the result of the call made here. The call runs off the UI thread:
+            // the recorder waits for ffmpeg to end or begin a part.
             if (paused)
             {
-                ResumeRecording();
+                ThreadPool.QueueUserWorkItem(state => ResumeRecording());
             }
             else
             {
-                PauseRecording();
+                ThreadPool.QueueUserWorkItem(state => PauseRecording());
             }
         }
 
