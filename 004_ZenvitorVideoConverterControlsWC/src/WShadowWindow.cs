@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -35,7 +34,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
         private Size _sourceOriginalSize;
         private Form _parentForm;
         private bool _drawingParent;
-        private List<Rectangle> _hitShape = new List<Rectangle>();
+        private Bitmap _drawn;
         private bool _pressTaken;
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -229,8 +228,10 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                     // The window keeps only the pixels drawn on it (its X shape): the rest shows
                     // what lies beneath, such as the video drawn into the parent's own window.
                     WindowShape.Apply(Handle, WindowShape.ShapeOf(bitmap, pixel => (uint)pixel >> 24 > 1));
-                    _hitShape = WindowShape.ShapeOf(bitmap, pixel => (uint)pixel >> 24 > 0);
-                    bitmap.Dispose();
+                    // Kept to tell which pixels a press on the parent control is for.
+                    if (_drawn != null)
+                        _drawn.Dispose();
+                    _drawn = bitmap;
                     var oldImage = BackgroundImage;
                     BackgroundImage = composed;
                     if (oldImage != null)
@@ -297,7 +298,8 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             {
                 var hitTest = Message.Create(Handle, WM_NCHITTEST, IntPtr.Zero, (IntPtr)((screen.Y << 16) | (screen.X & 0xFFFF)));
                 WndProc(ref hitTest);
-                _pressTaken = _hitShape.Exists(r => r.Contains(point)) && (int)hitTest.Result != HTTRANSPARENT;
+                _pressTaken = _drawn != null && new Rectangle(Point.Empty, _drawn.Size).Contains(point) && _drawn.GetPixel(point.X, point.Y).A > 0
+                    && (int)hitTest.Result != HTTRANSPARENT;
             }
             if (!_pressTaken)
                 return false;
@@ -330,6 +332,8 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                 ParentControl.Paint -= ParentOnPaint;
                 if (BackgroundImage != null)
                     BackgroundImage.Dispose();
+                if (_drawn != null)
+                    _drawn.Dispose();
             }
             base.Dispose(disposing);
         }

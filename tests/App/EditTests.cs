@@ -153,40 +153,37 @@ namespace Zenvitor.Tests.App
         {
             var task = Validated(_files.Clip("clip.mp4", 4));
             var adjust = task.EditAdjustController;
-            int tick = 0;
             Point window = Point.Empty, after = Point.Empty;
-            IntPtr display = RecEditFormTests.XOpenDisplay(IntPtr.Zero);
-            Action<Action> mouse = fake => { fake(); RecEditFormTests.XFlush(display); };
             Edit(task, form =>
             {
                 // The bottom right quarter framed; then the real mouse, on the X display, pressed
-                // in the middle of the frame, moved up and left, and released, a tick apart.
+                // in the middle of the frame, moved up and left by a quarter of the player, and
+                // released.
                 var mask = ((Control)Field(form, "btAdjustCrop")).Tag as WFormCaptureMask;
-                var from = mask == null ? Point.Empty : mask.PointToScreen(new Point(mask.ClientSize.Width * 3 / 4, mask.ClientSize.Height * 3 / 4));
-                switch (tick++)
+                if (mask == null)
                 {
-                    case 0:
-                        ((TabControl)Field(form, "tabEdit")).SelectedIndex = 1;
-                        adjust.CropRect = new Rectangle(80, 60, 80, 60);
-                        adjust.IsEditingCrop = true;
-                        return false;
-                    case 1:
-                        window = form.Location;
-                        mouse(() => RecEditFormTests.XTestFakeMotionEvent(display, -1, from.X, from.Y, 0));
-                        mouse(() => RecEditFormTests.XTestFakeButtonEvent(display, 1, true, 0));
-                        return false;
-                    case 2:
-                        mouse(() => RecEditFormTests.XTestFakeMotionEvent(display, -1, from.X - mask.ClientSize.Width / 4, from.Y - mask.ClientSize.Height / 4, 0));
-                        return false;
-                    case 3:
-                        mouse(() => RecEditFormTests.XTestFakeButtonEvent(display, 1, false, 0));
-                        return false;
-                    default:
-                        after = form.Location;
-                        return true;
+                    ((TabControl)Field(form, "tabEdit")).SelectedIndex = 1;
+                    adjust.CropRect = new Rectangle(80, 60, 80, 60);
+                    adjust.IsEditingCrop = true;
+                    return false;
                 }
+                var from = mask.PointToScreen(new Point(mask.ClientSize.Width * 3 / 4, mask.ClientSize.Height * 3 / 4));
+                window = form.Location;
+                IntPtr display = RecEditFormTests.XOpenDisplay(IntPtr.Zero);
+                try
+                {
+                    RecEditFormTests.Mouse(display, () => RecEditFormTests.XTestFakeMotionEvent(display, -1, from.X, from.Y, 0));
+                    RecEditFormTests.Mouse(display, () => RecEditFormTests.XTestFakeButtonEvent(display, 1, true, 0));
+                    RecEditFormTests.Mouse(display, () => RecEditFormTests.XTestFakeMotionEvent(display, -1, from.X - mask.ClientSize.Width / 4, from.Y - mask.ClientSize.Height / 4, 0));
+                    RecEditFormTests.Mouse(display, () => RecEditFormTests.XTestFakeButtonEvent(display, 1, false, 0));
+                }
+                finally
+                {
+                    RecEditFormTests.XCloseDisplay(display);
+                }
+                after = form.Location;
+                return true;
             });
-            RecEditFormTests.XCloseDisplay(display);
 
             // A quarter of the player is 40 by 30 pixels of the 160x120 clip.
             Assert.Equal(window, after);

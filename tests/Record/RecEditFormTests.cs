@@ -73,7 +73,7 @@ namespace Zenvitor.Tests.Record
             }
         }
 
-        private static void Mouse(IntPtr display, Action fake)
+        internal static void Mouse(IntPtr display, Action fake)
         {
             fake();
             XFlush(display);

@@ -10,7 +10,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Text;
 using System.Windows.Forms;
-using System.Threading;
 using log4net;
 
 namespace Zenvitor.VideoConverter.SubForm
@@ -251,15 +250,14 @@ namespace Zenvitor.VideoConverter.SubForm
                 {
                     // The display is updated before the recorder call so the button reacts at
                     // once; the recorder's own paused event later confirms it with the real time.
-                    // The recorder is called off the UI thread: it waits for ffmpeg.
                     UpdateControls(true, -1);
-                    ThreadPool.QueueUserWorkItem(state => RecordProcessor.PauseRecording());
+                    RecordProcessor.PauseRecording();
                     cbx.CheckState = CheckState.Unchecked;
                 }
                 else
                 {
                     UpdateControls(false, -1);
-                    ThreadPool.QueueUserWorkItem(state => RecordProcessor.ResumeRecording());
+                    RecordProcessor.ResumeRecording();
                     cbx.CheckState = CheckState.Checked;
                 }
             };

@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Linq;
 using System.Windows.Forms;
-using System.Threading;
 using Zenvitor.CommUtilities;
 using Zenvitor.Infrastructure;
 using Zenvitor.Infrastructure.Extension;
@@ -984,8 +983,7 @@ namespace Zenvitor.VideoConverter.SubForm
             };
             // AutoCheck is false, so the check state only changes here, after the recorder has
             // been told to pause or resume. The state is read before it is flipped: unchecked
-            // means paused, so the click resumes. The recorder is called off the UI thread: it
-            // waits for ffmpeg to end or begin a part.
+            // means paused, so the click resumes.
             btPlay.Click += (sender, args) =>
             {
                 var btn = sender as CheckBox;
@@ -994,13 +992,13 @@ namespace Zenvitor.VideoConverter.SubForm
                     if (btn.CheckState == CheckState.Unchecked)
                     {
                         UpdateControls(false, -1);
-                        ThreadPool.QueueUserWorkItem(state => RecordProcessor.ResumeRecording());
+                        RecordProcessor.ResumeRecording();
                         btn.CheckState = CheckState.Checked;
                     }
                     else
                     {
                         UpdateControls(true, -1);
-                        ThreadPool.QueueUserWorkItem(state => RecordProcessor.PauseRecording());
+                        RecordProcessor.PauseRecording();
                         btn.CheckState = CheckState.Unchecked;
                     }
                 }

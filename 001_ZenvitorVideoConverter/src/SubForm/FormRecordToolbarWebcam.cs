@@ -5,7 +5,6 @@ using System.Drawing.Text;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using System.Threading;
 using Zenvitor.CommUtilities;
 using Zenvitor.Infrastructure;
 using Zenvitor.Infrastructure.Extension;
@@ -486,13 +485,12 @@ namespace Zenvitor.VideoConverter.SubForm
                 {
                     // Both Checked (paused) and Indeterminate (not started) land here; _recording,
                     // which onStart sets, tells resume from start.
-                    // Pause and resume call the recorder off the UI thread: it waits for ffmpeg.
                     if (checkBox.CheckState != CheckState.Unchecked)
                     {
                         UpdateControls(false, -1);
                         if (_recording)
                         {
-                            ThreadPool.QueueUserWorkItem(state => RecordProcessor.ResumeRecording());
+                            RecordProcessor.ResumeRecording();
                             checkBox.CheckState = CheckState.Unchecked;
                         }
                         else
@@ -530,7 +528,7 @@ namespace Zenvitor.VideoConverter.SubForm
                     else
                     {
                         UpdateControls(true, -1);
-                        ThreadPool.QueueUserWorkItem(state => RecordProcessor.PauseRecording());
+                        RecordProcessor.PauseRecording();
                         checkBox.CheckState = CheckState.Checked;
                     }
                 }

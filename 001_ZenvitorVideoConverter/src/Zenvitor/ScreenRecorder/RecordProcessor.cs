@@ -202,14 +202,18 @@ namespace Zenvitor.ScreenRecorder
         {
             if (recording && !stopping)
             {
-                try
+                // Off the UI thread, which would wait for ffmpeg to end a part.
+                ThreadPool.QueueUserWorkItem(state =>
                 {
-                    Rec.Pause();
-                }
-                catch (Exception e)
-                {
-                    AnotarLogger.ErrorFormat("Error while pausing recording, {0}.", e.Message);
-                }
+                    try
+                    {
+                        Rec.Pause();
+                    }
+                    catch (Exception e)
+                    {
+                        AnotarLogger.ErrorFormat("Error while pausing recording, {0}.", e.Message);
+                    }
+                });
             }
         }
 
@@ -220,14 +224,18 @@ namespace Zenvitor.ScreenRecorder
         {
             if (recording && !stopping)
             {
-                try
+                // Off the UI thread, which would wait for ffmpeg to begin a part.
+                ThreadPool.QueueUserWorkItem(state =>
                 {
-                    Rec.Resume();
-                }
-                catch (Exception e)
-                {
-                    AnotarLogger.ErrorFormat("Error while resuing recording, {0}.", e.Message);
-                }
+                    try
+                    {
+                        Rec.Resume();
+                    }
+                    catch (Exception e)
+                    {
+                        AnotarLogger.ErrorFormat("Error while resuing recording, {0}.", e.Message);
+                    }
+                });
             }
         }
 
@@ -346,15 +354,14 @@ namespace Zenvitor.ScreenRecorder
         public static void PauseOrResume()
         {
             // Goes by the paused flag, which only the OnRecPaused and OnRecResume callbacks
-            // change, not by the result of the call made here. The call runs off the UI thread:
-            // the recorder waits for ffmpeg to end or begin a part.
+            // change, not by the result of the call made here.
             if (paused)
             {
-                ThreadPool.QueueUserWorkItem(state => ResumeRecording());
+                ResumeRecording();
             }
             else
             {
-                ThreadPool.QueueUserWorkItem(state => PauseRecording());
+                PauseRecording();
             }
         }
 
