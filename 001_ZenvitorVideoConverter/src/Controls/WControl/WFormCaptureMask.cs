@@ -689,7 +689,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl {
                                                   _targetRectangle.Bottom + EdgeThickness.Bottom);
                 // The point from LParam is in screen coordinates, so it is converted to client
                 // coordinates before being compared with the rectangle.
-                if ((Transparent && !rcOuter.Contains(PointToClient(new Point(m.LParam.ToInt32())))) || !Enabled) {
+                if ((Transparent && !rcOuter.Contains(PointToClient(new Point(unchecked((int)m.LParam.ToInt64()))))) || !Enabled) {
                     // -1 is HTTRANSPARENT, which sends the mouse to the window beneath; 1 is
                     // HTCLIENT.
                     m.Result = (IntPtr)(-1);//If not in the rectangular edge, and window is Transparent, allows to handle mouse message by parent window.
