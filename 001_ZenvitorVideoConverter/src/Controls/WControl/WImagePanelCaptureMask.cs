@@ -535,7 +535,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                         TargetRectangle.Bottom + EdgeThickness.Bottom);
                     // The screen point arrives packed in LParam. It is tested against the region
                     // expanded by the grab band.
-                    if (Transparent && !rect.Contains(PointToClient(new Point(m.LParam.ToInt32()))))
+                    if (Transparent && !rect.Contains(PointToClient(new Point(unchecked((int) m.LParam.ToInt64())))))
                     {
                         // HTTRANSPARENT. When Transparent is set, mouse input outside the region
                         // plus band passes to the window beneath.
