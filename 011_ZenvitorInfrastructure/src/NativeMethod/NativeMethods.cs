@@ -146,6 +146,9 @@ namespace Zenvitor.Infrastructure.NativeMethod
         [DllImport("user32.dll", EntryPoint = "SetWindowLongW", ExactSpelling = true)]
         public static extern IntPtr SetWindowLong(HandleRef hWnd, int nIndex, WndProc newProc);
 
+        [DllImport("user32.dll", EntryPoint = "SetWindowLongW", ExactSpelling = true)]
+        public static extern IntPtr SetWindowLong(HandleRef hWnd, int nIndex, IntPtr newProc);
+
         [DllImport("user32.dll", EntryPoint = "CallWindowProcW", ExactSpelling = true)]
         public static extern IntPtr CallWindowProc(IntPtr prevWndFunc, IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 

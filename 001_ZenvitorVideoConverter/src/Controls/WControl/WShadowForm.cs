@@ -352,6 +352,10 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                  Owner.VisibleChanged -= OwnerOnVisibleChanged;
              }
 
+             // The owner's previous window procedure is put back while its window still exists.
+             if (_oldWndProcOwner != IntPtr.Zero && Owner != null && Owner.IsHandleCreated)
+                 NativeMethods.SetWindowLong(new HandleRef(Owner, Owner.Handle), GwlWndProc, _oldWndProcOwner);
+
              base.Dispose(disposing);
          }
 
