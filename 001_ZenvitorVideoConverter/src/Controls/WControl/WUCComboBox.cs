@@ -758,7 +758,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
 
             BindText();
 
-            BtnBackground.SizeChanged += (sender, args) => Text = Text;
+            BtnBackground.SizeChanged += (sender, args) => BtnBackground.DataBindings["Text"]?.ReadValue();
             BtnBackground.Paint += (sender, args) =>
             {
                 if (sender is Button)
