@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -30,7 +31,7 @@ namespace Zenvitor.VideoConverter
         {
             var controller = ConversionTask.EditSubtitleController;
 
-            controller.PropertyChanged += (sender, args) =>
+            PropertyChangedEventHandler handler = (sender, args) =>
             {
                 switch (args.PropertyName)
                 {
@@ -169,6 +170,8 @@ namespace Zenvitor.VideoConverter
                 // preview stays in step with the controller.
                 controller.Refresh(PlayID);
             };
+            controller.PropertyChanged += handler;
+            Disposed += (s, e) => controller.PropertyChanged -= handler;
         }
 
         #endregion 初始化
