@@ -94,7 +94,7 @@ namespace Zenvitor.VideoConverter
                     };
                 }
 
-                var btMax = WButtonMin as WImageCheckBox;
+                var btMax = WButtonMax as WImageCheckBox;
                 var panelMiddleFrame = panelFrame.Controls[UIHelper.PANEL_MIDDLE_FRAME] as WImagePanel;
                 var tabMiddleFrame = panelMiddleFrame?[UIHelper.PANEL_MIDDLE_FRAME_TAB] as WImageTabControl;
                 if (btMax != null) 
