@@ -210,7 +210,7 @@ namespace Zenvitor.VideoConverter
 									{
 										ctrl.Checked = false;
 										enumAudioInput none2 = enumAudioInput.None;
-										if (RecorderConfig.RecAudioInput != none2.ToString())
+										if (RecorderConfig.RecAudioInput != enumAudioInput.Microphone.ToString())
 										{
 											return;
 										}
@@ -245,7 +245,7 @@ namespace Zenvitor.VideoConverter
 								{
 									ctrl.Checked = false;
 									enumAudioInput none3 = enumAudioInput.None;
-									if (RecorderConfig.RecAudioInput != none3.ToString())
+									if (RecorderConfig.RecAudioInput != enumAudioInput.System.ToString())
 									{
 										return;
 									}
@@ -404,7 +404,7 @@ namespace Zenvitor.VideoConverter
 					}, (ToolStripMenuItem item1) => item1.Tag == null || (Size)item1.Tag == Size.Empty).LastOrDefault<ToolStripMenuItem>();
 					if (last != null && size != Size.Empty && size != VideoSize.SizeHD)
 					{
-						if ((Size)last.Tag == Size.Empty || (Size)last.Tag == VideoSize.SizeHD)
+						if (last.Tag == null || (Size)last.Tag == Size.Empty || (Size)last.Tag == VideoSize.SizeHD)
 						{
 							ToolStripItem[] array = dropDown.Items.OfType<ToolStripItem>().ToArray<ToolStripItem>();
 							for (int i = 0; i < array.Length; i++)
