@@ -97,9 +97,9 @@ namespace Zenvitor.VideoConverter
                 {
                     if (args.Data.GetDataPresent(DataFormats.FileDrop))
                     {
-                        // File drops are offered only as a move, and only when the allowed effects
-                        // include Move.
-                        args.Effect = args.AllowedEffect & DragDropEffects.Move;
+                        // File drops are offered only as a copy, and only when the allowed effects
+                        // include Copy.
+                        args.Effect = args.AllowedEffect & DragDropEffects.Copy;
                     }
                     // Failures of the drag-image helper are ignored so they cannot cancel the
                     // drag.
