@@ -441,9 +441,9 @@ namespace Zenvitor.VideoConverter
             // failures.
             ConvertAddFiles = strings =>
             {
-                // A null or empty input returns before the page switch, the wait cursor or any
-                // locking.
-                if (strings == null || strings.Length == 0)
+                // A null or empty input, or one that comes while a batch is validated or
+                // converted, returns before the page switch, the wait cursor or any locking.
+                if (strings == null || strings.Length == 0 || isBusy())
                 {
                     return;
                 }
@@ -465,14 +465,25 @@ namespace Zenvitor.VideoConverter
 
                 // The order of the combined paths is not guaranteed, because the aggregation runs
                 // in parallel.
-                strings = strings.AsParallel().Aggregate(Enumerable.Empty<string>(), (result, s) =>
+                try
                 {
-                    if (Directory.Exists(s))
+                    strings = strings.AsParallel().Aggregate(Enumerable.Empty<string>(), (result, s) =>
                     {
-                        return result.Concat(new DirectoryInfo(s).GetFiles("*", SearchOption.AllDirectories).AsParallel().Select(info => info.FullName));
-                    }
-                    return File.Exists(s) ? result.Concat(Enumerable.Repeat(new FileInfo(s).FullName, 1)) : result;
-                }).ToArray();
+                        if (Directory.Exists(s))
+                        {
+                            return result.Concat(new DirectoryInfo(s).GetFiles("*", SearchOption.AllDirectories).AsParallel().Select(info => info.FullName));
+                        }
+                        return File.Exists(s) ? result.Concat(Enumerable.Repeat(new FileInfo(s).FullName, 1)) : result;
+                    }).ToArray();
+                }
+                catch
+                {
+                    _panelStartAreaPage.Enabled = true;
+                    _panelStartAreaPage.Controls.OfType<WUCItemTaskConversion>().AsParallel().ForAll(control =>
+                            control.BeginInvokeIfRequired(new Action<WUCItemTaskConversion>(ucTask => ucTask.Enabled = true), control));
+                    UseWaitCursor = useWaitCursor;
+                    throw;
+                }
 
                 // Index of the first new item, used later to scroll the new items into view.
                 int oldIndex = _panelStartAreaPage.Controls.OfType<WUCItemTaskConversion>().Count();
@@ -617,10 +628,10 @@ namespace Zenvitor.VideoConverter
                     }
                 }
 
-                // Files dropped from outside are taken as a Move so they can be added to the list.
+                // Files dropped from outside are taken as a Copy so they can be added to the list.
                 if (args.Data.GetDataPresent(DataFormats.FileDrop))
                 {
-                    args.Effect = args.AllowedEffect & DragDropEffects.Move;
+                    args.Effect = args.AllowedEffect & DragDropEffects.Copy;
                 }
 
                 // DragDropExt only draws drag feedback; its failures are swallowed so they cannot
