@@ -101,6 +101,7 @@ namespace Zenvitor.VideoConverter.Model.Controller
             switch (args.PropertyName)
             {
                 case "ClipRanges":
+                case "CurrentClipRange":
                     // Only the range at the list's current index is flagged as selected, so the
                     // flags follow the selection after every change to the list.
                     ClipRanges.ForEach((r, i) => r.Selected = i == ClipRanges.Index);
@@ -142,7 +143,7 @@ namespace Zenvitor.VideoConverter.Model.Controller
                             }
                             else
                             {
-                                return times.Take(times.Length - 1).AddTail(new ClipTime { start_time = range.Right * 1000 }).ToArray();
+                                return times.Take(times.Length - 1).AddTail(new ClipTime { start_time = Math.Max(lastTime, range.Right * 1000) }).ToArray();
                             }
                         });
 
