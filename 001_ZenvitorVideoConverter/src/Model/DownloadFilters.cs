@@ -152,8 +152,8 @@ namespace Zenvitor.VideoConverter.Model
                         {
                             var videos = Program.MainForm.FoundVideos.ToArray();
                             // TryAdd both checks and reserves the address, so a concurrent call
-                            // for the same address is dropped; the reservation is not released on
-                            // later failure here.
+                            // for the same address is dropped; the reservation is released when
+                            // the request is not taken over.
                             if (videos.Any(downloader => string.Equals(downloader.Url, requestUrl, StringComparison.OrdinalIgnoreCase)) || videos.Any(downloader => string.Equals(downloader.OriginalUrl, requestUrl, StringComparison.OrdinalIgnoreCase)) || !VideoDownloader.ProcessingUrls.TryAdd(requestUrl, null))
                             {
                                 return FilterResult.Abandon;
@@ -205,6 +205,7 @@ namespace Zenvitor.VideoConverter.Model
                             catch
                             {
                             }
+                            VideoDownloader.ProcessingUrls.TryRemove(requestUrl, out _);
                         }
                     }
                 }
