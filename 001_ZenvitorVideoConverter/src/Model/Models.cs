@@ -93,7 +93,7 @@ namespace Zenvitor.VideoConverter.Model
 			// AudioInfo gets its own copy and StreamInfos a deep clone, so edits on the copy never
 			// reach the source profile; the string fields are shared, which is harmless since
 			// strings are immutable.
-			AudioInfo = new ExternalAudioInfo(other.AudioInfo);
+			AudioInfo = other.AudioInfo == null ? null : new ExternalAudioInfo(other.AudioInfo);
 			StreamInfos = other.StreamInfos.DeepClone();
 		}
 
