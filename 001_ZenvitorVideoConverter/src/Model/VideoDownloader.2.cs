@@ -40,6 +40,7 @@ namespace Zenvitor.VideoConverter.Model
                         Progress = double.NaN;
                     }
                 }
+                var moveFailed = false;
                 switch (status.Status)
                 {
                     case VideoDownloadStatus.DownloadStatus.Downloading:
@@ -85,7 +86,12 @@ namespace Zenvitor.VideoConverter.Model
                                     if (Size <= 0) Size = fi.Length;
                                     fi.MoveToOverwrite(OutFile);
                                 }
-                                catch { }
+                                catch (Exception ex)
+                                {
+                                    Log.E(ex);
+                                    Exception = new AggregateException(ex);
+                                    moveFailed = true;
+                                }
                                 // If the move or the read failed, fall back to the length of the
                                 // file already at OutFile.
                                 if(Size <=0)
@@ -98,7 +104,7 @@ namespace Zenvitor.VideoConverter.Model
                                 }
                                 try
                                 {
-                                    if (Directory.Exists(TempPath))
+                                    if (!moveFailed && Directory.Exists(TempPath))
                                         Directory.Delete(TempPath, true); 
                                 }
                                 catch { }
@@ -131,7 +137,7 @@ namespace Zenvitor.VideoConverter.Model
                 // HLS status is not copied from the engine, because HandleHlsStatus sets Merging
                 // and then the final result itself.
                 if(_videoPassive.VideoType != ProtocolType.HlsM3U8)
-                    Status = (DownloadStatus)status.Status;
+                    Status = moveFailed ? DownloadStatus.Failed : (DownloadStatus)status.Status;
             }
         }
         /// <summary>
