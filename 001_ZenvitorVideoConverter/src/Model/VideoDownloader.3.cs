@@ -249,8 +249,8 @@ namespace Zenvitor.VideoConverter.Model
                                                         // time.
                                                         while (!id.CTS.IsCancellationRequested) {
                                                             try {
-                                                                // Read errors are swallowed and the loop keeps
-                                                                // trying until the stream reports end or the run is
+                                                                // A read error ends the part as faulted. Otherwise the
+                                                                // loop reads until the stream reports end or the run is
                                                                 // cancelled.
                                                                 if (result.Stream.CanRead) {
                                                                     int readedBytes = result.Stream.Read(bytes, 0, bytes.Length);
@@ -265,7 +265,7 @@ namespace Zenvitor.VideoConverter.Model
                                                                     }
                                                                 }
                                                             } catch {
-                                                                // ignored
+                                                                throw;
                                                             }
                                                         }
                                                     }
@@ -365,6 +365,8 @@ namespace Zenvitor.VideoConverter.Model
                                                 try {
                                                     var fi = new FileInfo(targetFilePath + "_");
                                                     Interlocked.Add(ref _totalSize, fi.Length);
+                                                    if (fi.Length > 0)
+                                                        Interlocked.Add(ref _allGetSize, 1);
                                                     fi.MoveToOverwrite(targetFilePath);
                                                 } catch {
                                                     // ignore
@@ -436,11 +438,14 @@ namespace Zenvitor.VideoConverter.Model
                                 DownloadStatus status;
 
                                 var totalSize = Interlocked.Read(ref _totalSize);
-                                // Completion is judged by byte counts, not by task results, so a
+                                // Completion is judged by byte counts and by every part file being
+                                // present, not by task results, so a
                                 // part that ended with a 416 still counts as done. totalSize > 0
                                 // keeps a run where no size header arrived from being treated as
                                 // finished.
-                                if (Interlocked.Read(ref _allGetSize) + _allExistSize >= totalSize && totalSize > 0) {
+                                if (Interlocked.Read(ref _allGetSize) + _allExistSize >= totalSize && totalSize > 0
+                                    && Enumerable.Range(0, urls.Length).All(i => File.Exists(Path.Combine(folder,
+                                        string.Format(CultureInfo.InvariantCulture, "{0:000000}.temp", i))))) {
                                     Size = totalSize;
                                     status = DownloadStatus.Merging;
 
@@ -460,14 +465,13 @@ namespace Zenvitor.VideoConverter.Model
 
                                 Status = status;
 
-                                // Canceled or faulted parts give an empty path, which File.Exists
-                                // filters out before merging.
+                                // Merging is reached only when every part file exists, so the
+                                // parts are taken by name; a part that ended with a 416 counts
+                                // although its task faulted.
                                 return new {
                                     Status = status,
-                                    Files =
-                                        results.Select(
-                                            item =>
-                                                (item.IsCanceled || item.IsFaulted) ? string.Empty : item.Result)
+                                    Files = Enumerable.Range(0, urls.Length).Select(i => Path.Combine(folder,
+                                        string.Format(CultureInfo.InvariantCulture, "{0:000000}.temp", i)))
                                 };
                             }, _cts.Token).ContinueWith(task => {
                                 if (task.Result.Status == DownloadStatus.Merging) {
@@ -549,6 +553,11 @@ namespace Zenvitor.VideoConverter.Model
                                             break;
                                         } catch (Exception e) {
                                             ex = e;
+                                            if (task.IsFaulted) {
+                                                Exception = task.Exception;
+                                                Status = DownloadStatus.Failed;
+                                                break;
+                                            }
                                         }
                                     }
 
