@@ -455,15 +455,21 @@ namespace Zenvitor.VideoConverter.Model
                         task.InsertTopExternalAudio(audio);
                         task.ConvertEnd += (o, eventArgs) =>
                         {
-                            if (eventArgs.Data)
+                            try
                             {
-                                // The converter writes into cacheDir, and only a successful
-                                // conversion moves its output over OutFile. A failed one leaves
-                                // OutFile untouched and result false.
-                                new FileInfo(task.ConvertTask.out_file).MoveToOverwrite(OutFile);
-                                result = true;
+                                if (eventArgs.Data)
+                                {
+                                    // The converter writes into cacheDir, and only a successful
+                                    // conversion moves its output over OutFile. A failed one leaves
+                                    // OutFile untouched and result false.
+                                    new FileInfo(task.ConvertTask.out_file).MoveToOverwrite(OutFile);
+                                    result = true;
+                                }
                             }
-                            endEvent.Set();
+                            finally
+                            {
+                                endEvent.Set();
+                            }
                         };
                         task.Converting = true;
                     }
