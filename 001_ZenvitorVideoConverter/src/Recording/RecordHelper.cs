@@ -295,16 +295,17 @@ namespace Zenvitor.VideoConverter.Recording
             }
         }
         /// <summary>
-        /// The flags are cleared before the post-stop step, and curRecord stays set until that step
-        /// has used it to decide whether to restore the window.
+        /// curRecord is taken and cleared before the flags, and the post-stop step uses the taken
+        /// record to decide whether to restore the window.
         /// </summary>
         private static void OnRecStopped(string identify, enumRecStopType stopType, string outputFile)
         {
             Logger.Info("RecordHelper", "OnRecStopped", string.Format("OnRecStopped, {0}, {1}, {2}.", identify, stopType, outputFile));
 
-            stopping = Paused = IsRecording = false;
-            PostRecordingStopped(curRecord);
+            IRecord stoppedRecord = curRecord;
             curRecord = null;
+            stopping = Paused = IsRecording = false;
+            PostRecordingStopped(stoppedRecord);
         }
         private static void OnRecPaused(string identify, long millisecond)
         {
