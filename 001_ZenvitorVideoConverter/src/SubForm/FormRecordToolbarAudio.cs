@@ -281,11 +281,11 @@ namespace Zenvitor.VideoConverter.SubForm
                                                                       RecordEnv.UsingAudioInput == enumAudioInput.Both;
                     tkbMicrophone.Visible = tkbMicrophone.Enabled = RecordEnv.UsingAudioInput == enumAudioInput.Microphone ||
                                                                     RecordEnv.UsingAudioInput == enumAudioInput.Both;
-                    // Values are read only for visible sliders, and setting them fires
+                    // Values are read only for enabled sliders, and setting them fires
                     // ValueChanged, which writes the same volume back to the device.
-                    if (tkbSystemSound.Visible)
+                    if (tkbSystemSound.Enabled)
                         tkbSystemSound.Value = GetAudioVolume(false);
-                    if (tkbMicrophone.Visible)
+                    if (tkbMicrophone.Enabled)
                         tkbMicrophone.Value = GetAudioVolume(true);
                 }
                 catch
