@@ -236,7 +236,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                       Where(item => item != null).ToArray();
                         // Thumbnails are registered under their keys before the items are added,
                         // so each ImageKey resolves when the item appears.
-                        images.ForEach(item => task.Result.ListView.SmallImageList.Images.Add(item.Key, item.Image));
+                        task.Result.ListView.Invoke(new Action(() => images.ForEach(item => task.Result.ListView.SmallImageList.Images.Add(item.Key, item.Image))));
                         var listViewItems = images.Select((item, index) =>
                         {
                             // The effects are drawn in list order, so the assignment is random but
@@ -269,7 +269,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                 Text = effect.Name as string
                             };
                         }).ToArray();
-                        task.Result.ListView.Items.AddRange(listViewItems.Select(item => item.Item).ToArray());
+                        task.Result.ListView.Invoke(new Action(() => task.Result.ListView.Items.AddRange(listViewItems.Select(item => item.Item).ToArray())));
                         // Relabels these items whenever the language changes. The handler stays
                         // subscribed after this form closes.
                         Lang.CurrentLanguageChanged += (_s, _a) =>
