@@ -329,9 +329,9 @@ namespace Zenvitor.VideoConverter.WControl
                 //other styles
                 for (var i = 0; i < panelStyles.ColumnCount - 1; i++)
                 {
-                    // Rows go up to the tallest column, so a shorter group is indexed past its end
-                    // here.
-                    for (var j = 0; j < panelStyles.RowCount - 2; j++)
+                    // Rows go up to the length of this column, so a shorter group leaves its lower
+                    // cells empty.
+                    for (var j = 0; j < _stylesShow[i].Length; j++)
                     {
                         var item = new LabelExSubtitleStyle
                         {
