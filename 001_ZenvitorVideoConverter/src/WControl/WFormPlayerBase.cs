@@ -81,8 +81,8 @@ namespace Zenvitor.VideoConverter.WControl
             };
         }
         /// <summary>
-        /// Asks every other preview to stop and blocks up to two seconds for their native players
-        /// to close; runs on the caller's thread and uses Invoke, so the calling form must not be
+        /// Asks every other preview to stop and blocks up to two seconds for the native players of
+        /// those on other threads to close; runs on the caller's thread and uses Invoke, so the calling form must not be
         /// one of those being waited on.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -107,12 +107,13 @@ namespace Zenvitor.VideoConverter.WControl
                            return;
                        }
 
+                       var waitable = playerForm.InvokeRequired;
                        playerForm.Invoke(new Action<WFormPlayerBase, CountdownEvent>((form, @event) =>
                        {
-                           // A playing form signals only once its close event fires after the
+                           // A playing form on another thread signals only once its close event fires after the
                            // native media is closed; the handler unsubscribes itself so it fires
                            // once.
-                           if (form.PlayID != IntPtr.Zero && form.Playing)
+                           if (waitable && form.PlayID != IntPtr.Zero && form.Playing)
                            {
                                EventHandler handler = null;
                                handler = (sender, args) =>
@@ -290,7 +291,12 @@ namespace Zenvitor.VideoConverter.WControl
                         Task.Factory.StartNew<IntPtr>(PlayThreadMethod, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default)
                             .ContinueWith((task) =>
                             {
-                                var playID = task.Result;
+                                var playID = task.IsFaulted ? PlayID : task.Result;
+                                if (task.IsFaulted)
+                                {
+                                    Log.E("WFormPlayerBase.PlayThreadMethod", task.Exception);
+                                    PlayID = IntPtr.Zero;
+                                }
 
                                 MediaLib.Pause(playID);
                                 MediaLib.CloseMedia(playID);
