@@ -69,7 +69,7 @@ namespace Zenvitor.VideoConverter.WControl
         /// </summary>
         protected override string Format(double value)
         {
-            return string.Format(string.Format("{{0:F{0}}}", DecimalPlaces.EnsureRange(0, 10)), value);
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, string.Format("{{0:F{0}}}", DecimalPlaces.EnsureRange(0, 10)), value);
         }
 
         /// <summary>
