@@ -2539,7 +2539,7 @@ namespace Zenvitor.VideoConverter
                 ConversionTask.EditAdjustController.IsEditingCrop = false;
                 if (DialogResult != DialogResult.OK)
                 {
-                    switch (WMessageBox.Show(Lang.Get("save_change_confirm"), Lang.Get("confirm"), MessageBoxButtons.YesNo, MessageBoxIcon.Question))
+                    switch (WMessageBox.Show(Lang.Get("save_change_confirm"), Lang.Get("confirm"), MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question))
                     {
                         case DialogResult.Cancel:
                             args.Cancel = true;
