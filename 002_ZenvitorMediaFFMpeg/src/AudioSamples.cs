@@ -58,8 +58,8 @@ namespace Zenvitor.Media.FFMpeg
             buffer = new byte[buffer_size];
             // Bytes between picks. Output is one byte per sample at 44100 Hz, so a byte index is a
             // sample index. With 120 s and 400 points, factor is 0.3 and step is 13230. If factor
-            // times 44100 is below 1, step is 0 and GetSamples would never advance.
-            step = (int)(factor * SAMPLE_ARRAY_SIZE);
+            // times 44100 is below 1, step is kept at 1 so GetSamples always advances.
+            step = Math.Max(1, (int)(factor * SAMPLE_ARRAY_SIZE));
             AVFrame frame;
             AVPacket packet = new AVPacket();
             AVCodecDll.av_init_packet(ref packet);
@@ -108,7 +108,7 @@ namespace Zenvitor.Media.FFMpeg
                                 // chunk read from offset 0 with step 30000, picks fall at 0 and
                                 // 30000; 44100 % 30000 = 14100, so the next pick is 30000 - 14100
                                 // = 15900 bytes into the next chunk.
-                                src_offset = step - (out_buffer_index - src_offset) % step;
+                                src_offset = (step - (out_buffer_index - src_offset) % step) % step;
                                 out_buffer_index = 0;
                             }
 
