@@ -780,7 +780,7 @@ namespace Zenvitor.Media.FFMpeg
         {
             // Bytes per pixel, taken from the line size of a one-pixel row.
             int pixel_size = AVUtil.av_image_get_linesize(pix_fmt, 1, 0);
-            int src_linesize = AVUtil.av_image_get_linesize(pix_fmt, src_pic.linesize[0], 0);
+            int src_linesize = src_pic.linesize[0];
             // Row width in bytes for the cropped picture.
             int dst_linesize = AVUtil.av_image_get_linesize(pix_fmt, width, 0);
             for (int y = top; y < top + height; y++)
@@ -2467,6 +2467,17 @@ namespace Zenvitor.Media.FFMpeg
                     {
                         return 0;
                     }
+                    if (state < 0)
+                    {
+                        task.out_file = savepath;
+                        if (Directory.Exists(temppath))
+                        {
+                            Directory.Delete(temppath, true);
+                        }
+                        VideoConvertProgressEvent(new Progress_EventData { currentTime = 1, duration = 1, taskstate = Taskstate.TASK_ERROR, remaining_time = 0, elapsed_time = 0 }, null);
+                        video_finish = false;
+                        return state;
+                    }
                 }
                 else
                 {
@@ -2805,6 +2816,7 @@ namespace Zenvitor.Media.FFMpeg
             if (!int.TryParse(str, NumberStyles.Number, CultureInfo.InvariantCulture, out width))
             {
                 Log.E(string.Format("ImageWidthAndHeight {0} width error", path));
+                MI.Close();
                 return -1;
             }
             // Width and height are capped at 1920 and 1080 separately, so a capped image does not
@@ -2822,6 +2834,7 @@ namespace Zenvitor.Media.FFMpeg
             if (!int.TryParse(str, NumberStyles.Number, CultureInfo.InvariantCulture, out height))
             {
                 Log.E(string.Format("ImageWidthAndHeight {0} height error", path));
+                MI.Close();
                 return -1;
             }
             if (height > 1080)
@@ -2829,6 +2842,7 @@ namespace Zenvitor.Media.FFMpeg
                 height = 1080;
             }
             // Both sizes were parsed and capped.
+            MI.Close();
             return 0;
         }
 
@@ -2871,7 +2885,7 @@ namespace Zenvitor.Media.FFMpeg
                             {
                                 // For example, 1.5-4 [enter] drawtext reinit 'text=Hi', followed
                                 // by [leave] clearing it.
-                                str1 = string.Format("{0}-{1} [enter] drawtext reinit '{2}',", elem.StartTime, elem.EndTime, str2);
+                                str1 = string.Format(CultureInfo.InvariantCulture, "{0}-{1} [enter] drawtext reinit '{2}',", elem.StartTime, elem.EndTime, str2);
                                 sw.WriteLine(str1);
                                 // Clears the text on leaving the interval.
                                 str1 = string.Format("        [leave] drawtext reinit 'text=';");
@@ -2881,7 +2895,7 @@ namespace Zenvitor.Media.FFMpeg
                             {
                                 // An end time of 0 means the text stays from the start time
                                 // onward.
-                                str1 = string.Format("{0} [enter] drawtext reinit '{1}';", elem.StartTime, str2);
+                                str1 = string.Format(CultureInfo.InvariantCulture, "{0} [enter] drawtext reinit '{1}';", elem.StartTime, str2);
                                 sw.WriteLine(str1);
                             }
                         }
