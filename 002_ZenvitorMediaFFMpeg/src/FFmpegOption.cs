@@ -819,7 +819,7 @@ namespace Zenvitor.Media.FFMpeg
                         if (ic.nb_streams > 0 && ic.nb_streams > m.stream_index)
                         {
                             Marshal.Copy(ic.streams, pstream, 0, (int)ic.nb_streams);
-                            if (file_idx == m.file_index && CMDUtils.check_stream_specifier(ref ic, pstream[m.stream_index], str[0] == ':' ? str.Substring(1) : str) > 0)
+                            if (file_idx == m.file_index && CMDUtils.check_stream_specifier(ref ic, pstream[m.stream_index], string.IsNullOrEmpty(str) ? "" : (str[0] == ':' ? str.Substring(1) : str)) > 0)
                                 m.disabled = 1;
                         } 
                     } 
@@ -836,7 +836,7 @@ namespace Zenvitor.Media.FFMpeg
                         /* get all the matching streams from file_idx */
                         for (i = 0; i < converter.input_files[file_idx].nb_streams; i++)
                         {
-                            if (CMDUtils.check_stream_specifier(ref ic, pstream[i], str[0] == ':' ? str.Substring(1) : str) > 0)
+                            if (CMDUtils.check_stream_specifier(ref ic, pstream[i], string.IsNullOrEmpty(str) ? "" : (str[0] == ':' ? str.Substring(1) : str)) > 0)
                             {
                                 /* allocate a new stream_map */
                                 if (optctx.stream_maps == null)
@@ -1461,7 +1461,7 @@ namespace Zenvitor.Media.FFMpeg
                 // A lone "--" marks the end of options. The argument right after it is taken as a
                 // file name even if it starts with a dash. This is why dashdash stores the index
                 // of the next argument.
-                if (opt[0] == '-' && opt[1] == '-' && opt[2] == 0)
+                if (opt == "--")
                 {
                     dashdash = optindex;
                     continue;
@@ -1469,7 +1469,7 @@ namespace Zenvitor.Media.FFMpeg
                 // Anything that is not an option closes the current group as an output file (group
                 // 0). That includes a bare word, a lone "-", or the argument right after "--".
                 // Output files therefore take every option typed before their name.
-                if (opt[0] != '-' || opt[1] == 0 || dashdash+1 == optindex)
+                if (opt.Length < 2 || opt[0] != '-' || dashdash+1 == optindex)
                 {
                     finish_group(ref octx, 0, opt,converter);
                     continue;
@@ -2140,6 +2140,7 @@ namespace Zenvitor.Media.FFMpeg
                 // The filename tag is the part after the last '/'. An existing tag is not
                 // overwritten.
                 AVUtil.av_dict_set(ref streamptr.metadata, "filename", (slash_index >= 0 && slash_index < o.attachments[i].Length ? o.attachments[i].Substring(slash_index + 1) : o.attachments[i]), AVUtil.AV_DICT_DONT_OVERWRITE);
+                Marshal.StructureToPtr(streamptr, ost.st, true);
                 AVFormatDll.avio_close(pbuf);
             }
 
@@ -2312,6 +2313,13 @@ namespace Zenvitor.Media.FFMpeg
                 }
             } 
 
+            if (o.chapters_input_file >= 0)
+            {
+                Marshal.StructureToPtr(oc, of.ctx, true);
+                copy_chapters(converter.input_files[o.chapters_input_file], of, o.metadata_chapters_manual == 0 ? 1 : 0);
+                oc = (AVFormatContext)Marshal.PtrToStructure(of.ctx, typeof(AVFormatContext));
+            }
+
             /* copy global metadata by default */
             if (o.metadata_global_manual == 0 && converter.nb_input_files != 0)
             {
@@ -2382,7 +2390,7 @@ namespace Zenvitor.Media.FFMpeg
                         if ((match_result = CMDUtils.check_stream_specifier(ref oc, streams[stream_idx], stream_spec)) > 0)
                         {
                             cur = (AVStream)Marshal.PtrToStructure(streams[stream_idx], typeof(AVStream));
-                            AVUtil.av_dict_set(ref cur.metadata, o.metadata[i].u.str, (!string.IsNullOrEmpty(spec) ? spec : null), 0);
+                            AVUtil.av_dict_set(ref cur.metadata, o.metadata[i].u.str.Substring(0, index), (!string.IsNullOrEmpty(spec) ? spec : null), 0);
                             Marshal.StructureToPtr(cur, streams[stream_idx], true);
                         }
                         else if (match_result < 0)
@@ -2417,7 +2425,11 @@ namespace Zenvitor.Media.FFMpeg
                             Log.E(args);
                             return -1;
                     }
-                    AVUtil.av_dict_set(ref mpptr, o.metadata[i].u.str, (!string.IsNullOrEmpty(spec) ? spec : null), 0);
+                    AVUtil.av_dict_set(ref mpptr, o.metadata[i].u.str.Substring(0, index), (!string.IsNullOrEmpty(spec) ? spec : null), 0);
+                    if (cMetaType == 'g')
+                        oc.metadata = mpptr;
+                    else
+                        Marshal.WriteIntPtr(Marshal.ReadIntPtr(oc.chapters, meta_index * IntPtr.Size), (int)Marshal.OffsetOf(typeof(AVChapter), "metadata"), mpptr);
                 }
             }
 
@@ -2800,6 +2812,7 @@ namespace Zenvitor.Media.FFMpeg
             while (!string.IsNullOrEmpty(bsfs))
             {
                 index = bsfs.IndexOf(',');
+                next = null;
                 if (index >= 0)
                 {
                     StringBuilder n = new StringBuilder(bsfs);
@@ -3025,7 +3038,8 @@ namespace Zenvitor.Media.FFMpeg
                 // filters.
                 if (!string.IsNullOrEmpty(frame_pix_fmt1) && frame_pix_fmt1[0] == '+') {
                     ost.keep_pix_fmt = 1;
-                    if (frame_pix_fmt1[0] == 0)
+                    frame_pix_fmt1 = frame_pix_fmt1.Substring(1);
+                    if (frame_pix_fmt1.Length == 0)
                         frame_pix_fmt1 = string.Empty;
                 } 
                 if (!string.IsNullOrEmpty(frame_pix_fmt1)  && (enc_ctx.pix_fmt = AVUtil.av_get_pix_fmt(frame_pix_fmt1)) == AVPixelFormat.AV_PIX_FMT_NONE)
@@ -3134,7 +3148,7 @@ namespace Zenvitor.Media.FFMpeg
                 {
                     int start, end, q;
                     q = 0;
-                    tokens = rc_override1.Split(',');
+                    tokens = rc_override1.Split('/')[0].Split(',');
                     if ((tokens != null) && (tokens.Length != 3))
                     {
                         System.Console.Write("error parsing rc_override\n");
@@ -3172,13 +3186,13 @@ namespace Zenvitor.Media.FFMpeg
                         Marshal.WriteInt32((IntPtr)((long)(IntPtr)rco + 8), 0);
                         Marshal.WriteInt32((IntPtr)((long)(IntPtr)rco + 12),BitConverter.ToInt32(BitConverter.GetBytes(-q / 100f),0));
                     }
+                    rcred++;
                     int slashCount = rc_override1.IndexOf('/');
                     if (slashCount < 0 || slashCount >= rc_override1.Length)
                         break;
                     else
                     {
                         rc_override1 = rc_override1.Substring(slashCount + 1);
-                        rcred++;
                     }
 
                 } 
@@ -3420,7 +3434,9 @@ namespace Zenvitor.Media.FFMpeg
                     } 
                     if (map_Ist == null || (map_Ist.file_index == map.file_idx && map_Ist.st.index == map.stream_idx))
                     {
-                        ost.audio_channels_map = new int[ost.audio_channels_mapped + 1];
+                        int[] acm = ost.audio_channels_map;
+                        Array.Resize(ref acm, ost.audio_channels_mapped + 1);
+                        ost.audio_channels_map = acm;
                         if (ost.audio_channels_map == null)
                         {
                             Log.E("error get_ost_filters");
@@ -3542,7 +3558,7 @@ namespace Zenvitor.Media.FFMpeg
                 codectxt.codec_id = AVFormatDll.av_guess_codec(s.oformat, null, s.filename, null, codectxt.codec_type);                              
                 AVCodecDll.avcodec_find_encoder(codectxt.codec_id);
                 ost.enc = AVCodecDll.avcodec_find_encoder(codectxt.codec_id);
-                ost.benc = true;
+                ost.benc = ost.enc != IntPtr.Zero;
             } 
             else if (string.Compare(codec_name, "copy") == 0)
             {
@@ -3637,7 +3653,8 @@ namespace Zenvitor.Media.FFMpeg
                 str = new StringBuilder(ost.filters).ToString();
             } 
             AVCodecContext codectx = (AVCodecContext)Marshal.PtrToStructure(st.codec, typeof(AVCodecContext));
-            str = new StringBuilder(codectx.codec_type == AVMediaType.AVMEDIA_TYPE_VIDEO ? "null" : "anull").ToString();                    
+            if (string.IsNullOrEmpty(ost.filters_script) && string.IsNullOrEmpty(ost.filters))
+                str = new StringBuilder(codectx.codec_type == AVMediaType.AVMEDIA_TYPE_VIDEO ? "null" : "anull").ToString();                    
             return 0;       
         }
 
