@@ -348,10 +348,6 @@ namespace Zenvitor.Media.FFMpeg
                                             " ++ a.AudioTrim({0},{1})",
                                             0, video_duration - iLoop * DurationAudio);
                         }
-                        else
-                        {
-                            info = info.Substring(0, info.Length - 3);
-                        }
 
                         //not trim in FF28Source-optimize
                         Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
@@ -621,7 +617,8 @@ namespace Zenvitor.Media.FFMpeg
                             //add a frame(not trim) in to workspace-no general
                             //Trim left image
                             left = string.Format("right{0}.Trim({1},{2})", (i - 1),
-                                DurationPerImage * 25, (DurationPerImage + 1) * 25 - 1);
+                                DurationPerImage == 1 ? 0 : DurationPerImage * 25,
+                                DurationPerImage == 1 ? 24 : (DurationPerImage + 1) * 25 - 1);
                         }
 
                         //the key frame
@@ -673,10 +670,6 @@ namespace Zenvitor.Media.FFMpeg
                             info += string.Format(CultureInfo.InvariantCulture,
                                             " ++ a.AudioTrim({0},{1})",
                                             0, video_duration - iLoop * DurationAudio);
-                        }
-                        else
-                        {
-                            info = info.Substring(0, info.Length - 3);
                         }
 
                         //not trim in FF28Source-optimize
