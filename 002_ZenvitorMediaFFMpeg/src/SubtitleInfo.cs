@@ -371,7 +371,7 @@ namespace Zenvitor.Media.FFMpeg
                                     {
                                         text = text + strArray[i] + ",";
                                     }
-                                    text = text.Substring(0, text.Length - 2);
+                                    text = text.Substring(0, text.Length - 1);
                                 }
                                 else
                                 {
