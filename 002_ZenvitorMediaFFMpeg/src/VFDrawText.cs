@@ -215,7 +215,7 @@ namespace Zenvitor.Media.FFMpeg
             }
             // Invariant culture keeps decimals such as a font size of 12.5 written with a dot, so
             // the filter parser reads them correctly.
-            tmp += string.Format(CultureInfo.InvariantCulture, "font={0}:fontsize={1}:fontcolor_expr={2}:{3}:text='{4}'", _font, _fontsize, _fontColor, tmpmove, _text);
+            tmp += string.Format(CultureInfo.InvariantCulture, "font={0}:fontsize={1}:fontcolor_expr={2}:{3}:text='{4}'", _font, _fontsize, _fontColor, tmpmove, _text.Replace("\\", "\\\\").Replace("'", "'\\''"));
             return tmp;
         }
 
