@@ -160,7 +160,8 @@ namespace Zenvitor.Media.FFMpeg
                 if (temp_ic.nb_streams <= 0 || temp_ic.streams == IntPtr.Zero)
                 {
                     Log.E(is1.filename + "has no stream");
-                    return -1;
+                    ret = -1;
+                    goto fail;
                 }
 
                 IntPtr[] streams_bytes = new IntPtr[temp_ic.nb_streams];
@@ -187,7 +188,7 @@ namespace Zenvitor.Media.FFMpeg
                     // A track chosen in playtask overrides automatic selection. Otherwise audio is
                     // matched to the chosen video stream, and subtitles to the audio stream, or to
                     // video when there is no audio.
-                    if (this.playtask.audio_stream != -1)
+                    if (this.playtask != null && this.playtask.audio_stream != -1)
                         st_index[(int)AVMediaType.AVMEDIA_TYPE_AUDIO] = this.playtask.audio_stream;
                     else
                         st_index[(int)AVMediaType.AVMEDIA_TYPE_AUDIO] =
@@ -199,7 +200,7 @@ namespace Zenvitor.Media.FFMpeg
                 }
                 if (video_disable == 0 && subtitle_disable == 0)
                 {
-                    if (this.playtask.subtitle_stream != -1)
+                    if (this.playtask != null && this.playtask.subtitle_stream != -1)
                         st_index[(int)AVMediaType.AVMEDIA_TYPE_SUBTITLE] = this.playtask.subtitle_stream;
                     else
                         st_index[(int)AVMediaType.AVMEDIA_TYPE_SUBTITLE] =
@@ -467,6 +468,7 @@ namespace Zenvitor.Media.FFMpeg
                             // current time to try to resume the stream.
                             if (eof == 1 && currenttime < temp_duration - 1)
                             {
+                                if (ar != null)
                                 ar(new Progress_EventData()
                                 {
                                     currentTime = currenttime,
