@@ -113,7 +113,7 @@ namespace Zenvitor.Media.FFMpeg
                         else
                             vfilters = null;
 
-                        ret1 = configure_video_filters(graph, is1, vfilters, playtask.sub_info, new_frame);
+                        ret1 = configure_video_filters(graph, is1, vfilters, playtask != null ? playtask.sub_info : null, new_frame);
                         if (ret1 < 0)
                         {
                             Utility.Log.E("configure_video_filters error：" + is1.filename);
@@ -229,6 +229,7 @@ namespace Zenvitor.Media.FFMpeg
                                         // index into the last slot.
                                         for (i = 0; i < p.sub.num_rects; i++)
                                         {
+                                            min = int.MaxValue;
                                             for (int j = 0; j < p.sub.num_rects; j++)
                                             {
                                                 if (heights[j] != -1 && heights[j] < min)
