@@ -465,6 +465,16 @@ namespace Zenvitor.Media.FFMpeg
                 }
                 if (picBox != null && picBox.IsHandleCreated && !picBox.Disposing && !picBox.IsDisposed)
                 {
+                    if (this.sdlscreen != IntPtr.Zero && this.sdlRender != IntPtr.Zero)
+                    {
+                        // As in ffplay, an open window and renderer are kept: the textures of the
+                        // picture queue belong to this renderer.
+                        is1.width = w;
+                        is1.height = h;
+                        this.screen_width = w;
+                        this.screen_height = h;
+                        return 0;
+                    }
                     if (picBox.InvokeRequired)
                     {
                         // SDL_CreateWindowFrom is run on the thread that owns the handle.
