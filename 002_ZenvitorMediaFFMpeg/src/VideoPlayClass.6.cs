@@ -469,8 +469,8 @@ namespace Zenvitor.Media.FFMpeg
                 Log.E("ic.streams == IntPtr.Zero");
                 return;
             }
-            IntPtr[] streams = new IntPtr[nb_streams];
-            Marshal.Copy(ic.streams, streams, 0, (int)nb_streams);
+            IntPtr[] streams = new IntPtr[ic.nb_streams];
+            Marshal.Copy(ic.streams, streams, 0, (int)ic.nb_streams);
             for (; ; )
             {
                 // Past the last stream, subtitles wrap to -1, which turns them off. Other types
@@ -517,8 +517,15 @@ namespace Zenvitor.Media.FFMpeg
                     }
                 }
             }
+            if (p != IntPtr.Zero && stream_index != -1)
+            {
+                stream_index = Marshal.ReadInt32(program.stream_index, stream_index * 4);
+            }
             stream_component_close(is1, codec_type);
-            stream_component_open(is1, stream_index, streams[stream_index], ic);
+            if (stream_index != -1)
+            {
+                stream_component_open(is1, stream_index, streams[stream_index], ic);
+            }
         }
 
         private void toggle_audio_display(VideoState is1)
