@@ -131,6 +131,7 @@ namespace Zenvitor.Media.FFMpeg
 
         SDL.SDL_AudioCallback audiocallback;
         AVCodecDll.CBCallback lockcallback;
+        SDL.SDL_ThreadFunction2 read_thread_func;
 
         IntPtr sdlscreen = IntPtr.Zero;
         IntPtr sdlRender = IntPtr.Zero;
@@ -458,6 +459,7 @@ namespace Zenvitor.Media.FFMpeg
 
             if (pic == null || task == null || !File.Exists(task.in_file))//初始化ffmpeg源
             {
+                do_exit(null, -1);
                 return -1;
             }
 
@@ -520,6 +522,7 @@ namespace Zenvitor.Media.FFMpeg
 
                 if (CMDUtils.parse_options(null, cmdformat.Count, cmdformat, options, new ParseArgCallback(opt_input_file), this) == -1)
                 {
+                    do_exit(null, -1);
                     return -1;
                 }
 
@@ -636,7 +639,8 @@ namespace Zenvitor.Media.FFMpeg
             is1.av_sync_type = av_sync_type;
             // The thread is created last. If creation fails, -1 goes back to init_source, which
             // runs do_exit.
-            is1.read_tid = SDL.SDL_CreateThread(new SDL.SDL_ThreadFunction2(read_thread), "read_thread", null); 
+            read_thread_func = new SDL.SDL_ThreadFunction2(read_thread);
+            is1.read_tid = SDL.SDL_CreateThread(read_thread_func, "read_thread", null); 
             if (is1.read_tid == IntPtr.Zero)
             {
                 Log.E(new object[] { "error on create read_thread" });
