@@ -281,7 +281,7 @@ namespace Zenvitor.VideoEditor.Helper
 				streams.Add(stream);
 				// Step ahead by one record size, so record i sits at base + i *
 				// SizeOf(Stream_Info).
-				pointer = new IntPtr(pointer.ToInt32() + Marshal.SizeOf(typeof(Stream_Info)));
+				pointer = new IntPtr(pointer.ToInt64() + Marshal.SizeOf(typeof(Stream_Info)));
 			}
 			return streams;
 		}
