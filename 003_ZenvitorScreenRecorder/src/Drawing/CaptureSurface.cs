@@ -176,9 +176,21 @@ namespace Zenvitor.ScreenRecorder.Drawing
                     // through ref moves the elements so they stay aligned with the changed pixels.
                     if (Image.Size == ret.Size)
                     {
+                        Bitmap retWhole = ImageOperator.Clone(wholeImage) as Bitmap;
+                        if (retWhole == null)
+                        {
+                            return;
+                        }
+
+                        using (Graphics graphics = Graphics.FromImage(retWhole))
+                        {
+                            graphics.CompositingMode = CompositingMode.SourceCopy;
+                            graphics.DrawImage(ret, imageRect, new Rectangle(Point.Empty, ret.Size), GraphicsUnit.Pixel);
+                        }
+
                         elements.MoveBy(offset.X, offset.Y);
-                        MakeUndoable(new SurfaceImageChangeMemento(this, offset), false);
-                        Image = ret;
+                        MakeUndoable(new SurfaceWholeImageChangeMemento(this), false);
+                        WholeImage = retWhole;
                         Invalidate();
                     }
                     else
@@ -449,9 +461,9 @@ namespace Zenvitor.ScreenRecorder.Drawing
                 int eleOffsetY = currentMousePos.Y - mouseStartPos.Y;
                 if (mouseDownElement.Selected)
                 {
-                    if (isSurfaceMoveMadeUndoable && eleOffsetX != 0 && eleOffsetY != 0)
+                    if (!isSurfaceMoveMadeUndoable && (eleOffsetX != 0 || eleOffsetY != 0))
                     {
-                        isSurfaceMoveMadeUndoable = false;
+                        isSurfaceMoveMadeUndoable = true;
                         selectedElements.MakeBoundsChangeUndoable(false);
                     }
 
