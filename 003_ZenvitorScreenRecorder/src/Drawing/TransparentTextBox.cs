@@ -99,8 +99,8 @@ namespace Zenvitor.ScreenRecorder.Drawing
 
             // Text is laid out at the origin of an off-screen bitmap the size of the area, and the
             // bitmap is then copied to layoutArea.
-            Bitmap controlBmp = new Bitmap(layoutArea.Width, layoutArea.Height);
-
+            using (Bitmap controlBmp = new Bitmap(layoutArea.Width, layoutArea.Height))
+            {
             using (Graphics textBoxGraphics = System.Drawing.Graphics.FromImage(controlBmp))
             {
                 // 控制TextRenderingHint属性名次性能
@@ -110,6 +110,7 @@ namespace Zenvitor.ScreenRecorder.Drawing
             }
 
             graphics.DrawImage(controlBmp, layoutArea);
+            }
         }
 
         /// <summary>
