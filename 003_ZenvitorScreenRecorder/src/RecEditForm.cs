@@ -393,9 +393,8 @@ namespace Zenvitor.ScreenRecorder
                 }
                 else
                 {
-                    // Hook coordinates are screen-based here while the lock branch passes client
-                    // coordinates.
-                    Elements.OnMouseLeftUp(e.X, e.Y);
+                    // Client coordinates, as in the lock branch.
+                    Elements.OnMouseLeftUp(mouseUpPos.X, mouseUpPos.Y);
                 }
             }
 
