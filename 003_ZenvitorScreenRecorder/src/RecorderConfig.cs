@@ -243,6 +243,8 @@ namespace Zenvitor.ScreenRecorder
             Ini.Write("Recording", "LastRecordType", RecLastRecordType);
             Ini.Write("Recording", "LastRecordRegion", RecLastRecordRegion);
             Ini.Write("Recording", "LastRecordAudioFormat", RecLastRecordAudioFormat);
+            Ini.Write("Recording", "DeleteTempFile", RecDeleteTempFile);
+            Ini.Write("Recording", "TempInOutputDir", RecTempInOutputDir);
             Ini.Write("Recording", "EnableMoveRegion", RecEnableMoveRegion);
             Ini.Write("Recording", "Priority", RecPriority);
             Ini.Write("Recording", "AccessibleModeCodec", RecAccessibleModeCodec);
