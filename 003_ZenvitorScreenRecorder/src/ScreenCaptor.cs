@@ -84,7 +84,7 @@ namespace Zenvitor.ScreenRecorder
         ScreenCaptor.log.ErrorFormat("Failed to GetIconInfo, LastError {0}.", (object) Win32.GetMessage(Win32.GetLastErrorCode()));
         return (Icon) null;
       }
-      Icon icon1 = System.Drawing.Icon.FromHandle(icon.DangerousGetHandle());
+      Icon icon1 = (Icon) System.Drawing.Icon.FromHandle(icon.DangerousGetHandle()).Clone();
       // GetIconInfo creates mask and colour bitmaps that the caller owns. They are deleted here;
       // only the icon is kept.
       if (iconInfo.hbmMask != IntPtr.Zero)
@@ -173,9 +173,12 @@ namespace Zenvitor.ScreenRecorder
 
     private static void CheckAndCorrectCaptureRectangle(ref Rectangle rect)
     {
-      // The rectangle is clipped to all monitors. Any negative X or Y is then raised to 0, and
+      // The rectangle is clipped to all monitors and moved so that it is relative to the top-left
+      // corner of the full-screen bitmap. Any negative X or Y is then raised to 0, and
       // width and height are left unchanged.
-      rect.Intersect(ScreenCaptor.GetScreenBounds());
+      Rectangle screenBounds = ScreenCaptor.GetScreenBounds();
+      rect.Intersect(screenBounds);
+      rect.Offset(-screenBounds.X, -screenBounds.Y);
       if (rect.X < 0)
         rect.X = 0;
       if (rect.Y >= 0)
