@@ -691,7 +691,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
 					// Only the box plus its edge bands takes mouse input when Transparent is set.
 					// Clicks elsewhere pass through to the window below.
 					var clientRectangle = RectangleF.FromLTRB(_targetRectangle.Left - EdgeThickness.Left, _targetRectangle.Top - EdgeThickness.Top, _targetRectangle.Right + EdgeThickness.Right, _targetRectangle.Bottom + EdgeThickness.Bottom);
-					if((Transparent && !clientRectangle.Contains(PointToClient(new Point(m.LParam.ToInt32())))) || !Enabled)
+					if((Transparent && !clientRectangle.Contains(PointToClient(new Point(unchecked((int)m.LParam.ToInt64()))))) || !Enabled)
 					{
 						m.Result = (IntPtr)(int)NativeMethods.HitTests.Transparent;
 					}
