@@ -380,6 +380,10 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             SizeChanged += (sender, args) =>
             {
                 var clientRectangle = ClientRectangle;
+                if (clientRectangle.Width <= 0 || clientRectangle.Height <= 0)
+                {
+                    return;
+                }
                 //normal back image
                 if (BackgroundNormalImagePiece != null)
                 {
