@@ -61,8 +61,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                 if (control != null)
                 {
                     var form = control.FindForm();
-                    if (form != null
-                        && form.Focused)
+                    if (form != null)
                     {
                         var wform = form as WFormBase;
 
@@ -70,7 +69,10 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                         // when the mouse enters.
                         if ((wform != null && wform.Active) || form.Focused)
                         {
-                            if (!(form.ActiveControl is TextBox))
+                            var active = form.ActiveControl;
+                            while (active is ContainerControl && ((ContainerControl) active).ActiveControl != null)
+                                active = ((ContainerControl) active).ActiveControl;
+                            if (!(active is TextBox))
                                 control.Focus();
                         }
                     }
