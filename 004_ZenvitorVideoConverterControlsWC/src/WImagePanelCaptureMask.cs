@@ -385,7 +385,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                     TargetRectangle.Right + EdgeThickness.Right, TargetRectangle.Bottom + EdgeThickness.Bottom);
                 // LParam carries screen coordinates; only its low 32 bits are used here, and they
                 // are converted to client coordinates before testing.
-                if (Transparent && !excludeRect.Contains(PointToClient(new Point(m.LParam.ToInt32()))))
+                if (Transparent && !excludeRect.Contains(PointToClient(new Point(unchecked((int)m.LParam.ToInt64())))))
                     m.Result = new IntPtr(-1);
                 else
                     m.Result = new IntPtr(1);
