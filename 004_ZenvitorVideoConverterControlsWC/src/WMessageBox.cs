@@ -76,11 +76,12 @@ namespace Zenvitor.VideoConverter.Controls.WControl
             string textCheckBox = null, MessageBoxButtons buttons = MessageBoxButtons.OK, MessageBoxIcon icon = MessageBoxIcon.Asterisk)
         {
             var hWnd = NativeMethods.GetActiveWindow();
-            // Only the form whose handle equals the active window is taken as owner.
+            // The form whose handle equals the active window is taken as owner.
             // GetActiveWindow reports only the active window of the calling thread's queue, so
             // from a thread that owns no window, or while the application is in the background, no
-            // form matches and the dialog is not shown.
-            var pakForm = System.Windows.Forms.Application.OpenForms.OfType<Form>().FirstOrDefault(window => Convert.ToBoolean(window.InvokeIfRequired(new Func<IntPtr, bool>(arg => window.Handle == arg), hWnd)));
+            // form matches and the first visible open form is taken as owner instead.
+            var pakForm = System.Windows.Forms.Application.OpenForms.OfType<Form>().FirstOrDefault(window => Convert.ToBoolean(window.InvokeIfRequired(new Func<IntPtr, bool>(arg => window.Handle == arg), hWnd)))
+                ?? System.Windows.Forms.Application.OpenForms.OfType<Form>().FirstOrDefault(window => window.IsHandleCreated && window.Visible);
             return Show(ref dontShowAgain, pakForm, text, caption, textCheckBox, buttons, icon);
         }
         public static DialogResult Show(ref bool? dontShowAgain, Form owner, string text, string caption = null,
