@@ -84,9 +84,9 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                                                                   var region = Region;
 
                                                                   var c = sender as Control;
-                                                                  if (c != null && c.Region != null)
+                                                                  if (c != null)
                                                                   {
-                                                                      Region = c.Region.Clone();
+                                                                      Region = c.Region != null ? c.Region.Clone() : null;
                                                                   }
                                                                   if (region != null)
                                                                   {
