@@ -349,6 +349,11 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                 Owner.SizeChanged -= OwnerOnSizeChanged;
                 Owner.LocationChanged -= OwnerOnLocationChanged;
                 Owner.VisibleChanged -= OwnerOnVisibleChanged;
+                if (_oldWndProcOwner != IntPtr.Zero && Owner.IsHandleCreated)
+                {
+                    NativeMethods.SetWindowLong(new HandleRef(Owner, Owner.Handle), (int) WindowLong.GWL_WNDPROC, _oldWndProcOwner);
+                    _oldWndProcOwner = IntPtr.Zero;
+                }
             }
             base.Dispose(disposing);
         }
