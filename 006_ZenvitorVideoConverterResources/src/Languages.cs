@@ -489,7 +489,10 @@ namespace Zenvitor.VideoConverter.Resources
                     {
                       using (FileStream fileStream = (new FileInfo(Path.ChangeExtension(path, "png"))).OpenRead())
                       {
-                        info.Image = Image.FromStream(fileStream);
+                        using (Image image = Image.FromStream(fileStream))
+                        {
+                          info.Image = new Bitmap(image);
+                        }
                       }
                     }
                     catch { }
@@ -510,7 +513,10 @@ namespace Zenvitor.VideoConverter.Resources
                       {
                         using (FileStream fileStream = (new FileInfo(Path.ChangeExtension(path, "png"))).OpenRead())
                         {
-                          info.Image = Image.FromStream(fileStream);
+                          using (Image image = Image.FromStream(fileStream))
+                          {
+                            info.Image = new Bitmap(image);
+                          }
                         }
                       }
                       catch { }
