@@ -144,7 +144,7 @@ namespace Zenvitor.VideoConverter.Resources
                 this.SampleRate = other.SampleRate;
                 this.BitRate = other.BitRate;
                 this.IsNew = other.IsNew;
-                this.AudioInfo = new ExternalAudioInfo(other.AudioInfo);
+                this.AudioInfo = other.AudioInfo == null ? null : new ExternalAudioInfo(other.AudioInfo);
                 this.StreamInfos = other.StreamInfos.DeepClone();
             }
         }
