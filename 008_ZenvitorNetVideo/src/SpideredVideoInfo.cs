@@ -161,7 +161,7 @@ namespace Zenvitor.Net.Video
         /// <summary>
         /// Copies every readable property of obj whose value is non-empty when converted to a
         /// string, skipping names in excludeProperties. Each property of obj must exist on this
-        /// type and be non-null on both sides, or ToString throws.
+        /// type; a null value is treated as empty.
         /// </summary>
         internal void CopyFrom(SpideredBasicVideoInfo obj, List<string> excludeProperties)
         {
@@ -170,8 +170,8 @@ namespace Zenvitor.Net.Video
             {
                 System.Reflection.PropertyInfo proDest = this.GetType().GetProperty(proSource.Name);
                 // destValue is read but never compared.
-                string destValue = proDest.GetValue(this, null).ToString();
-                string sourceValue = proSource.GetValue(obj, null).ToString();
+                string destValue = proDest.GetValue(this, null)?.ToString() ?? string.Empty;
+                string sourceValue = proSource.GetValue(obj, null)?.ToString() ?? string.Empty;
                 if (!excludeProperties.Contains(proDest.Name) && !string.IsNullOrEmpty(sourceValue))
                 {
                     proDest.SetValue(this, proSource.GetValue(obj, null), null);
@@ -419,7 +419,7 @@ namespace Zenvitor.Net.Video
         /// </summary>
         private SpideredVideoQualityInfo GetVideoQualityInfoWithTags(enumVideoQuality VideoQuality, string[][] Tags, List<enumVideoQuality> Qualities = null, bool isRecursion = false)
         {
-            if (Tags == null)
+            if (Tags == null || this.Formats == null)
             {
                 return null;
             }
