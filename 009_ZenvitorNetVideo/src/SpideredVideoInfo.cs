@@ -158,14 +158,15 @@ namespace Zenvitor.Net.Video
             {
                 System.Reflection.PropertyInfo fromProperty = fromProperties[i];
 
-                // Assumes every property of the source type also exists on this type. A missing
-                // property, or a null value on either side, throws an exception.
+                // Properties of the source type that do not exist on this type are skipped, and a
+                // null value is treated as empty.
                 System.Reflection.PropertyInfo toProperty = this.GetType().GetProperty(fromProperty.Name);
+                if (toProperty == null) { continue; }
                 object toObj = toProperty.GetValue(this, null);
-                string toString = toObj.ToString();
+                string toString = toObj == null ? string.Empty : toObj.ToString();
 
                 object fromObj = fromProperty.GetValue(obj, null);
-                string fromString = fromObj.ToString();
+                string fromString = fromObj == null ? string.Empty : fromObj.ToString();
 
                 // Empty source values never overwrite the current ones, and excluded names are
                 // kept unchanged.
@@ -382,7 +383,7 @@ namespace Zenvitor.Net.Video
 
             // Tags stays null for any host not named in the switch, such as an empty Host left by
             // a failed CheckData.
-            if (Tags == null)
+            if (Tags == null || Formats == null)
             {
                 return null;
             }
