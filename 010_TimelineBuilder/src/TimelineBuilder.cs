@@ -103,6 +103,7 @@ namespace TimelineBuilder
                         var duration = videoTrack.Sum(context => context.end - context.start);
                         var items = sources.Where(tuple => tuple.Item1 == 2)
                             .Select(tuple => new { file = tuple.Item2, duration = TimeSpan.FromTicks(TimelineBuilder.GetMediaDuration(tuple.Item2) * 10).TotalSeconds })
+                            .Where(item => item.duration > 0)
                             .ToArray();
 
                         bool oneMore = true;
@@ -111,7 +112,7 @@ namespace TimelineBuilder
                         // track through after the sum first reaches the video length, so the music
                         // covers the final seconds. Example: video 20 s with tracks of 8 s and 5 s
                         // gives totals 8, 13 and 21, so the tracks taken are 8, 5 and 8.
-                        var musics = Enumerable.Repeat(items, int.MaxValue)
+                        var musics = Enumerable.Repeat(items, items.Length > 0 ? int.MaxValue : 0)
                             .SelectMany(_items => _items)
                             .TakeWhileAggregate(0d, (musicDuration, music) => musicDuration + music.duration, (musicDuration) =>
                             {
