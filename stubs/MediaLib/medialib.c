@@ -1076,7 +1076,6 @@ static void utf8_to_utf16(const char *s, uint16_t *out, int size)
     out[n] = 0;
 }
 
-/* The caller steps through the records with IntPtr.ToInt32(): they must lie below 2 GiB. */
 EXPORT void *GetStreamInfo(const uint8_t *path, int *size, int64_t *duration)
 {
     /* per thread: callers on several threads probe at once, each copying its own result */
@@ -1090,7 +1089,7 @@ EXPORT void *GetStreamInfo(const uint8_t *path, int *size, int64_t *duration)
     if (ctx == NULL)
         return NULL;
     size_t len = (ctx->nb_streams ? ctx->nb_streams : 1) * sizeof(Stream_Info);
-    Stream_Info *rec = mmap(NULL, len, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS | MAP_32BIT, -1, 0);
+    Stream_Info *rec = mmap(NULL, len, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS, -1, 0);
     if (rec == MAP_FAILED)
     {
         avformat_close_input(&ctx);
