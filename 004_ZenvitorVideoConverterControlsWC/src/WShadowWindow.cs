@@ -292,7 +292,7 @@ namespace Zenvitor.VideoConverter.Controls.WControl
         {
             if (m.Msg < WM_MOUSEMOVE || m.Msg > WM_LBUTTONUP || !Visible || !ParentControl.IsHandleCreated || m.HWnd != ParentControl.Handle)
                 return false;
-            var screen = ParentControl.PointToScreen(new Point(m.LParam.ToInt32()));
+            var screen = ParentControl.PointToScreen(new Point(unchecked((int)m.LParam.ToInt64())));
             var point = PointToClient(screen);
             if (m.Msg == WM_LBUTTONDOWN)
             {
