@@ -684,14 +684,15 @@ namespace Zenvitor.ScreenRecorder
         {
             AnotarLogger.InfoFormat("OnRecStopped, {0}, {1}, {2}.", identify, stopType.ToString(), outputFile);
 
+            IRecord stoppedRecord = curRecord;
+            curRecord = null;
             recording = false;
             paused = false;
             stopping = false;
 
-            // PostRecording needs curRecord, so it must run before curRecord is cleared.
-            PostRecording(curRecord);
-
-            curRecord = null;
+            // PostRecording needs the stopped record; curRecord is cleared before the flags let a
+            // new recording start.
+            PostRecording(stoppedRecord);
         }
 
         private static void OnRecPaused(string identify, long millisecond)
