@@ -125,9 +125,9 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                 {
                     var region = Region;
                     var control = sender as Control;
-                    if (control != null && control.Region != null)
+                    if (control != null)
                     {
-                        Region = control.Region.Clone();
+                        Region = control.Region != null ? control.Region.Clone() : null;
                     }
                     if (region != null) region.Dispose();
                 };
