@@ -42,20 +42,23 @@ namespace Zenvitor.VideoConverter.Controls.WControl
                     base.BackColor = Controls.Count > 0 ? BackColor : (!BackColorWhenEmpty.IsEmpty ? BackColorWhenEmpty : BackColor);
                 }
             };
-            // Takes focus on hover only while its form is focused and the form's active control is
-            // not a TextBox, so typing in a TextBox keeps its focus.
+            // Takes focus on hover only while its form is active and the focused control is not a
+            // TextBox, so typing in a TextBox keeps its focus.
             MouseEnter += (sender, args) =>
             {
                 var startAreaPage = sender as Control;
                 if (startAreaPage != null)
                 {
                     var form = startAreaPage.FindForm();
-                    if (form != null && form.Focused)
+                    if (form != null)
                     {
                         var window = form as WFormBase;
                         if ((window != null && window.Active) || form.Focused)
                         {
-                            if (!(form.ActiveControl is TextBox))
+                            var active = form.ActiveControl;
+                            while (active is ContainerControl && ((ContainerControl) active).ActiveControl != null)
+                                active = ((ContainerControl) active).ActiveControl;
+                            if (!(active is TextBox))
                             {
                                 startAreaPage.Focus();
                             }
