@@ -69,6 +69,28 @@ namespace Zenvitor.Tests.App
         }
 
         [Fact]
+        public void CutMode_WithARangeInsideAnother_CutsAllOfTheOuterRange()
+        {
+            var task = Validated(_files.Clip("clip.mp4", 4));
+            var trim = task.EditTrimController;
+            trim.MinPlayPosition = 0;
+            trim.MaxPlayPosition = 4000;
+            trim.PlayPosition = 500;
+            trim.AddTrimMarker(100);
+            trim.SetClipRangeLeft(500);
+            trim.SetClipRangeRight(3500);
+            trim.PlayPosition = 3600;
+            trim.AddTrimMarker(100);
+            trim.SetClipRangeLeft(1000);
+            trim.SetClipRangeRight(2000);
+            trim.IsKeepTrim = false;
+
+            // 0–0.5 s and 3.5–4 s are left.
+            Assert.True(Convert(task));
+            Assert.InRange(Probe(task.ConvertTask.out_file).Item2, 0.8, 1.3);
+        }
+
+        [Fact]
         public void TextWatermarkAndSrtSubtitle_AreInTheArguments_AndTheConversionSucceeds()
         {
             var task = Validated(_files.Clip("clip.mp4", 2));
