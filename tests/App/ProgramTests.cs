@@ -62,6 +62,31 @@ namespace Zenvitor.Tests.App
             Assert.Equal("Add them", switched);
         }
 
+        [Fact]
+        public void FilesDraggedOntoTheTaskList_AreTakenAsACopy()
+        {
+            var effect = DragDropEffects.None;
+            WithMainWindow(() =>
+            {
+                if (Program.AppSettings == null)
+                {
+                    Program.AppSettings = new Settings();
+                }
+                Program.AppSettings.Hotkeys.Enabled = false;
+                return Program.MainForm = new FormMain();
+            }, form =>
+            {
+                var list = (Control)typeof(FormMain).GetField("_panelStartAreaPage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                var data = new DataObject(DataFormats.FileDrop, new[] { typeof(ProgramTests).Assembly.Location });
+                var args = new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
+                typeof(Control).GetMethod("OnDragEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { args });
+                effect = args.Effect;
+            });
+
+            // The program only reads the files: with a Move the source would delete them.
+            Assert.Equal(DragDropEffects.Copy, effect);
+        }
+
         /// <summary>
         /// Opens the main window on the UI thread (with the settings it closes by), closes the trial
         /// reminder of the start as soon as it lets itself be closed, runs the step once the window
