@@ -22,7 +22,7 @@ namespace Zenvitor.VideoConverter
     partial class FormMain
     {
         /// <summary>
-        /// The download page. FormMain.3 has it refresh its captions when the language changes.
+        /// The download page. OnCreateControl has it refresh its captions when the language changes.
         /// </summary>
         private DownloadPage PageMainFormDownload;
 
