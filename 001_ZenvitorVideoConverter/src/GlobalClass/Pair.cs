@@ -3,9 +3,9 @@ namespace Zenvitor.VideoConverter.GlobalClass
     /// <summary>
     /// Two values taken together, such as the width and height of a frame size.
     /// </summary>
-    internal class v<TX, TY>
+    internal class Pair<TX, TY>
     {
-        public v(TX x, TY y)
+        public Pair(TX x, TY y)
         {
             X = x;
             Y = y;

@@ -576,7 +576,7 @@ namespace Zenvitor.VideoConverter.SubForm
                                                     var allItems = (from w in owner.Items.OfType<string>()
                                                                     let fsi = w.Split("x ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)
                                                                     where fsi.Length == 2
-                                                                    select new v<int, int>(Convert.ToInt32(fsi[0]), Convert.ToInt32(fsi[1]))).ToArray();
+                                                                    select new Pair<int, int>(Convert.ToInt32(fsi[0]), Convert.ToInt32(fsi[1]))).ToArray();
                                                     var min_width = allItems.Min(item => item.X);
                                                     var max_width = allItems.Max(item => item.X);
                                                     var min_height = allItems.Min(item => item.Y);
