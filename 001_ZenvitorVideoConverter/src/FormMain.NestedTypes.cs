@@ -464,9 +464,9 @@ namespace Zenvitor.VideoConverter
         }
 
         #endregion
-        #region Nested type: cy
+        #region Nested type: RecordPageHandlers
 
-        private sealed partial class cy
+        private sealed partial class RecordPageHandlers
         {
             /// <summary>
             /// Set while the region selector is open, so a second region request made at that time
@@ -483,7 +483,7 @@ namespace Zenvitor.VideoConverter
             public Action RemoveSelectedItems;
             public Action RenameSelectedItem;
             public Action SetButtons;
-            public long tag;
+            public long refreshIconTick;
             public Action<FormMain.StartButtonStatus> SetStartButtonStatus;
             public Timer timerRefreshIcon;
             public UCDropDownButton dropDownAudio;
@@ -508,26 +508,26 @@ namespace Zenvitor.VideoConverter
             public ToolStripMenuItem toolStripMenuItemAudio3;
             public ToolStripMenuItem toolStripMenuItemAudio4;
             public Action LoadText;
-            public FormMain ayu;
-			public Func<System.Windows.Forms.Screen, int, System.Windows.Forms.ToolStripItem> ayv;
-			public EventHandler ayw;
-			public EventHandler ayx;
-			public Action ayy;
-			public EventHandler ayz;
-			public EventHandler aza;
-			public Action azb;
-			public Action azc;
-			public Action azd;
+            public FormMain form;
+			public Func<System.Windows.Forms.Screen, int, System.Windows.Forms.ToolStripItem> screenMenuItemSelector;
+			public EventHandler presetSizeClickHandler;
+			public EventHandler audioFormatClickHandler;
+			public Action updateColumnHeadersAction;
+			public EventHandler removeSelectedClickHandler;
+			public EventHandler renameClickHandler;
+			public Action applyRecordStartedAction;
+			public Action applyRecordStoppedAction;
+			public Action applyRecordPausedAction;
 			public Action aze;
 			public Action azf;
 			public Action<Keys> azg;
 			public Lang.CurrentLanguageChangedEventHandler azh;
 
-			public cy()
+			public RecordPageHandlers()
 			{
 			}
 
-			internal void azi()
+			internal void StartRegionRecord()
 			{
 			    // Re-entry guard: a second region request while the selector is still open is
 			    // ignored, and the finally block clears the flag even if selection or DoRecord
@@ -553,7 +553,7 @@ namespace Zenvitor.VideoConverter
 			                {
 			                    if (record.ResotoreInterface)
 			                    {
-			                        ayu.ShowActivate(null, true);
+			                        form.ShowActivate(null, true);
 			                    }
 			                }
 			                else
@@ -571,7 +571,7 @@ namespace Zenvitor.VideoConverter
 			    }
 			}
 
-			internal void azj(string screenDevice)
+			internal void StartFullscreenRecord(string screenDevice)
 			{
 			    if (!RecordProcessor.IsRecording)
 			    {
@@ -583,7 +583,7 @@ namespace Zenvitor.VideoConverter
 			    }
 			}
 
-			internal void azk(Size size)
+			internal void StartAroundMouseRecord(Size size)
 			{
 			    // A zero or negative size is rejected here as well as in the menu handler, so a
 			    // caller passing Size.Empty starts nothing.
@@ -599,7 +599,7 @@ namespace Zenvitor.VideoConverter
 			    }
 			}
 
-			internal void azl()
+			internal void StartAudioRecord()
 			{
 			    // Audio recording needs a selected input; a value of zero stands for no input and
 			    // the call is silently ignored. PreRecording is not called on this path, unlike
@@ -615,12 +615,12 @@ namespace Zenvitor.VideoConverter
 			    }
 			}
 
-			internal void azm(object sender, EventArgs args)
+			internal void OnRecordRegionClick(object sender, EventArgs args)
 			{
 				RecordRegion();
 			}
 
-			internal ToolStripItem[] azn()
+			internal ToolStripItem[] CreateScreenMenuItems()
 			{
 				// One item per monitor, numbered from 1, with the primary one marked. The checked
 				// item is the screen of the last recording (matched by device name, ignoring
@@ -635,12 +635,12 @@ namespace Zenvitor.VideoConverter
 				        item.Owner.Items.OfType<ToolStripMenuItem>().ForEach(menuItem => menuItem.Checked = menuItem == item);
 				        RecordFullscreen.Invoke(screen.DeviceName);
 				    }
-				}) { Checked = ayu.LastRecord != null && !string.IsNullOrEmpty(ayu.LastRecord.ScreenDevice) ? string.Equals(ayu.LastRecord.ScreenDevice, screen.DeviceName, StringComparison.OrdinalIgnoreCase) : screen.Primary }).ToArray();
+				}) { Checked = form.LastRecord != null && !string.IsNullOrEmpty(form.LastRecord.ScreenDevice) ? string.Equals(form.LastRecord.ScreenDevice, screen.DeviceName, StringComparison.OrdinalIgnoreCase) : screen.Primary }).ToArray();
 			}
 
 			/// <summary>
-			/// Builds the same per-screen item as the projection in azn, for use as the ayv
-			/// selector; the two must be kept in step.
+			/// Builds the same per-screen item as the projection in CreateScreenMenuItems, for use as
+			/// screenMenuItemSelector; the two must be kept in step.
 			/// </summary>
 			internal ToolStripItem CreateScreenMenuItem(Screen screen, int i)
 			{
@@ -652,14 +652,14 @@ namespace Zenvitor.VideoConverter
 						item.Owner.Items.OfType<ToolStripMenuItem>().ForEach(menuItem => menuItem.Checked = menuItem == item);
 						RecordFullscreen.Invoke(screen.DeviceName);
 					}
-				}) { Checked = ayu.LastRecord != null && !string.IsNullOrEmpty(ayu.LastRecord.ScreenDevice) ? string.Equals(ayu.LastRecord.ScreenDevice, screen.DeviceName, StringComparison.OrdinalIgnoreCase) : screen.Primary };
+				}) { Checked = form.LastRecord != null && !string.IsNullOrEmpty(form.LastRecord.ScreenDevice) ? string.Equals(form.LastRecord.ScreenDevice, screen.DeviceName, StringComparison.OrdinalIgnoreCase) : screen.Primary };
 			}
 
-			internal ToolStripItem azp(string s)
+			internal ToolStripItem CreatePresetSizeMenuItem(string s)
 			{
 				// The tag holds the preset size parsed from the label, so the click handler never
 				// has to parse text.
-				return (ToolStripItem)new ToolStripMenuItem(s, null, ayw ?? (ayw = OnPresetSizeClick)) { Tag = RecordEnv.GetPresetRegionSize(s) };
+				return (ToolStripItem)new ToolStripMenuItem(s, null, presetSizeClickHandler ?? (presetSizeClickHandler = OnPresetSizeClick)) { Tag = RecordEnv.GetPresetRegionSize(s) };
 			}
 
 			internal void OnPresetSizeClick(object sender, EventArgs args)
@@ -690,7 +690,7 @@ namespace Zenvitor.VideoConverter
 				}
 			}
 
-			internal void azr(object sender, EventArgs args)
+			internal void OnRecordWebcamClick(object sender, EventArgs args)
 			{
 				RecordWebcam();
 			}

@@ -21,8 +21,8 @@ namespace Zenvitor.VideoConverter
     partial class FormMain
     {
         /// <summary>
-        /// The click handlers of the recorded files' context menu (cy.OnRecordGridMouseDown): play,
-        /// convert, clear and open folder.
+        /// The click handlers of the recorded files' context menu
+        /// (RecordPageHandlers.OnRecordGridMouseDown): play, convert, clear and open folder.
         /// </summary>
         private EventHandler xq;
         private EventHandler xr;
@@ -55,14 +55,15 @@ namespace Zenvitor.VideoConverter
         /// <summary>
         /// Builds the record page: the record button, whose drop-down holds the recording modes,
         /// and the audio input on top, the recorded files (RecordFiles, kept by VidoeFileMgr) and
-        /// their buttons below. The handlers are those of RecordPageContext, and of its twin cy
-        /// for what the context lacks (the modes, the grid, the buttons, the recording state).
+        /// their buttons below. The handlers are those of RecordPageContext, and of its twin
+        /// RecordPageHandlers for what the context lacks (the modes, the grid, the buttons, the
+        /// recording state).
         /// </summary>
         private Control CreatePageMainFormRecord()
         {
             RecordFiles = new SortableBindingList<VideoRecordFile>();
             var context = new RecordPageContext { form = this };
-            var page = new cy { ayu = this };
+            var page = new RecordPageHandlers { form = this };
 
             var panelPage = new WImageTableLayoutPanel
             {
@@ -117,13 +118,13 @@ namespace Zenvitor.VideoConverter
             panelTop.Controls.AddRange(new Control[] { _dropDownRecord, dropDownAudio });
 
             // The recording modes, tagged by their record type.
-            context.toolStripMenuItemRecord1 = new ToolStripMenuItem(null, Images.recording_record_select, page.azm) { Tag = enumRecType.Region };
+            context.toolStripMenuItemRecord1 = new ToolStripMenuItem(null, Images.recording_record_select, page.OnRecordRegionClick) { Tag = enumRecType.Region };
             context.toolStripMenuItemRecord2 = new ToolStripMenuItem(null, Images.recording_record_display, page.OnRecordFullscreenClick) { Tag = enumRecType.FullScreen };
-            context.toolStripMenuItemRecord2.DropDownItems.AddRange(page.azn());
-            context.toolStripMenuItemRecord2.DropDownOpening += (sender, args) => context.RefreshScreenItems(sender, page.azn);
+            context.toolStripMenuItemRecord2.DropDownItems.AddRange(page.CreateScreenMenuItems());
+            context.toolStripMenuItemRecord2.DropDownOpening += (sender, args) => context.RefreshScreenItems(sender, page.CreateScreenMenuItems);
             context.toolStripMenuItemRecord3 = new ToolStripMenuItem(null, Images.recording_record_mouse) { Tag = enumRecType.AroundMouse };
-            context.toolStripMenuItemRecord3.DropDownItems.AddRange(RecordEnv.PresetRegions.Select(page.azp).ToArray());
-            context.toolStripMenuItemRecord4 = new ToolStripMenuItem(null, Images.recording_record_camera, page.azr) { Tag = enumRecType.Webcam };
+            context.toolStripMenuItemRecord3.DropDownItems.AddRange(RecordEnv.PresetRegions.Select(page.CreatePresetSizeMenuItem).ToArray());
+            context.toolStripMenuItemRecord4 = new ToolStripMenuItem(null, Images.recording_record_camera, page.OnRecordWebcamClick) { Tag = enumRecType.Webcam };
             context.toolStripMenuItemRecord5 = new ToolStripMenuItem(null, Images.recording_record_sound) { Tag = enumRecType.Audio };
             context.toolStripMenuItemRecord5.DropDownItems.AddRange(RecordEnv.AudioFormats.Select(page.CreateAudioFormatMenuItem).ToArray());
             _dropDownRecord.DropDownMenu.Items.AddRange(new ToolStripItem[]
@@ -240,10 +241,10 @@ namespace Zenvitor.VideoConverter
             timerRefreshIcon.Elapsed += page.OnRefreshIconTimerElapsed;
 
             page.DoRecord = GoRecord;
-            page.RecordRegion = page.azi;
-            page.RecordFullscreen = page.azj;
-            page.RecordAroundMouse = page.azk;
-            page.RecordAudio = page.azl;
+            page.RecordRegion = page.StartRegionRecord;
+            page.RecordFullscreen = page.StartFullscreenRecord;
+            page.RecordAroundMouse = page.StartAroundMouseRecord;
+            page.RecordAudio = page.StartAudioRecord;
             page.RecordWebcam = () =>
             {
                 // The webcam toolbar opens only when no recording is running.

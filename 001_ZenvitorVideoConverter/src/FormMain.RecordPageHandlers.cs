@@ -17,12 +17,12 @@ namespace Zenvitor.VideoConverter
 {
     internal partial class FormMain : Zenvitor.VideoConverter.WControl.WFormPlayerBase
     {
-        private sealed partial class cy
+        private sealed partial class RecordPageHandlers
         {
             internal ToolStripItem CreateAudioFormatMenuItem(string s)
             {
                 // All audio format items share one cached click handler.
-                return new ToolStripMenuItem(s, null, ayx ?? (ayx = OnAudioFormatMenuItemClick));
+                return new ToolStripMenuItem(s, null, audioFormatClickHandler ?? (audioFormatClickHandler = OnAudioFormatMenuItemClick));
             }
             internal void OnAudioFormatMenuItemClick(object sender, EventArgs args)
             {
@@ -44,10 +44,10 @@ namespace Zenvitor.VideoConverter
             {
                 // The menu is hidden before recording starts, so it does not stay open over the
                 // screen being captured.
-                ayu._dropDownRecord.DropDownMenu.Hide();
+                form._dropDownRecord.DropDownMenu.Hide();
                 // The screen device of the last recording is reused, or an empty string is passed
                 // when there is none.
-                RecordFullscreen(ayu.LastRecord != null ? ayu.LastRecord.ScreenDevice : string.Empty);
+                RecordFullscreen(form.LastRecord != null ? form.LastRecord.ScreenDevice : string.Empty);
             }
             internal void OnRecordButtonMouseClick(object sender, MouseEventArgs args)
             {
@@ -61,9 +61,9 @@ namespace Zenvitor.VideoConverter
                     // and the audio input is set to None. In that case, or when there is no
                     // previous recording, the code falls through and opens the record drop-down
                     // instead.
-                    if ((ayu.LastRecord != null) && ((ayu.LastRecord.RecOptions.RecordType != enumRecType.Audio) || (RecorderConfig.RecAudioInput != enumAudioInput.None.ToString())))
+                    if ((form.LastRecord != null) && ((form.LastRecord.RecOptions.RecordType != enumRecType.Audio) || (RecorderConfig.RecAudioInput != enumAudioInput.None.ToString())))
                     {
-                        switch (ayu.LastRecord.RecOptions.RecordType)
+                        switch (form.LastRecord.RecOptions.RecordType)
                         {
                             case enumRecType.Webcam:
                                 RecordWebcam();
@@ -72,20 +72,20 @@ namespace Zenvitor.VideoConverter
                                 // Each repeat gets a fresh default output file name, so a repeat
                                 // never reuses the previous recording's path. Audio uses the audio
                                 // format currently selected.
-                                ayu.LastRecord.RecOptions.OutputFile = RecordProcessor.GetDefaultOutputFileName("", RecordEnv.UsingAudioFormat);
-                                DoRecord(ayu.LastRecord);
+                                form.LastRecord.RecOptions.OutputFile = RecordProcessor.GetDefaultOutputFileName("", RecordEnv.UsingAudioFormat);
+                                DoRecord(form.LastRecord);
                                 return;
                             case enumRecType.Region:
-                                ayu.LastRecord.RecOptions.OutputFile = RecordProcessor.GetDefaultOutputFileName("", "");
+                                form.LastRecord.RecOptions.OutputFile = RecordProcessor.GetDefaultOutputFileName("", "");
                                 // A region recording is only repeated as is when its rectangle
                                 // lies fully inside the primary screen's bounds. Otherwise the
                                 // user is asked to pick a region again.
-                                if (Screen.PrimaryScreen.Bounds.Contains(ayu.LastRecord.RecOptions.RecordRect))
+                                if (Screen.PrimaryScreen.Bounds.Contains(form.LastRecord.RecOptions.RecordRect))
                                 {
                                     // PreRecording runs before DoRecord for region, around-mouse
                                     // and full-screen repeats. Webcam and default repeats skip it.
-                                    RecordProcessor.PreRecording(ayu.LastRecord);
-                                    DoRecord(ayu.LastRecord);
+                                    RecordProcessor.PreRecording(form.LastRecord);
+                                    DoRecord(form.LastRecord);
                                     return;
                                 }
                                 RecordRegion();
@@ -97,18 +97,18 @@ namespace Zenvitor.VideoConverter
                                 {
                                     return;
                                 }
-                                ayu.LastRecord.RecOptions.OutputFile = RecordProcessor.GetDefaultOutputFileName("", "");
-                                RecordProcessor.PreRecording(ayu.LastRecord);
-                                DoRecord(ayu.LastRecord);
+                                form.LastRecord.RecOptions.OutputFile = RecordProcessor.GetDefaultOutputFileName("", "");
+                                RecordProcessor.PreRecording(form.LastRecord);
+                                DoRecord(form.LastRecord);
                                 return;
                             case enumRecType.FullScreen:
-                                ayu.LastRecord.RecOptions.OutputFile = RecordProcessor.GetDefaultOutputFileName("", "");
-                                RecordProcessor.PreRecording(ayu.LastRecord);
-                                DoRecord(ayu.LastRecord);
+                                form.LastRecord.RecOptions.OutputFile = RecordProcessor.GetDefaultOutputFileName("", "");
+                                RecordProcessor.PreRecording(form.LastRecord);
+                                DoRecord(form.LastRecord);
                                 return;
                             default:
-                                ayu.LastRecord.RecOptions.OutputFile = RecordProcessor.GetDefaultOutputFileName("", "");
-                                DoRecord(ayu.LastRecord);
+                                form.LastRecord.RecOptions.OutputFile = RecordProcessor.GetDefaultOutputFileName("", "");
+                                DoRecord(form.LastRecord);
                                 return;
                         }
                     }
@@ -141,12 +141,12 @@ namespace Zenvitor.VideoConverter
                     }).ToArray();
                     files.ForEach(item =>
                     {
-                        ayu.RecordFiles.Remove(item);
+                        form.RecordFiles.Remove(item);
                     });
                     // Files are deleted in parallel, so no deletion order is implied. The saved
                     // list is then built from what stays in RecordFiles.
                     files.AsParallel().ForAll(file => file.Delete(deleteFile.HasValue ? deleteFile.GetValueOrDefault() : false));
-                    VidoeFileMgr.SaveFileInfo(ayu.RecordFiles.Select(recordFile => recordFile.Data).ToList());
+                    VidoeFileMgr.SaveFileInfo(form.RecordFiles.Select(recordFile => recordFile.Data).ToList());
                 }
             }
             internal void RenameSelectedRecordFile()
@@ -180,7 +180,7 @@ namespace Zenvitor.VideoConverter
             internal void OnLanguageChanged(object sender, EventArgs args)
             {
                 // Column headers are set on the grid's thread.
-                dataGridView.InvokeIfRequired(false, ayy ?? (ayy = UpdateColumnHeaders));
+                dataGridView.InvokeIfRequired(false, updateColumnHeadersAction ?? (updateColumnHeadersAction = UpdateColumnHeaders));
             }
             internal void UpdateColumnHeaders()
             {
@@ -244,7 +244,7 @@ namespace Zenvitor.VideoConverter
                         // A new context menu is built on every right click, so its Enabled states
                         // match the selection at that moment. It is owned by the form's
                         // components.
-                        ContextMenuStrip menu = new ContextMenuStrip(ayu.Components){Font = GlobalFonts.Font12};
+                        ContextMenuStrip menu = new ContextMenuStrip(form.Components){Font = GlobalFonts.Font12};
                         menu.ItemAdded += (o, eventArgs) =>
                         {
                             if (eventArgs.Item is ToolStripMenuItem)
@@ -252,19 +252,19 @@ namespace Zenvitor.VideoConverter
                                 ((ToolStripMenuItem)eventArgs.Item).ShowShortcutKeys = true;
                             }
                         };
-                        menu.Items.AddRange(new ToolStripItem[] { new ToolStripMenuItem(Lang.Get("play", false, false), DpiEx.GetScaledImage(Resources.Images.menu_play_pop_normal, true), ayu.xq){Enabled = dataGridView.SelectedRows.OfType<DataGridViewRow>().Select(row =>
+                        menu.Items.AddRange(new ToolStripItem[] { new ToolStripMenuItem(Lang.Get("play", false, false), DpiEx.GetScaledImage(Resources.Images.menu_play_pop_normal, true), form.xq){Enabled = dataGridView.SelectedRows.OfType<DataGridViewRow>().Select(row =>
                     {
                         return (row.DataBoundItem as VideoRecordFile);
                     }).Any(file =>
                     {
                         return FormPlayer.CanPlay(file);
-                    })}, new ToolStripMenuItem(Lang.Get("convert", false, false) + "...", DpiEx.GetScaledImage(Resources.Images.menu_convert_hover, true), ayu.xr){Enabled = dataGridView.SelectedRows.OfType<DataGridViewRow>().Select(row =>
+                    })}, new ToolStripMenuItem(Lang.Get("convert", false, false) + "...", DpiEx.GetScaledImage(Resources.Images.menu_convert_hover, true), form.xr){Enabled = dataGridView.SelectedRows.OfType<DataGridViewRow>().Select(row =>
                     {
                         return (row.DataBoundItem as VideoRecordFile);
                     }).Any(file =>
                     {
                         return FormPlayer.CanPlay(file);
-                    })}, new ToolStripSeparator(), new ToolStripMenuItem(Lang.Get("remove_selected", false, false), DpiEx.GetScaledImage(Resources.Images.menu_removeselected_pop_normal, true), ayz ?? (ayz = OnRemoveSelectedMenuClick)){Enabled = dataGridView.SelectedRows.Count > 0}, new ToolStripMenuItem(Lang.Get("clear_task", false, false), DpiEx.GetScaledImage(Resources.Images.menu_cleartasklist_pop_normal, true), ayu.xs){Enabled = dataGridView.RowCount > 0}, new ToolStripSeparator(), new ToolStripMenuItem(Lang.Get("RecRecordRename", false, false), DpiEx.GetScaledImage(Resources.Images.list_edit_name, true), aza ?? (aza = OnRenameMenuClick)){Enabled = dataGridView.SelectedRows.OfType<DataGridViewRow>().Select(row =>
+                    })}, new ToolStripSeparator(), new ToolStripMenuItem(Lang.Get("remove_selected", false, false), DpiEx.GetScaledImage(Resources.Images.menu_removeselected_pop_normal, true), removeSelectedClickHandler ?? (removeSelectedClickHandler = OnRemoveSelectedMenuClick)){Enabled = dataGridView.SelectedRows.Count > 0}, new ToolStripMenuItem(Lang.Get("clear_task", false, false), DpiEx.GetScaledImage(Resources.Images.menu_cleartasklist_pop_normal, true), form.xs){Enabled = dataGridView.RowCount > 0}, new ToolStripSeparator(), new ToolStripMenuItem(Lang.Get("RecRecordRename", false, false), DpiEx.GetScaledImage(Resources.Images.list_edit_name, true), renameClickHandler ?? (renameClickHandler = OnRenameMenuClick)){Enabled = dataGridView.SelectedRows.OfType<DataGridViewRow>().Select(row =>
                     {
                         return (row.DataBoundItem as VideoRecordFile);
                     }).Any(file =>
@@ -272,7 +272,7 @@ namespace Zenvitor.VideoConverter
                         // A selected row not bound to a VideoRecordFile gives null here, and
                         // reading Data on it would throw.
                         return (file.Data != null) && ((file.Data.Exists && file.Data.CanOperate));
-                    })}, new ToolStripMenuItem(Lang.Get("menu_open_select", false, false) + "...", DpiEx.GetScaledImage(Resources.Images.menu_folder_normal, true), ayu.xt) });
+                    })}, new ToolStripMenuItem(Lang.Get("menu_open_select", false, false) + "...", DpiEx.GetScaledImage(Resources.Images.menu_folder_normal, true), form.xt) });
                         grid.ContextMenuStrip = menu;
                     }
                 }
@@ -306,7 +306,7 @@ namespace Zenvitor.VideoConverter
             {
                 // Play and convert stay disabled unless at least one selected file exists and can
                 // be operated on. A row whose bound item cannot be read counts as no file.
-                ayu.btRemoveSelectedRecord.Disabled = !(dataGridView.SelectedRows.Count > 0);
+                form.btRemoveSelectedRecord.Disabled = !(dataGridView.SelectedRows.Count > 0);
                 bool disabled;
                 if (dataGridView.SelectedRows.Count > 0)
                 {
@@ -329,8 +329,8 @@ namespace Zenvitor.VideoConverter
                 {
                     disabled = true;
                 }
-                ayu.btConvertRecord.Disabled = disabled;
-                ayu.btPlayRecord.Disabled = disabled;
+                form.btConvertRecord.Disabled = disabled;
+                form.btPlayRecord.Disabled = disabled;
             }
             internal void OnRecordGridSelectionChanged(object sender, EventArgs args)
             {
@@ -345,7 +345,7 @@ namespace Zenvitor.VideoConverter
                     case ListChangedType.Reset:
                         // Add, delete and reset change the list itself, so the RecordFiles
                         // property is raised. An item change only needs the buttons refreshed.
-                        ayu.OnPropertyChanged<SortableBindingList<VideoRecordFile>>(() => ayu.RecordFiles);
+                        form.OnPropertyChanged<SortableBindingList<VideoRecordFile>>(() => form.RecordFiles);
                         break;
                     case ListChangedType.ItemChanged:
                         SetButtons();
@@ -366,9 +366,9 @@ namespace Zenvitor.VideoConverter
                               select file.Data.FullPath).ToArray();
                 // Nothing is sent when no selected file qualifies or no ConvertAddFiles handler is
                 // set.
-                if ((paths.Length != 0) && (ayu.ConvertAddFiles != null))
+                if ((paths.Length != 0) && (form.ConvertAddFiles != null))
                 {
-                    ayu.InvokeIfRequired(ayu.ConvertAddFiles, new object[] {paths});
+                    form.InvokeIfRequired(form.ConvertAddFiles, new object[] {paths});
                 }
             }
             internal void OnOpenRecordFolderClick(object sender, EventArgs args)
@@ -419,7 +419,7 @@ namespace Zenvitor.VideoConverter
                 // not-found message.
                 if (File.Exists(path))
                 {
-                    FormPlayer.Playback(ayu, path, false);
+                    FormPlayer.Playback(form, path, false);
                 }
                 else
                 {
@@ -432,45 +432,45 @@ namespace Zenvitor.VideoConverter
                 // counts and the inverse image on odd ones. With checked arithmetic, an overflow
                 // of the counter throws here instead of wrapping; it is reset to zero each time
                 // recording stops.
-                tag = checked(tag + 1L);
-                ayu.NotifyIcon.Icon = ((tag % 2L) == 0L) ? ayu.Icon : Resources.Images.video_convert_inverse;
+                refreshIconTick = checked(refreshIconTick + 1L);
+                form.NotifyIcon.Icon = ((refreshIconTick % 2L) == 0L) ? form.Icon : Resources.Images.video_convert_inverse;
             }
             internal void OnRecordStarted(string id)
             {
                 // Recorder callbacks may come from another thread, so the UI work is marshalled
                 // through InvokeIfRequired. The delegate is cached in a field after its first use.
-                ayu.InvokeIfRequired(azb ?? (azb = ApplyRecordStarted));
+                form.InvokeIfRequired(applyRecordStartedAction ?? (applyRecordStartedAction = ApplyRecordStarted));
             }
             internal void ApplyRecordStarted()
             {
                 SetStartButtonStatus(StartButtonStatus.Stop);
-                ayu._dropDownRecord.Enabled = true;
+                form._dropDownRecord.Enabled = true;
                 timerRefreshIcon.Start();
             }
             internal void OnRecordStopped(string id, enumErrorCode code, string message)
             {
-                ayu.InvokeIfRequired(azc ?? (azc = ApplyRecordStopped));
+                form.InvokeIfRequired(applyRecordStoppedAction ?? (applyRecordStoppedAction = ApplyRecordStopped));
             }
             internal void ApplyRecordStopped()
             {
                 // After a stop, the button offers Pause when a previous recording exists and Start
                 // otherwise. The tray icon goes back to the form icon.
-                SetStartButtonStatus((ayu.LastRecord == null) ? StartButtonStatus.Start : StartButtonStatus.Pause);
-                ayu._dropDownRecord.Enabled = true;
+                SetStartButtonStatus((form.LastRecord == null) ? StartButtonStatus.Start : StartButtonStatus.Pause);
+                form._dropDownRecord.Enabled = true;
                 timerRefreshIcon.Stop();
-                tag = 0L;
-                ayu.NotifyIcon.Icon = ayu.Icon;
+                refreshIconTick = 0L;
+                form.NotifyIcon.Icon = form.Icon;
             }
             internal void OnRecordPaused(string id, long millisecond)
             {
-                ayu.InvokeIfRequired(azd ?? (azd = ApplyRecordPaused));
+                form.InvokeIfRequired(applyRecordPausedAction ?? (applyRecordPausedAction = ApplyRecordPaused));
             }
             internal void ApplyRecordPaused()
             {
                 // While paused, the blinking stops and the tray icon stays on the inverse image.
                 // The counter is not reset here.
                 timerRefreshIcon.Stop();
-                ayu.NotifyIcon.Icon = Resources.Images.video_convert_inverse;
+                form.NotifyIcon.Icon = Resources.Images.video_convert_inverse;
             }
         }
     }
