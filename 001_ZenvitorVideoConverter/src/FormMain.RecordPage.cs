@@ -24,10 +24,10 @@ namespace Zenvitor.VideoConverter
         /// The click handlers of the recorded files' context menu
         /// (RecordPageHandlers.OnRecordGridMouseDown): play, convert, clear and open folder.
         /// </summary>
-        private EventHandler xq;
-        private EventHandler xr;
-        private EventHandler xs;
-        private EventHandler xt;
+        private EventHandler _playRecordFileHandler;
+        private EventHandler _convertRecordFileHandler;
+        private EventHandler _clearRecordFilesHandler;
+        private EventHandler _openRecordFolderHandler;
 
         /// <summary>
         /// Raised with the keys of a global hotkey registered by SettingsHotkeys.SetHotkeys.
@@ -186,10 +186,10 @@ namespace Zenvitor.VideoConverter
             dataGridView.SelectionChanged += page.OnRecordGridSelectionChanged;
             panelPage.Controls.Add(dataGridView, 0, 1);
             RecordFiles.ListChanged += page.OnRecordFilesListChanged;
-            xq = dgvRecordFilesMenuTsmPlay_Click;
-            xr = dgvRecordFilesMenuTsmConvert_Click;
-            xs = dgvRecordFilesMenuTsmClear_Click;
-            xt = dgvRecordFilesMenuTsmOpenFolder_Click;
+            _playRecordFileHandler = dgvRecordFilesMenuTsmPlay_Click;
+            _convertRecordFileHandler = dgvRecordFilesMenuTsmConvert_Click;
+            _clearRecordFilesHandler = dgvRecordFilesMenuTsmClear_Click;
+            _openRecordFolderHandler = dgvRecordFilesMenuTsmOpenFolder_Click;
 
             // The buttons of the recorded files.
             var panelButtons = new WImageFlowLayoutPanel

@@ -252,19 +252,19 @@ namespace Zenvitor.VideoConverter
                                 ((ToolStripMenuItem)eventArgs.Item).ShowShortcutKeys = true;
                             }
                         };
-                        menu.Items.AddRange(new ToolStripItem[] { new ToolStripMenuItem(Lang.Get("play", false, false), DpiEx.GetScaledImage(Resources.Images.menu_play_pop_normal, true), form.xq){Enabled = dataGridView.SelectedRows.OfType<DataGridViewRow>().Select(row =>
+                        menu.Items.AddRange(new ToolStripItem[] { new ToolStripMenuItem(Lang.Get("play", false, false), DpiEx.GetScaledImage(Resources.Images.menu_play_pop_normal, true), form._playRecordFileHandler){Enabled = dataGridView.SelectedRows.OfType<DataGridViewRow>().Select(row =>
                     {
                         return (row.DataBoundItem as VideoRecordFile);
                     }).Any(file =>
                     {
                         return FormPlayer.CanPlay(file);
-                    })}, new ToolStripMenuItem(Lang.Get("convert", false, false) + "...", DpiEx.GetScaledImage(Resources.Images.menu_convert_hover, true), form.xr){Enabled = dataGridView.SelectedRows.OfType<DataGridViewRow>().Select(row =>
+                    })}, new ToolStripMenuItem(Lang.Get("convert", false, false) + "...", DpiEx.GetScaledImage(Resources.Images.menu_convert_hover, true), form._convertRecordFileHandler){Enabled = dataGridView.SelectedRows.OfType<DataGridViewRow>().Select(row =>
                     {
                         return (row.DataBoundItem as VideoRecordFile);
                     }).Any(file =>
                     {
                         return FormPlayer.CanPlay(file);
-                    })}, new ToolStripSeparator(), new ToolStripMenuItem(Lang.Get("remove_selected", false, false), DpiEx.GetScaledImage(Resources.Images.menu_removeselected_pop_normal, true), removeSelectedClickHandler ?? (removeSelectedClickHandler = OnRemoveSelectedMenuClick)){Enabled = dataGridView.SelectedRows.Count > 0}, new ToolStripMenuItem(Lang.Get("clear_task", false, false), DpiEx.GetScaledImage(Resources.Images.menu_cleartasklist_pop_normal, true), form.xs){Enabled = dataGridView.RowCount > 0}, new ToolStripSeparator(), new ToolStripMenuItem(Lang.Get("RecRecordRename", false, false), DpiEx.GetScaledImage(Resources.Images.list_edit_name, true), renameClickHandler ?? (renameClickHandler = OnRenameMenuClick)){Enabled = dataGridView.SelectedRows.OfType<DataGridViewRow>().Select(row =>
+                    })}, new ToolStripSeparator(), new ToolStripMenuItem(Lang.Get("remove_selected", false, false), DpiEx.GetScaledImage(Resources.Images.menu_removeselected_pop_normal, true), removeSelectedClickHandler ?? (removeSelectedClickHandler = OnRemoveSelectedMenuClick)){Enabled = dataGridView.SelectedRows.Count > 0}, new ToolStripMenuItem(Lang.Get("clear_task", false, false), DpiEx.GetScaledImage(Resources.Images.menu_cleartasklist_pop_normal, true), form._clearRecordFilesHandler){Enabled = dataGridView.RowCount > 0}, new ToolStripSeparator(), new ToolStripMenuItem(Lang.Get("RecRecordRename", false, false), DpiEx.GetScaledImage(Resources.Images.list_edit_name, true), renameClickHandler ?? (renameClickHandler = OnRenameMenuClick)){Enabled = dataGridView.SelectedRows.OfType<DataGridViewRow>().Select(row =>
                     {
                         return (row.DataBoundItem as VideoRecordFile);
                     }).Any(file =>
@@ -272,7 +272,7 @@ namespace Zenvitor.VideoConverter
                         // A selected row not bound to a VideoRecordFile gives null here, and
                         // reading Data on it would throw.
                         return (file.Data != null) && ((file.Data.Exists && file.Data.CanOperate));
-                    })}, new ToolStripMenuItem(Lang.Get("menu_open_select", false, false) + "...", DpiEx.GetScaledImage(Resources.Images.menu_folder_normal, true), form.xt) });
+                    })}, new ToolStripMenuItem(Lang.Get("menu_open_select", false, false) + "...", DpiEx.GetScaledImage(Resources.Images.menu_folder_normal, true), form._openRecordFolderHandler) });
                         grid.ContextMenuStrip = menu;
                     }
                 }
