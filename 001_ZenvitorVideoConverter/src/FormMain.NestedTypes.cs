@@ -33,11 +33,11 @@ namespace Zenvitor.VideoConverter
 {
     partial class FormMain : WFormPlayerBase
     {
-        private sealed partial class cl
+        private sealed partial class StartupHandlers
         {
             private static log4net.ILog AnotarLogger = log4net.LogManager.GetLogger(typeof (FormMain));
 
-            internal void axj(object sender, EventArgs args)
+            internal void SetUpTrayAndTexts(object sender, EventArgs args)
             {
                 var context = new TrayMenuScope();
                 // The scope object holds the tray items so that ApplyText can relabel them later
@@ -241,7 +241,7 @@ namespace Zenvitor.VideoConverter
 
                 newMessageCount = count;
 
-                pnlControlBox.InvokeIfRequired(awy ?? (awy = ShowMessageButton));
+                pnlControlBox.InvokeIfRequired(showMessageButtonAction ?? (showMessageButtonAction = ShowMessageButton));
             }
 
             internal void ShowMessageButton()
@@ -317,7 +317,7 @@ namespace Zenvitor.VideoConverter
                 }
             }
 
-            internal void axs(object sender, System.EventArgs args)
+            internal void OnFormSizeChanged(object sender, System.EventArgs args)
             {
                 // Assigning the state back to itself forces the form's state-change logic to run
                 // again.
@@ -359,7 +359,7 @@ namespace Zenvitor.VideoConverter
             public ToolStripMenuItem menuItem6;
             public ToolStripMenuItem menuItem7;
             public Action LoadText;
-            public FormMain.cl owner;
+            public FormMain.StartupHandlers owner;
 
             public TrayMenuScope()
             {
@@ -417,7 +417,7 @@ namespace Zenvitor.VideoConverter
         private sealed class LanguageRefreshScope
         {
             public Control form;
-            public FormMain.cl owner;
+            public FormMain.StartupHandlers owner;
 
             public LanguageRefreshScope()
             {
@@ -438,7 +438,7 @@ namespace Zenvitor.VideoConverter
         {
             public WImageButton btBuy;
             public Action LoadText;
-            public FormMain.cl owner;
+            public FormMain.StartupHandlers owner;
             public Lang.CurrentLanguageChangedEventHandler languageChangedHandler;
 
             public BuyButtonScope()

@@ -15,14 +15,14 @@ namespace Zenvitor.VideoConverter
         private FormLogoAd _formLogoAd;
 
         /// <summary>
-        /// Attaches the start-up handlers of <see cref="cl"/> (tray icon and menu, captions,
-        /// CommInfo and licence, profiles, watermark, the delayed update and licence check, the
-        /// maximise handler) to the controls that OnCreateControl builds.
+        /// Attaches the start-up handlers of <see cref="StartupHandlers"/> (tray icon and menu,
+        /// captions, CommInfo and licence, profiles, watermark, the delayed update and licence
+        /// check, the maximise handler) to the controls that OnCreateControl builds.
         /// </summary>
         private void AttachStartupHandlers(WImageTableLayoutPanel pnlControlBox, WImageButton btAccount,
             WImageButton btMessage, WImageButton btMenu, WImageButton btMin, WImageCheckBox btMax, WImageButton btClose)
         {
-            var startup = new cl
+            var startup = new StartupHandlers
             {
                 awu = this,
                 pnlControlBox = pnlControlBox,
@@ -33,16 +33,16 @@ namespace Zenvitor.VideoConverter
                 btMax = btMax,
                 btClose = btClose,
             };
-            Load += startup.axj;
+            Load += startup.SetUpTrayAndTexts;
             Load += startup.axk;
             Load += startup.axp;
-            SizeChanged += startup.axs;
+            SizeChanged += startup.OnFormSizeChanged;
         }
 
         /// <summary>
         /// The captured state of the start-up handlers.
         /// </summary>
-        private sealed partial class cl
+        private sealed partial class StartupHandlers
         {
             internal FormMain awu;
             internal WImageTableLayoutPanel pnlControlBox;
@@ -55,7 +55,7 @@ namespace Zenvitor.VideoConverter
             internal bool showAccountAlert;
             internal int newMessageCount;
             internal Action aww;
-            internal Action awy;
+            internal Action showMessageButtonAction;
             internal Action axa;
             internal Action<Passport, EventArgs> awx;
             internal Action<Passport, int> awz;
