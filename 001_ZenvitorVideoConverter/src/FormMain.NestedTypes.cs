@@ -644,7 +644,7 @@ namespace Zenvitor.VideoConverter
 			/// </summary>
 			internal ToolStripItem CreateScreenMenuItem(Screen screen, int i)
 			{
-				return (ToolStripItem)new ToolStripMenuItem(string.Format("{0}{1}{2}", Lang.Get("Screen"), i + 1, screen.Primary ? ('(' + Lang.Get("PrimaryScreen") + ')') : string.Empty), null, delegate(object sender, EventArgs args)
+				return new ToolStripMenuItem(string.Format("{0}{1}{2}", Lang.Get("Screen"), i + 1, screen.Primary ? ('(' + Lang.Get("PrimaryScreen") + ')') : string.Empty), null, delegate(object sender, EventArgs args)
 				{
 					var item = sender as ToolStripMenuItem;
 					if (item != null)
@@ -659,7 +659,7 @@ namespace Zenvitor.VideoConverter
 			{
 				// The tag holds the preset size parsed from the label, so the click handler never
 				// has to parse text.
-				return (ToolStripItem)new ToolStripMenuItem(s, null, presetSizeClickHandler ?? (presetSizeClickHandler = OnPresetSizeClick)) { Tag = RecordEnv.GetPresetRegionSize(s) };
+				return new ToolStripMenuItem(s, null, presetSizeClickHandler ?? (presetSizeClickHandler = OnPresetSizeClick)) { Tag = RecordEnv.GetPresetRegionSize(s) };
 			}
 
 			internal void OnPresetSizeClick(object sender, EventArgs args)
@@ -673,8 +673,7 @@ namespace Zenvitor.VideoConverter
 					    Size size;
 					    // A tag that is not a Size gives Size.Empty, which is skipped below, so an
 					    // unparsable preset only updates the check marks.
-					    Nullable<Size> nullable = item.Tag as Nullable<Size>;
-						size = nullable ?? Size.Empty;
+						size = item.Tag as Nullable<Size> ?? Size.Empty;
 						if (!size.IsEmpty)
 						{
 							RecordAroundMouse(size);
