@@ -41,7 +41,7 @@ namespace Zenvitor.VideoConverter
             };
             // The first row is a fixed 64 px title bar and the second row takes all remaining
             // height for the tab pages.
-            tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Absolute, 64f));
+            tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Absolute, TopFrameHeight));
             tableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
             // These handlers are wired on every container that fills the title area, so dragging
             // any empty spot of it moves the window.
