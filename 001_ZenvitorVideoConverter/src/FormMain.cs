@@ -1019,7 +1019,7 @@ namespace Zenvitor.VideoConverter
             {
                 Dock = DockStyle.Fill,
                 Padding = new Padding(0, 0, 1, 0),
-                BorderColor = Color.FromArgb(31, MiddleButtonsHeight, 44),
+                BorderColor = Color.FromArgb(31, 36, 44),
                 BorderSides = AnchorStyles.Right,
             };
             panelPlayer.Controls.Add(_player);
@@ -1028,7 +1028,7 @@ namespace Zenvitor.VideoConverter
             WImagePanel panelPlayerControl = new WImagePanel
             {
                 Dock = DockStyle.Fill,
-                BackColor = Color.FromArgb(31, MiddleButtonsHeight, 44),
+                BackColor = Color.FromArgb(31, 36, 44),
                 Size = new Size(500, 50),
             };
             panelPlayerControl.MouseDown += WFormBase.OnMouseDownHandler;
@@ -1134,7 +1134,7 @@ namespace Zenvitor.VideoConverter
                 SliderWidthLow = 3f * scaleY,
                 SliderCapStart = LineCap.Round,
                 SliderCapEnd = LineCap.Round,
-                SliderColorHigh = new ColorLinearGradient(Color.FromArgb(31, MiddleButtonsHeight, 44)),
+                SliderColorHigh = new ColorLinearGradient(Color.FromArgb(31, 36, 44)),
                 SliderColorLow = new ColorLinearGradient(Color.FromArgb(28, 163, 233)),
                 ThumbImage = Images.control_video_bar,
                 Size = Size.Round(new SizeF(20f * scaleX, 80f * scaleY)),
