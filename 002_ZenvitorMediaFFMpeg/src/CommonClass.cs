@@ -177,7 +177,7 @@ namespace Zenvitor.Media.FFMpeg
         /// <summary>
         /// Backing delegate for InitFish, replaced atomically on each change.
         /// </summary>
-        private static VideoProgressEventHandler ao = null;
+        private static VideoProgressEventHandler initFishHandlers = null;
         /// <summary>
         /// fonts初始化事件
         /// </summary>
@@ -191,9 +191,9 @@ namespace Zenvitor.Media.FFMpeg
                 VideoProgressEventHandler newh;
                 do
                 {
-                    oldh = ao;
+                    oldh = initFishHandlers;
                     newh = (VideoProgressEventHandler)Delegate.Combine(oldh, value);
-                } while (Interlocked.CompareExchange(ref ao, newh, oldh) != oldh);
+                } while (Interlocked.CompareExchange(ref initFishHandlers, newh, oldh) != oldh);
             }
             remove
             {
@@ -201,9 +201,9 @@ namespace Zenvitor.Media.FFMpeg
                 VideoProgressEventHandler newh;
                 do
                 {
-                    oldh = ao;
+                    oldh = initFishHandlers;
                     newh = (VideoProgressEventHandler)Delegate.Remove(oldh, value);
-                } while (Interlocked.CompareExchange(ref ao, newh, oldh) != oldh);
+                } while (Interlocked.CompareExchange(ref initFishHandlers, newh, oldh) != oldh);
             }
         }
 
@@ -2655,9 +2655,9 @@ namespace Zenvitor.Media.FFMpeg
                 // A negative SDL result is passed back, and InitFish subscribers get TASK_ERROR.
                 if (ret < 0)
                 {
-                    if (ao != null)
+                    if (initFishHandlers != null)
                     {
-                        ao(new Progress_EventData { taskstate = Taskstate.TASK_ERROR }, null);
+                        initFishHandlers(new Progress_EventData { taskstate = Taskstate.TASK_ERROR }, null);
                     }
                     return ret;
                 }
