@@ -25,7 +25,7 @@ namespace Zenvitor.Media.FFMpeg
         private AVPacket flush_pkt;
         private VideoState g_is;
         private PictureBox picBox;
-        private VideoProgressEventHandler ar;
+        private VideoProgressEventHandler videoPlayProgress;
         private IntPtr sdlscreen;
         private IntPtr sdlRender;
         private ConvertTask playtask;
@@ -378,7 +378,7 @@ namespace Zenvitor.Media.FFMpeg
                 {
 
                     tmp_currenttime = get_master_clock(is1);
-                    if (!double.IsNaN(tmp_currenttime) && ar != null)
+                    if (!double.IsNaN(tmp_currenttime) && videoPlayProgress != null)
                     {
                         if (is1.ic == IntPtr.Zero)
                         {
@@ -398,7 +398,7 @@ namespace Zenvitor.Media.FFMpeg
                             // finish flag.
                             if (currenttime >= 0 && currenttime < origin_duration_seconds)
                             {
-                                ar(new Progress_EventData()
+                                videoPlayProgress(new Progress_EventData()
                                 {
                                     currentTime = currenttime,
                                     duration = origin_duration_seconds
@@ -406,7 +406,7 @@ namespace Zenvitor.Media.FFMpeg
                             }
                             else if ((currenttime >= origin_duration_seconds && !finish))
                             {
-                                ar(new Progress_EventData()
+                                videoPlayProgress(new Progress_EventData()
                                 {
                                     currentTime = duration,
                                     duration = origin_duration_seconds,
@@ -431,7 +431,7 @@ namespace Zenvitor.Media.FFMpeg
                             // file every report carries an error state instead.
                             if ((currenttime >= 0 && currenttime < (temp_duration - 1)) || eof == 1)
                             {
-                                ar(new Progress_EventData()
+                                videoPlayProgress(new Progress_EventData()
                                 {
                                     currentTime = currenttime,
                                     duration = temp_duration,
@@ -440,7 +440,7 @@ namespace Zenvitor.Media.FFMpeg
                             }
                             else if ((currenttime >= (temp_duration - 1) && !finish))
                             {
-                                ar(new Progress_EventData()
+                                videoPlayProgress(new Progress_EventData()
                                 {
                                     currentTime = temp_duration,
                                     duration = temp_duration,

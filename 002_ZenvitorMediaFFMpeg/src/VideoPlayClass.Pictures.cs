@@ -764,13 +764,13 @@ namespace Zenvitor.Media.FFMpeg
                         picBox.Visible = true;
                     }
                 }
-                if (ar != null)
+                if (videoPlayProgress != null)
                 {
                     // A return value of 0 or end of file is reported as DONE; any other value is
                     // reported as ERROR.
-                    ar(new Progress_EventData() { currentTime = 0, duration = 1, taskstate = (ret == 0 || ret == AVUtil.AVERROR_EOF()) ? Taskstate.DONE : Taskstate.ERROR }, null);
+                    videoPlayProgress(new Progress_EventData() { currentTime = 0, duration = 1, taskstate = (ret == 0 || ret == AVUtil.AVERROR_EOF()) ? Taskstate.DONE : Taskstate.ERROR }, null);
                 }
-                ar = null;
+                videoPlayProgress = null;
                 if (YUV_data != IntPtr.Zero)
                 {
                     Marshal.FreeHGlobal(YUV_data);

@@ -318,10 +318,10 @@ namespace Zenvitor.Media.FFMpeg
                     }
 
                     //第一次更新进度条
-                    if (ar != null)
+                    if (videoPlayProgress != null)
                     {
                         if (playtask != null && playtask.duration > 0)
-                            ar(new Progress_EventData() { currentTime = 0, duration = origin_duration_seconds, taskstate = Taskstate.TASK_INIT_FINISH }, null);
+                            videoPlayProgress(new Progress_EventData() { currentTime = 0, duration = origin_duration_seconds, taskstate = Taskstate.TASK_INIT_FINISH }, null);
                     }
 
                     while (true)
@@ -468,8 +468,8 @@ namespace Zenvitor.Media.FFMpeg
                             // current time to try to resume the stream.
                             if (eof == 1 && currenttime < temp_duration - 1)
                             {
-                                if (ar != null)
-                                ar(new Progress_EventData()
+                                if (videoPlayProgress != null)
+                                videoPlayProgress(new Progress_EventData()
                                 {
                                     currentTime = currenttime,
                                     duration = temp_duration,
@@ -579,10 +579,10 @@ namespace Zenvitor.Media.FFMpeg
                 // loop can react to the failed read.
                 if (ret != 0)
                 {
-                    if (ar != null)
+                    if (videoPlayProgress != null)
                     {
                         if (playtask != null && playtask.duration > 0)
-                            ar(new Progress_EventData() { currentTime = 0, duration = temp_ic.duration / (double)Const.AV_TIME_BASE, taskstate = Taskstate.TASK_INIT_FINISH }, null);
+                            videoPlayProgress(new Progress_EventData() { currentTime = 0, duration = temp_ic.duration / (double)Const.AV_TIME_BASE, taskstate = Taskstate.TASK_INIT_FINISH }, null);
                     }
                     SDL.SDL_Event event1 = default(SDL.SDL_Event);
                     event1.type = SDL.SDL_EventType.SDL_USEREVENT + 2;
