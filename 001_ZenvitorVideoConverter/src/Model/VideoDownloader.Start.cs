@@ -248,24 +248,20 @@ namespace Zenvitor.VideoConverter.Model
                                                         // part stays under its "_" name and is resumed next
                                                         // time.
                                                         while (!id.CTS.IsCancellationRequested) {
-                                                            try {
-                                                                // A read error ends the part as faulted. Otherwise the
-                                                                // loop reads until the stream reports end or the run is
-                                                                // cancelled.
-                                                                if (result.Stream.CanRead) {
-                                                                    int readedBytes = result.Stream.Read(bytes, 0, bytes.Length);
-                                                                    if (readedBytes > 0) {
-                                                                        fs.Write(bytes, 0, readedBytes);
-                                                                        Interlocked.Add(ref _allGetSize, readedBytes);
-                                                                    } else {
-                                                                        // A zero-byte read is the end of the stream. Despite
-                                                                        // the name, "cancelled" marks a completed part here.
-                                                                        cancelled = true;
-                                                                        break;
-                                                                    }
+                                                            // A read error ends the part as faulted. Otherwise the
+                                                            // loop reads until the stream reports end or the run is
+                                                            // cancelled.
+                                                            if (result.Stream.CanRead) {
+                                                                int readedBytes = result.Stream.Read(bytes, 0, bytes.Length);
+                                                                if (readedBytes > 0) {
+                                                                    fs.Write(bytes, 0, readedBytes);
+                                                                    Interlocked.Add(ref _allGetSize, readedBytes);
+                                                                } else {
+                                                                    // A zero-byte read is the end of the stream. Despite
+                                                                    // the name, "cancelled" marks a completed part here.
+                                                                    cancelled = true;
+                                                                    break;
                                                                 }
-                                                            } catch {
-                                                                throw;
                                                             }
                                                         }
                                                     }
