@@ -139,10 +139,11 @@ namespace Zenvitor.VideoConverter.Model
                         // One task per stream URL. Each part gets a fixed name from its index,
                         // "000000.temp", "000001.temp" and so on, so an ordinal sort later gives
                         // index order.
+                        var partFiles = urls.Select((url, index) => Path.Combine(folder,
+                            string.Format(CultureInfo.InvariantCulture, "{0:000000}.temp", index))).ToArray();
                         var tasks = urls.Select((url, index) => {
                             try {
-                                var targetFilePath = Path.Combine(folder,
-                                    string.Format(CultureInfo.InvariantCulture, "{0:000000}.temp", index));
+                                var targetFilePath = partFiles[index];
                                 var tempFile = targetFilePath + "_";
 
                                 // A finished part from an earlier run is moved back to its "_"
@@ -440,8 +441,7 @@ namespace Zenvitor.VideoConverter.Model
                                 // keeps a run where no size header arrived from being treated as
                                 // finished.
                                 if (Interlocked.Read(ref _allGetSize) + _allExistSize >= totalSize && totalSize > 0
-                                    && Enumerable.Range(0, urls.Length).All(i => File.Exists(Path.Combine(folder,
-                                        string.Format(CultureInfo.InvariantCulture, "{0:000000}.temp", i))))) {
+                                    && partFiles.All(File.Exists)) {
                                     Size = totalSize;
                                     status = DownloadStatus.Merging;
 
@@ -466,8 +466,7 @@ namespace Zenvitor.VideoConverter.Model
                                 // although its task faulted.
                                 return new {
                                     Status = status,
-                                    Files = Enumerable.Range(0, urls.Length).Select(i => Path.Combine(folder,
-                                        string.Format(CultureInfo.InvariantCulture, "{0:000000}.temp", i)))
+                                    Files = partFiles
                                 };
                             }, _cts.Token).ContinueWith(task => {
                                 if (task.Result.Status == DownloadStatus.Merging) {
