@@ -8,7 +8,6 @@ using Zenvitor.Infrastructure.SystemEx;
 using Zenvitor.Media.FFMpeg;
 using Zenvitor.Tests.Media;
 using Zenvitor.VideoConverter;
-using Zenvitor.VideoConverter.Component.ConfigFile;
 using Zenvitor.VideoConverter.Controls.WControl;
 using Zenvitor.VideoConverter.Model;
 using Zenvitor.VideoConverter.SubForm;
@@ -163,15 +162,7 @@ namespace Zenvitor.Tests.App
             {
                 var files = new[] { media.PathOf("a.jpg"), media.PathOf("b.png") };
                 files.ToList().ForEach(file => MvTests.Run("ffmpeg", $"-hide_banner -nostdin -v error -y -f lavfi -i testsrc=size=320x240 -frames:v 1 \"{file}\""));
-                ProgramTests.WithMainWindow(() =>
-                {
-                    if (Program.AppSettings == null)
-                    {
-                        Program.AppSettings = new Settings();
-                    }
-                    Program.AppSettings.Hotkeys.Enabled = false;
-                    return Program.MainForm = new FormMain();
-                }, form =>
+                ProgramTests.WithMainWindow(ProgramTests.NewMainWindow, form =>
                 {
                     var controller = Singleton<MVController>.Instance;
                     try

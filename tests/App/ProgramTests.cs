@@ -66,15 +66,7 @@ namespace Zenvitor.Tests.App
         public void FilesDraggedOntoTheTaskList_AreTakenAsACopy()
         {
             var effect = DragDropEffects.None;
-            WithMainWindow(() =>
-            {
-                if (Program.AppSettings == null)
-                {
-                    Program.AppSettings = new Settings();
-                }
-                Program.AppSettings.Hotkeys.Enabled = false;
-                return Program.MainForm = new FormMain();
-            }, form =>
+            WithMainWindow(NewMainWindow, form =>
             {
                 var list = (Control)typeof(FormMain).GetField("_panelStartAreaPage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
                 var data = new DataObject(DataFormats.FileDrop, new[] { typeof(ProgramTests).Assembly.Location });
@@ -85,6 +77,20 @@ namespace Zenvitor.Tests.App
 
             // The program only reads the files: with a Move the source would delete them.
             Assert.Equal(DragDropEffects.Copy, effect);
+        }
+
+        /// <summary>
+        /// The main window as the program makes it, without the start's other work and with the
+        /// global hotkeys off.
+        /// </summary>
+        internal static FormMain NewMainWindow()
+        {
+            if (Program.AppSettings == null)
+            {
+                Program.AppSettings = new Settings();
+            }
+            Program.AppSettings.Hotkeys.Enabled = false;
+            return Program.MainForm = new FormMain();
         }
 
         /// <summary>
