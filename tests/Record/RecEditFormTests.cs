@@ -73,6 +73,18 @@ namespace Zenvitor.Tests.Record
             }
         }
 
+        [Fact]
+        public void BrushStrokeReleasedWhereTheMouseLastMoved_KeepsTheBoundsOfItsPath()
+        {
+            var brush = new BrushElement();
+            brush.HandleDrawingMouseDown(new Point(10, 10));
+            brush.HandleDrawingMouseMove(new Point(40, 30));
+            brush.HandleDrawingMouseMove(new Point(80, 60));
+            brush.HandleDrawingMouseUp(new Point(80, 60));
+
+            Assert.Equal(new Rectangle(10, 10, 70, 50), brush.Bounds);
+        }
+
         internal static void Mouse(IntPtr display, Action fake)
         {
             fake();

@@ -76,8 +76,8 @@ namespace Zenvitor.ScreenRecorder.Recording.Edit
             if (Distance2D(lastMouse.X, lastMouse.Y, pt.X, pt.Y) >= 1)
             {
                 pathPoints.Add(new Point(pt.X, pt.Y));
-                myBounds = Rectangle.Round(freehandPath.GetBounds());
             }
+            myBounds = Rectangle.Round(freehandPath.GetBounds());
             // Set before RecalculatePath, so Location and Size come from the bounds held now, not
             // from the smoothed curve.
             Location = myBounds.Location;
