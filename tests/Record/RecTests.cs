@@ -5,11 +5,14 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using Zenvitor.CommUtilities;
 using Zenvitor.ScreenRecorder;
 using Zenvitor.Utils.Record;
+using Zenvitor.VideoConverter.SubForm;
 
 namespace Zenvitor.Tests.Record
 {
@@ -141,6 +144,23 @@ namespace Zenvitor.Tests.Record
             Probe probe = Probe.Of(Path.Combine(Dir, "voice.mp3"), "a");
             Assert.Equal("mp3", probe.Codec);
             Assert.True(Detected(Path.Combine(Dir, "voice.mp3"), "-vn -af volumedetect", "mean_volume:")[0] > -40, "silent");
+        }
+
+        [Fact]
+        public void AudioToolbarClosed_LeavesNoHandlerOnTheLanguageEvent()
+        {
+            FieldInfo languageChanged = typeof(Lang).GetField("CurrentLanguageChanged", BindingFlags.NonPublic | BindingFlags.Static);
+            Func<int> handlers = () => ((Delegate)languageChanged.GetValue(null))?.GetInvocationList().Length ?? 0;
+            int before = handlers();
+
+            using (var toolbar = new FormRecordToolbarAudio())
+            {
+                toolbar.Show();
+                Pump(100);
+                toolbar.Close();
+            }
+
+            Assert.Equal(before, handlers());
         }
 
         [Fact]

@@ -136,7 +136,7 @@ namespace Zenvitor.VideoConverter.SubForm
                     // text empty so the button shows just its image.
                     args.Value = null;
                 };
-            Lang.CurrentLanguageChanged += (sender, args) =>
+            Lang.CurrentLanguageChangedEventHandler playTextChanged = (sender, args) =>
             {
                 btPlay.InvokeIfRequired(new Action(() =>
                 {
@@ -146,6 +146,8 @@ namespace Zenvitor.VideoConverter.SubForm
                             : Lang.Get("RecRecordResume"));
                 }));
             };
+            Lang.CurrentLanguageChanged += playTextChanged;
+            FormClosed += (sender, args) => Lang.CurrentLanguageChanged -= playTextChanged;
             tableControl.Controls.Add(btPlay, 0, 0);
 
             var btStop = new WImageButton
@@ -164,7 +166,9 @@ namespace Zenvitor.VideoConverter.SubForm
 
 
             ToolTip tooltip = new ToolTip(Components) { ShowAlways = true, ToolTipTitle = Lang.Get("RecRecordVolume") };
-            Lang.CurrentLanguageChanged += (sender, args) => { tooltip.ToolTipTitle = Lang.Get("RecRecordVolume"); };
+            Lang.CurrentLanguageChangedEventHandler volumeTitleChanged = (sender, args) => { tooltip.ToolTipTitle = Lang.Get("RecRecordVolume"); };
+            Lang.CurrentLanguageChanged += volumeTitleChanged;
+            FormClosed += (sender, args) => Lang.CurrentLanguageChanged -= volumeTitleChanged;
             var tkbSystemSound = new VolumeTrackbar
             {
                 Dock = DockStyle.Fill,
@@ -323,13 +327,14 @@ namespace Zenvitor.VideoConverter.SubForm
                 ToolTip.SetToolTip(tkbSystemSound, Lang.Get("RecRecordSystemSound"));
                 ToolTip.SetToolTip(tkbMicrophone, Lang.Get("RecRecordMicrophone"));
             };
+            Lang.CurrentLanguageChangedEventHandler textChanged = delegate { LoadText(); };
             Load += (sender, args) =>
             {
-                // This handler is added on every Load and never removed, so each load adds one
-                // more language subscription.
-                Lang.CurrentLanguageChanged += delegate { LoadText(); };
+                // Added on Load and removed on FormClosed, as the recorder events are.
+                Lang.CurrentLanguageChanged += textChanged;
                 LoadText();
             };
+            FormClosed += (sender, args) => Lang.CurrentLanguageChanged -= textChanged;
 
             base.OnCreateControl();
         }

@@ -386,13 +386,15 @@ namespace Zenvitor.VideoConverter.SubForm
             {
                 ToolTip.SetToolTip(buttonClose, Lang.Get("main_tip_close"));
             };
+            Lang.CurrentLanguageChangedEventHandler textChanged = (s, a) => loadText();
             Load += (sender, args) =>
             {
-                // The subscription is made on every Load and is never removed, so the tooltip
-                // keeps following language changes for the lifetime of the Lang event source.
-                Lang.CurrentLanguageChanged += (s, a) => loadText();
+                // The subscription is made on Load and removed on FormClosed, so the tooltip
+                // follows language changes while the form is open.
+                Lang.CurrentLanguageChanged += textChanged;
                 loadText();
             };
+            FormClosed += (sender, args) => Lang.CurrentLanguageChanged -= textChanged;
 
             var buttonOk = new WImageButtonDefault
             {

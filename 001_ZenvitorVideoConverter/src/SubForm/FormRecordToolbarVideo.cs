@@ -255,15 +255,16 @@ namespace Zenvitor.VideoConverter.SubForm
                     ToolTip.SetToolTip(btPlay, Convert.ToBoolean(args.Value) ? Lang.Get("pause") : Lang.Get("RecRecordResume"));
                     args.Value = null;
                 };
-            // This subscription to a static language event is never removed, so it lasts as long
-            // as the Lang class does.
-            Lang.CurrentLanguageChanged += (sender, args) =>
+            // The language event is static, so the handler is removed when the toolbar closes.
+            Lang.CurrentLanguageChangedEventHandler playTextChanged = (sender, args) =>
             {
                 btPlay.InvokeIfRequired(new Action(() =>
                 {
                     ToolTip.SetToolTip(btPlay, btPlay.Checked ? Lang.Get("pause") : Lang.Get("RecRecordResume"));
                 }));
             };
+            Lang.CurrentLanguageChanged += playTextChanged;
+            FormClosed += (sender, args) => Lang.CurrentLanguageChanged -= playTextChanged;
             panelDown.Controls.Add(btPlay, 0, 0);
 
             // button stop
@@ -1262,15 +1263,18 @@ namespace Zenvitor.VideoConverter.SubForm
                     ToolTip.SetToolTip(tsbtWebcams, Lang.Get("RecRecordWebCamera"));
                 }
             };
-            // The tooltips are set once on load and then again on every later language change.
-            Load += (sender, args) =>
+            // The tooltips are set once on load and then again on every later language change
+            // until the toolbar closes.
+            Lang.CurrentLanguageChangedEventHandler textChanged = (_s, _a) =>
             {
-                Lang.CurrentLanguageChanged += (_s, _a) =>
-                {
-                    LoadText();
-                };
                 LoadText();
             };
+            Load += (sender, args) =>
+            {
+                Lang.CurrentLanguageChanged += textChanged;
+                LoadText();
+            };
+            FormClosed += (sender, args) => Lang.CurrentLanguageChanged -= textChanged;
 
             base.OnCreateControl();
         }

@@ -354,12 +354,14 @@ namespace Zenvitor.VideoConverter.SubForm
                             ? Lang.Get("pause") : Lang.Get("RecRecordRecord"));
                     args.Value = null;
                 };
-            Lang.CurrentLanguageChanged += (sender, args) => btPlay.InvokeIfRequired(new Action(() =>
+            Lang.CurrentLanguageChangedEventHandler playTextChanged = (sender, args) => btPlay.InvokeIfRequired(new Action(() =>
             {
                 ToolTip.SetToolTip(btPlay, btPlay.CheckState == CheckState.Checked
                     ? Lang.Get("RecRecordResume") : btPlay.CheckState == CheckState.Unchecked
                         ? Lang.Get("pause") : Lang.Get("RecRecordRecord"));
             }));
+            Lang.CurrentLanguageChanged += playTextChanged;
+            FormClosed += (sender, args) => Lang.CurrentLanguageChanged -= playTextChanged;
             tlpContent.Controls.Add(btPlay, 5, 3);
             var btStop = new WImageButton
             {
@@ -641,11 +643,13 @@ namespace Zenvitor.VideoConverter.SubForm
                 ToolTip.SetToolTip(btSettings, Lang.Get("settings"));
                 ToolTip.SetToolTip(btStop, Lang.Get("stop"));
             };
+            Lang.CurrentLanguageChangedEventHandler textChanged = (_s, _a) => LoadText();
             Load += (sender, args) =>
             {
-                Lang.CurrentLanguageChanged += (_s, _a) => LoadText();
+                Lang.CurrentLanguageChanged += textChanged;
                 LoadText();
             };
+            FormClosed += (sender, args) => Lang.CurrentLanguageChanged -= textChanged;
             #endregion
             base.OnCreateControl();
         }
