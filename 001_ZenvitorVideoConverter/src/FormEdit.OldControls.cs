@@ -337,7 +337,7 @@ namespace Zenvitor.VideoConverter
             #region 编辑
             // Invoke is synchronous, so the thread raising the event waits until the UI has
             // handled it. The disposal check covers events that arrive while the form is closing.
-            ConversionTask.EditWatermarkController.PropertyChanged += (sender, args) => Invoke((Action)(() =>
+            PropertyChangedEventHandler watermarkChanged = (sender, args) => Invoke((Action)(() =>
             {
                 if (Disposing || IsDisposed) return;
 
@@ -355,7 +355,8 @@ namespace Zenvitor.VideoConverter
                     FormWatermarkRectangleModify.Instance.CurrentWatermark = null;
                 }
             }));
-            ConversionTask.EditSubtitleController.PropertyChanged += (sender, args) => Invoke((Action)(() =>
+            ConversionTask.EditWatermarkController.PropertyChanged += watermarkChanged;
+            PropertyChangedEventHandler subtitleChanged = (sender, args) => Invoke((Action)(() =>
             {
                 if (Disposing || IsDisposed) return;
 
@@ -365,7 +366,8 @@ namespace Zenvitor.VideoConverter
                 btSubtitleSearch.Checked = subtitle != null;
                 panelEditorSubtitle.Visible = subtitle != null;
             }));
-            ConversionTask.OutputChanged += (sender, o) =>
+            ConversionTask.EditSubtitleController.PropertyChanged += subtitleChanged;
+            EventHandler outputChanged = (sender, o) =>
             {
                 var mask = btAdjustCrop.Tag as WFormCaptureMask;
                 if (mask == null) return;
@@ -376,12 +378,13 @@ namespace Zenvitor.VideoConverter
                 if (state == TaskState.Converting || state == TaskState.ConvertSuspend) mask.Hide();
                 else mask.Show();
             };
+            ConversionTask.OutputChanged += outputChanged;
             #endregion
 
             #region 编辑控件+
 
             #region 水印控件的事件
-            WControlEx.ModifyWatermarkRectangle += o =>
+            Action<Watermark> modifyWatermarkRectangle = o =>
             {
                 var watermarkController = ConversionTask.EditWatermarkController;
                 // The current watermark changes only when no initialize or convert event is
@@ -414,9 +417,20 @@ namespace Zenvitor.VideoConverter
                 FormContainer.Instance.Show(item);
                 if (o.Style == Watermark.WatermarkStyle.Image) FormWatermarkRectangleModify.Instance.LockAspect = null;
             };
+            WControlEx.ModifyWatermarkRectangle += modifyWatermarkRectangle;
             #endregion
 
             #endregion
+
+            // The task and WControlEx outlive this form, so the handlers above leave them when it
+            // closes.
+            FormClosed += (sender, args) =>
+            {
+                ConversionTask.EditWatermarkController.PropertyChanged -= watermarkChanged;
+                ConversionTask.EditSubtitleController.PropertyChanged -= subtitleChanged;
+                ConversionTask.OutputChanged -= outputChanged;
+                WControlEx.ModifyWatermarkRectangle -= modifyWatermarkRectangle;
+            };
 
             #region 属性监听
             ConversionTask.EditTrimController.PropertyChanged += editTrimControllerOnPropertyChanged;
