@@ -693,9 +693,12 @@ namespace Zenvitor.Media.FFMpeg
                 {
                     if (parse_arg_function != null)
                     {
-                        // The first non-option word ends parsing and returns that callback's
-                        // result. Later words are not examined.
-                        return parse_arg_function.Invoke(optctx, opt);
+                        // A non-option word goes to the callback. Parsing goes on with the
+                        // next word unless the callback fails.
+                        if ((ret = parse_arg_function.Invoke(optctx, opt)) < 0)
+                        {
+                            return ret;
+                        }
                     }
 
                 }
