@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.ComponentModel;
@@ -575,7 +576,7 @@ namespace Zenvitor.ScreenRecorder.Drawing
         {
             try
             {
-                BinaryFormatter binaryRead = new BinaryFormatter();
+                BinaryFormatter binaryRead = new BinaryFormatter { Binder = new ElementsBinder() };
                 DrawableContainerList loadedElements = (DrawableContainerList)binaryRead.Deserialize(streamRead);
                 if (loadedElements != null)
                 {
@@ -590,6 +591,36 @@ namespace Zenvitor.ScreenRecorder.Drawing
             catch (Exception e)
             {
                 log.Error("Failed to LoadElementsFromStream, " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Lets a saved element list bring back only the types of the elements' own assembly and
+        /// of System.Drawing, and from mscorlib plain values, strings, enums and collections of
+        /// them. Any other type stops the load.
+        /// </summary>
+        private sealed class ElementsBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsElementType(type))
+                {
+                    throw new SerializationException("Type not allowed in an element list: " + typeName);
+                }
+                return type;
+            }
+
+            private static bool IsElementType(Type type)
+            {
+                if (type.HasElementType)
+                    return IsElementType(type.GetElementType());
+                if (type.IsGenericType && !Array.TrueForAll(type.GetGenericArguments(), IsElementType))
+                    return false;
+                if (type.Assembly == typeof(Surface).Assembly || type.Assembly == typeof(Color).Assembly)
+                    return true;
+                return type.Assembly == typeof(object).Assembly && (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(Guid)
+                    || type.Namespace == "System.Collections" || type.Namespace == "System.Collections.Generic");
             }
         }
 
